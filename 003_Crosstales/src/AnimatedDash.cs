@@ -1,0 +1,33 @@
+using System.Collections;
+using UnityEngine;
+
+public class AnimatedDash : MonoBehaviour
+{
+    public float Speed;
+    LineRenderer LR;
+    private float iteration;
+
+    Coroutine Move;
+
+
+    void Start()
+    {
+        LR = GetComponent<LineRenderer>();
+
+        StartCoroutine(Animate());
+    }
+    IEnumerator Animate()
+    {
+
+        while (true)
+        {
+            // Speed is in texture widths per second. A negative value scrolls the other way, and
+            // the offset grows without bound.
+            iteration += Speed * Time.deltaTime;
+            // Reading LR.material gives this renderer its own instance, so other lines using the
+            // material don't scroll.
+            LR.material.SetTextureOffset("_MainTex", new Vector2(iteration, 0));
+            yield return null;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+[System.Serializable]
+public class FlagEntry
+{
+    public string city;
+    public Sprite flag;
+}

@@ -1,0 +1,32 @@
+using UnityEngine;
+
+namespace I2.Loc
+{
+	public class Example_ChangeLanguage : MonoBehaviour
+	{
+
+		public void SetLanguage_English () 
+		{
+			SetLanguage ("English");
+		}
+
+		public void SetLanguage_French ()
+		{
+			SetLanguage ("French");
+		}
+
+		public void SetLanguage_Spanish ()
+		{
+			SetLanguage ("Spanish");
+		}
+		
+		//--[ Effective Function ]-------------------
+
+		public void SetLanguage( string LangName )
+		{		
+			// Unknown language names are ignored, and the current language stays unchanged.
+			if (LocalizationManager.HasLanguage(LangName))
+				LocalizationManager.CurrentLanguage = LangName;
+		}
+	}
+}
