@@ -304,6 +304,13 @@ public class AchievementSystem : MonoBehaviour
             );
         }
         OnAchievementsChanged?.Invoke();
+
+        foreach (Achievement a in achievements)
+        {
+            if (a != null && a.unlockWhenAllOthersUnlocked && !a.unlocked && CanUseAchievement(a)
+                && System.Array.TrueForAll(achievements, o => o == null || o == a || o.unlocked))
+                UnlockAchievement(a);
+        }
     }
 
     private void LoadAchievements()

@@ -533,6 +533,14 @@ public class ErrorPopupUI : MonoBehaviour
         }
 
         popupVisible = true;
+
+        // Noch kein Layout aktiv (erster Fade beim Start): die Anfrage wartet in der Queue
+        if (layoutManager != null && layoutManager.CurrentLayoutIndex < 0)
+        {
+            StartCoroutine(ShowNextPopupWhenLayoutReady());
+            return;
+        }
+
         PopupRequest request = popupQueue.Dequeue();
 
         switch (request.type)
@@ -698,6 +706,13 @@ public class ErrorPopupUI : MonoBehaviour
 
                 break;
         }
+    }
+
+    IEnumerator ShowNextPopupWhenLayoutReady()
+    {
+        yield return new WaitUntil(() => layoutManager.CurrentLayoutIndex >= 0);
+
+        ShowNextPopup();
     }
 
     #endregion

@@ -34,7 +34,7 @@ public class FeedbackCollector : MonoBehaviour
     private string defaultButtonText;
 
     // Google Form Base URL
-    private const string kGFormBaseURL =
+    [SerializeField] private string kGFormBaseURL =
         "https://docs.google.com/forms/d/e/YOUR_FORM_ID/";
 
     // Entry IDs — must match actual form entry IDs

@@ -108,7 +108,7 @@ namespace Crosstales.UI.Audio
 						knob.SetKnobValue(PitchKnobValue);
 				}
 			}
-			// Pan controls here hold 0..1: pan -1 gives 0 and pan 0 gives 0.5.
+			// Pan knobs hold 0..1: pan -1 gives 0 and pan 0 gives 0.5. Pan sliders hold the pan itself.
 			if (PanKnobs != null)
 			{
 				foreach (KnobUI.Knob knob in PanKnobs)
@@ -138,7 +138,7 @@ namespace Crosstales.UI.Audio
 				foreach (Slider slider in PanSliders)
 				{
 					if (slider)
-						slider.value = (StereoPan + 1f) * 0.5f;
+						slider.value = StereoPan;
 				}
 			}
 		}

@@ -1,0 +1,9 @@
+/// <summary>
+/// Wiederholmodus des AdvancedAudioPlayer ("Repeat: Off/One/All").
+/// </summary>
+public enum RepeatMode
+{
+    Off,
+    One,
+    All
+}

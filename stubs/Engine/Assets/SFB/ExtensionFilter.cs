@@ -1,0 +1,17 @@
+// Stand-in for StandaloneFileBrowser's ExtensionFilter (the asset is not available here): a named
+// list of file extensions for the file dialogs.
+namespace SFB
+{
+    public struct ExtensionFilter
+    {
+        public string Name;
+
+        public string[] Extensions;
+
+        public ExtensionFilter(string filterName, params string[] filterExtensions)
+        {
+            Name = filterName;
+            Extensions = filterExtensions;
+        }
+    }
+}

@@ -1,0 +1,41 @@
+// The host's part of the engine stand-in (Unity is not available here): a mouse drag over an object,
+// as the app's scripts read it through Input (the left button held, the "Mouse Y" axis moving), and
+// the audio source line of `show`.
+using System;
+using System.Globalization;
+
+namespace UnityEngine
+{
+    public static partial class Host
+    {
+        /// <summary>
+        /// `drag path dy [seconds]`: the pointer enters the object, the left button goes down, the
+        /// "Mouse Y" axis holds dy for the seconds (one frame when not given), then the button goes up.
+        /// </summary>
+        private static string Drag(GameObject go, string path, string rest)
+        {
+            string[] args = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            float dy = float.Parse(args[0], CultureInfo.InvariantCulture);
+            float seconds = args.Length > 1 ? float.Parse(args[1], CultureInfo.InvariantCulture) : FrameSeconds;
+            string unreachable = Reach(go, path);
+            if (unreachable != null)
+            {
+                return unreachable;
+            }
+            MovePointer(go);
+            Input.SetMouseButton(0, true);
+            Input.SetAxis("Mouse Y", dy);
+            Run(seconds, FrameSeconds);
+            Input.SetAxis("Mouse Y", 0f);
+            Input.SetMouseButton(0, false);
+            return "";
+        }
+
+        private static string AudioState(AudioSource a)
+        {
+            string state = " audio(volume=" + F(a.volume) + " pitch=" + F(a.pitch) + " pan=" + F(a.panStereo)
+                + (a.mute ? " muted" : "") + (a.loop ? " loop" : "") + (a.isPlaying ? " playing" : "");
+            return state + (a.PlayedOneShots.Count > 0 ? " oneshots=" + a.PlayedOneShots.Count + " last=" + a.PlayedOneShots[a.PlayedOneShots.Count - 1].name : "") + ")";
+        }
+    }
+}
