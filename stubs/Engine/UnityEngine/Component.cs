@@ -12,7 +12,12 @@ namespace UnityEngine
         internal void Attach(GameObject go)
         {
             owner = go;
-            name = go.name;
+        }
+
+        public override string name
+        {
+            get => owner.name;
+            set => owner.name = value;
         }
 
         public GameObject gameObject => owner;

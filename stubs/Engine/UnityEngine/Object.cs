@@ -15,7 +15,7 @@ namespace UnityEngine
         private readonly int instanceId = nextInstanceId++;
         internal bool destroyed;
 
-        public string name { get; set; } = "";
+        public virtual string name { get; set; } = "";
 
         public int GetInstanceID() => instanceId;
 
