@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 
 namespace Start
@@ -22,7 +23,8 @@ namespace Start
                 this.app = app;
             }
 
-            public void Dispose() => app.StopAsync().GetAwaiter().GetResult();
+            // Stopped off the frame loop's thread: its SynchronizationContext is not pumped while this waits.
+            public void Dispose() => Task.Run(() => app.StopAsync()).GetAwaiter().GetResult();
         }
     }
 }

@@ -105,6 +105,7 @@ namespace UnityEngine
         {
             FrameSeconds = frameSeconds;
             var lines = new BlockingCollection<string>();
+            consoleLines = lines;
             var reader = new Thread(() =>
             {
                 try
@@ -337,6 +338,8 @@ namespace UnityEngine
                         sb.Append(AudioState(a));
                         break;
                 }
+                ShowPicture(c, sb);
+                ShowLook(c, sb);
             }
             Selectable selectable = go.GetComponent<Selectable>();
             if (selectable != null && !selectable.IsInteractable())
@@ -430,6 +433,7 @@ namespace UnityEngine
                 return unreachable;
             }
             PointerEventData data = Pointer();
+            string disabled = Disabled(go.GetComponentInParent<Selectable>(), path);
             SendUp<IPointerDownHandler>(go, h => h.OnPointerDown(data));
             SendUp<IPointerUpHandler>(go, h => h.OnPointerUp(data));
             GameObject clicked = SendUp<IPointerClickHandler>(go, h => h.OnPointerClick(data));
@@ -437,7 +441,7 @@ namespace UnityEngine
             {
                 return "Nothing at " + path + " takes a click";
             }
-            return Disabled(clicked.GetComponent<Selectable>(), path) ?? "";
+            return disabled ?? "";
         }
 
         private static string Disabled(Selectable s, string path) => s != null && !s.IsInteractable() ? path + " is disabled" : null;
