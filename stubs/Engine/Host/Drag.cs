@@ -3,14 +3,16 @@
 // the audio source line of `show`.
 using System;
 using System.Globalization;
+using UnityEngine.EventSystems;
 
 namespace UnityEngine
 {
     public static partial class Host
     {
         /// <summary>
-        /// `drag path dy [seconds]`: the pointer enters the object, the left button goes down, the
-        /// "Mouse Y" axis holds dy for the seconds (one frame when not given), then the button goes up.
+        /// `drag path dy [seconds]`: the pointer enters the object, the left button goes down (pointer
+        /// down on the object), the "Mouse Y" axis holds dy for the seconds (one frame when not given),
+        /// then the button goes up (pointer up).
         /// </summary>
         private static string Drag(GameObject go, string path, string rest)
         {
@@ -23,11 +25,15 @@ namespace UnityEngine
                 return unreachable;
             }
             MovePointer(go);
+            PointerEventData data = Pointer();
+            SendUp<IPointerDownHandler>(go, h => h.OnPointerDown(data));
             Input.SetMouseButton(0, true);
             Input.SetAxis("Mouse Y", dy);
             Run(seconds, FrameSeconds);
             Input.SetAxis("Mouse Y", 0f);
             Input.SetMouseButton(0, false);
+            SendUp<IPointerUpHandler>(go, h => h.OnPointerUp(data));
+            Run(FrameSeconds, FrameSeconds); // the release reaches Input's readers before a next press
             return "";
         }
 

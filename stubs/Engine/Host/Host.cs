@@ -64,6 +64,7 @@ namespace UnityEngine
         /// <summary>Clears every object, scene and time value (a new run of the program).</summary>
         public static void Reset()
         {
+            EndPreviousRun();
             AllGameObjects.Clear();
             Scenes.Clear();
             behaviours.Clear();
