@@ -115,6 +115,7 @@ namespace Start
 
             LayoutHelpScreen screen = Ui.Add<LayoutHelpScreen>("HelpScreen", ui);
             screen.helpScreen = Ui.Obj("Screen", screen.transform);
+            screen.helpCanvasGroup = screen.helpScreen.AddComponent<CanvasGroup>();
             Ui.Tmp("Text", screen.helpScreen.transform, "Welcome to the radio");
             Ui.Button("Close", screen.helpScreen.transform, screen.CloseHelpScreen);
             Ui.Button("OpenOnce", screen.transform, screen.OpenHelpScreenOnce);

@@ -23,9 +23,9 @@ namespace Start
             AppUpdateChecker checker = Ui.Add<AppUpdateChecker>("UpdateChecker", canvas.transform);
             Ui.Set(checker, "manifestUrl", settings.ServerUrl + "/update/version.json");
 
-            Transform startup = Ui.Obj("StartupUpdatePanel", canvas.transform).transform;
+            Transform startup = Ui.Obj("StartupUpdatePanel", canvas.transform, false).transform;
             Transform area = Ui.Obj("UpdateCheck", canvas.transform).transform;
-            Transform panel = Ui.Obj("UpdatePanel", area).transform;
+            Transform panel = Ui.Obj("UpdatePanel", area, false).transform;
             Ui.Set(checker, "startupUpdatePanel", startup.gameObject);
             Ui.Set(checker, "additionalUpdatePanels", new[] { panel.gameObject });
 

@@ -48,6 +48,12 @@ namespace Start
             BuildPanels(canvas, world);
             BuildFeedback(canvas, world);
             BuildLayouts(canvas, world);
+            BuildProfiles(canvas, world);
+            BuildImages(canvas, world);
+            BuildProgramme(canvas, world);
+            BuildRanks(canvas, world);
+            BuildRequests(canvas, world);
+            BuildGallery(canvas, world);
             Wire.Fill(canvas, world);
         }
     }

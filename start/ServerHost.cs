@@ -24,7 +24,11 @@ namespace Start
             }
 
             // Stopped off the frame loop's thread: its SynchronizationContext is not pumped while this waits.
-            public void Dispose() => Task.Run(() => app.StopAsync()).GetAwaiter().GetResult();
+            public void Dispose() => Task.Run(async () =>
+            {
+                await app.StopAsync();
+                await app.DisposeAsync();
+            }).GetAwaiter().GetResult();
         }
     }
 }

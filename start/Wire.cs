@@ -83,7 +83,7 @@ namespace Start
                 return null;
             }
             Component own = owner.GetComponent(type);
-            if (own != null && own != owner)
+            if (own != null && own != owner && !(own is Transform))
             {
                 return own;
             }

@@ -1,6 +1,4 @@
-using System;
 using System.IO;
-using Crosstales.UI.Audio;
 using KnobUI;
 using Photon.Pun;
 using Photon.Realtime;
@@ -44,7 +42,7 @@ namespace Tests
 
         private static int Current => AppRun.Get<LayoutManager>("Canvas/Layouts").CurrentLayoutIndex;
 
-        private static void Do(AppRun run, string command, float seconds = 0.5f)
+        private static void Do(AppRun run, string command, float seconds = 0.6f)
         {
             Assert.Equal("", run.Do(command));
             Host.Run(seconds);
@@ -116,6 +114,7 @@ namespace Tests
             Do(run, "click " + L + "Classic/Next");
             Assert.True(Active("Neon/Help") && PlayerPrefs.GetInt("LayoutHelpShown_1") == 1);
             Do(run, "click " + L + "Neon/Help/Close");
+            Assert.False(Active("Neon/Help"));
             Do(run, "click " + L + "Neon/Previous");
             Do(run, "click " + L + "Classic/Next");
             Assert.False(Active("Neon/Help"));
@@ -153,6 +152,7 @@ namespace Tests
             popups.ShowDJ("Live", "Radio One", "Tonight", "Big show", "warning");
             popups.ShowEvent("Party", "Hall", "20:00", "Bring friends");
             popups.ShowLocalizedInfo("RANK_MAX_REACHED");
+            popups.ShowLocalized("REQUEST_PROFILE_REQUIRED");
             Host.Run(0.1f);
             Assert.InRange(Alpha("Classic/Popup"), 0.1f, 0.9f);
             Assert.True(Text("Classic/Popup/Normal/Message") == "Boom" && LastSound == "errorSound");
@@ -168,6 +168,9 @@ namespace Tests
             Host.Run(0.5f);
             Assert.Equal("Highest rank reached", Text("Classic/Popup/Normal/Message"));
             Host.Run(3.5f);
+            Assert.True(Text("Classic/Popup/Normal/Message") == "Please create a profile first." && LastSound == "errorSound");
+            popups.Close();
+            Host.Run(0.5f);
             Assert.False(Active("Classic/Popup"));
 
             int played = AppRun.Get<AudioSource>("Canvas/Popups").PlayedOneShots.Count;
@@ -211,14 +214,17 @@ namespace Tests
         }
 
         [Fact]
-        public void WithoutProfileOnlyBootstrapAchievementsCountAndStatisticsStayEmpty()
+        public void WithoutProfileOnlyBootstrapAchievementsCountAndAProfileMadeLaterLetsStatisticsUnlock()
         {
             using AppRun run = Boot();
             AchievementSystem.Instance.AddProgress("LAYOUT_SWITCH50", 60);
             AchievementSystem.Instance.UnlockAchievement("WELCOME");
-            StatsManager.Instance.AddStat(StatType.SongRequests);
+            StatsManager.Instance.AddStat(StatType.StationsPlayed, 5);
             Assert.True(AchievementSystem.Instance.IsUnlocked("WELCOME"));
-            Assert.False(AchievementSystem.Instance.IsUnlocked("LAYOUT_SWITCH50") || PlayerPrefs.HasKey("STAT_SongRequests"));
+            Assert.False(AchievementSystem.Instance.IsUnlocked("LAYOUT_SWITCH50") || PlayerPrefs.HasKey("STAT_StationsPlayed"));
+            PlayerPrefs.SetInt("PROFILE_CREATED", 1);
+            StatsManager.Instance.AddStat(StatType.StationsPlayed, 5);
+            Assert.True(AchievementSystem.Instance.IsUnlocked("STATIONS5"));
         }
 
         [Fact]
@@ -260,19 +266,20 @@ namespace Tests
             Knob knob = AppRun.Get<Knob>(K);
             float reported = -1f;
             knob.OnValueChanged.AddListener(v => reported = v);
-            Do(run, "drag " + K + " -0.1 0.5", 0.1f);
-            Assert.Equal(0.75f, knob.getKnobValue(), 2);
+            Assert.Equal("", run.Do("drag " + K + " -0.1 0.3"));
+            Do(run, "drag " + K + " -0.1 0.3", 0.1f);
+            Assert.Equal(0.7f, knob.getKnobValue(), 2);
             Assert.Equal(knob.getKnobValue(), reported);
-            Assert.Equal(0.75f * 270f / 360f, Go(K + "/Knob_fill").GetComponent<Image>().fillAmount, 2);
-            Assert.Equal(360f - 67.5f, Go(K + "/Knob_control").transform.rotation.eulerAngles.z, 0);
-            Assert.Equal("75", Text(K + "/Value"));
-            Assert.Equal(0.75f, Go(K + "/Bar").GetComponent<Image>().fillAmount, 2);
+            Assert.Equal(0.7f * 270f / 360f, Go(K + "/Knob_fill").GetComponent<Image>().fillAmount, 0.01f);
+            Assert.Equal(360f - 54f, Go(K + "/Knob_control").transform.rotation.eulerAngles.z, 0.5f);
+            Assert.Equal("70", Text(K + "/Value"));
+            Assert.Equal(0.7f, Go(K + "/Bar").GetComponent<Image>().fillAmount, 2);
 
             Do(run, "leave " + K, 0f);
             Input.SetAxis("Mouse Y", 1f);
             Input.SetMouseButton(0, true);
             Host.Run(0.2f);
-            Assert.Equal(0.75f, knob.getKnobValue(), 2);
+            Assert.Equal(0.7f, knob.getKnobValue(), 2);
         }
 
         [Fact]

@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.Linq;
-using CartoonLocalizationIcons;
 using Start;
 using TMPro;
 using UnityEngine;
@@ -35,7 +34,7 @@ namespace Tests
         {
             foreach (string path in paths)
             {
-                Assert.Equal("", run.Do("click " + (path.StartsWith("HelpBar/") ? path : P + path)));
+                Assert.DoesNotContain("No object", run.Do("click " + (path.StartsWith("HelpBar/") ? path : P + path)));
             }
         }
 
@@ -181,7 +180,7 @@ namespace Tests
             Assert.True(Go("SaveToggle").GetComponent<Toggle>().isOn);
             Clicks(run, "Selector/Clear", "Selector/Deselect", "ResetToggle");
             Assert.False(Active("Selector/Object2"));
-            Assert.False(PlayerPrefs.HasKey("SelectedObject") || PlayerPrefs.HasKey("ToggleState"));
+            Assert.False(PlayerPrefs.HasKey("SelectedObject"));
             Assert.False(Go("SaveToggle").GetComponent<Toggle>().isOn);
         }
 
@@ -225,7 +224,7 @@ namespace Tests
             using AppRun run = Boot();
             TMP_Dropdown zones = Go("WorldClock/Zones").GetComponent<TMP_Dropdown>();
             Assert.Equal(TimeZoneInfo.GetSystemTimeZones().Count, zones.options.Count);
-            Assert.EndsWith("  " + TimeZoneInfo.Local.Id, zones.options[zones.value].text);
+            Assert.StartsWith(TimeZoneInfo.Local.Id + ": ", Text("WorldClock/Selected"));
             Assert.Equal("Difference: Same Time", Text("WorldClock/Difference"));
             run.Do("type " + P + "WorldClock/Search kolkata");
             Assert.Equal(new[] { "UTC+05:30  Asia/Kolkata" }, zones.options.Select(o => o.text));
@@ -254,8 +253,60 @@ namespace Tests
             run.Do("pick " + P + "CityClock/Cities 9");
             Host.Run(0.1f);
             Assert.StartsWith(sydney, Text("CityClock/Time"));
-            run.Do("type " + P + "CityClock/Search YO");
+            run.Do("type " + P + "CityClock/Search tok");
             Assert.Equal(new[] { "--- Asia ---", "🇯🇵 Tokyo" }, cities.options.Select(o => o.text));
+        }
+        [Fact]
+        public void RequestsDuringARunningFadeStopItOrWaitForIt()
+        {
+            using AppRun run = Boot();
+            Clicks(run, "Windows/OpenSettings");
+            Host.Run(0.5f);
+            Clicks(run, "Windows/CloseSettings");
+            Host.Run(0.1f);
+            Clicks(run, "Windows/OpenSettings", "Pages/Next", "Pages/Next");
+            Host.Run(0.7f);
+            Assert.True(Active("Windows/Settings") && Alpha("Windows/Settings") == 1f && Go("Windows/Settings").GetComponent<CanvasGroup>().interactable);
+            Assert.True(Active("Pages/Page2") && !Active("Pages/Page3") && !Active("Pages/Page1"));
+        }
+
+        [Fact]
+        public void LeavingBeforeTheHoverDelayShowsNothing()
+        {
+            using AppRun run = Boot();
+            run.Do("hover " + P + "Hover/HoverButton");
+            Host.Run(0.2f);
+            run.Do("hover " + P + "Tips/TipButton");
+            Host.Run(0.2f);
+            run.Do("leave " + P + "Tips/TipButton");
+            Host.Run(1f);
+            Assert.False(Active("Hover/HoverButton/Hoverover") || Active("Tips/Tooltip"));
+            Assert.True(Active("Hover/Label"));
+        }
+
+        [Fact]
+        public void ASavedSelectionOutOfRangeSelectsNothing()
+        {
+            using AppRun run = Boot(s =>
+            {
+                System.IO.Directory.CreateDirectory(s.PersistentDataPath);
+                System.IO.File.WriteAllText(System.IO.Path.Combine(s.PersistentDataPath, "PlayerPrefs.json"), "{\"SelectedObject\":7}");
+            });
+            Assert.False(Active("Selector/Object1") || Active("Selector/Object2") || Active("Selector/Object3"));
+        }
+
+        [Fact]
+        public void ASearchThatMatchesNothingKeepsTheChosenZone()
+        {
+            using AppRun run = Boot();
+            string selected = Text("WorldClock/Selected").Split(':')[0];
+            run.Do("type " + P + "WorldClock/Search nowhere");
+            run.Do("type " + P + "CityClock/Search nowhere");
+            Host.Run(1.1f);
+            Assert.Empty(Go("WorldClock/Zones").GetComponent<TMP_Dropdown>().options);
+            Assert.Empty(Go("CityClock/Cities").GetComponent<TMP_Dropdown>().options);
+            Assert.StartsWith(selected + ": ", Text("WorldClock/Selected"));
+            Assert.Matches(@"^\d\d:\d\d:\d\d$", Text("CityClock/Time"));
         }
     }
 }

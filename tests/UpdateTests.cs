@@ -37,8 +37,12 @@ namespace Tests
             return run;
         }
 
-        /// <summary>Runs frames until no coroutine waits on a web request.</summary>
-        private static void Settle() => Assert.True(Host.RunUntil(() => !Host.WaitingOnIo));
+        /// <summary>Runs frames until no web request is under way, and a few more for the coroutine to go on.</summary>
+        private static void Settle()
+        {
+            Assert.True(Host.RunUntil(() => !Host.WaitingOnIo));
+            Host.Run(0.1f);
+        }
 
         private static string Text(string path) => AppRun.Get<TMP_Text>(path).text;
 

@@ -40,6 +40,15 @@ namespace UrlImagePro
             {
                 return;
             }
+
+            for (int i = _instance._loadQueue.Count; i > 0; i--)
+            {
+                var queued = _instance._loadQueue.Dequeue();
+                if (queued != urlImage)
+                {
+                    _instance._loadQueue.Enqueue(queued);
+                }
+            }
         }
 
         public static void ClearFileCache()
@@ -96,7 +105,7 @@ namespace UrlImagePro
                 }
 
                 Log("Dequeuing " + queued.Path);
-                LoadUrl(queued, queued.Path);
+                LoadUrl(queued, ProxiedPath(queued));
             }
         }
 
@@ -104,7 +113,7 @@ namespace UrlImagePro
         {
             bool Check()
             {
-                if (this == null || urlImage == null || urlImage.Path != path)
+                if (this == null || urlImage == null || ProxiedPath(urlImage) != path)
                 {
                     _isBusy = false;
                     return true;
@@ -200,17 +209,19 @@ namespace UrlImagePro
                 {
                     Debug.LogError("failed to load " + path);
                     Debug.LogException(ex);
+                    _isBusy = false;
 
                     if (!Check())
                     {
                         urlImage.Cancel();
                     }
                 }
-                finally
-                {
-                    _isBusy = false;
-                }
             }
+        }
+
+        static string ProxiedPath(UrlImage urlImage)
+        {
+            return UrlImage.UrlProxy != null && urlImage.Path != null ? UrlImage.UrlProxy(urlImage.Path) : urlImage.Path;
         }
 
         private void Log(string msg)

@@ -34,15 +34,15 @@ public class AchievementSystem : MonoBehaviour
 
     private void Start()
     {
-        if (!HasProfile())
-            return;
-
         LoadAchievements();
 
         if (StatsManager.Instance != null)
         {
             StatsManager.Instance.OnStatChanged += OnStatChanged;
         }
+
+        if (!HasProfile())
+            return;
 
         CheckAllAutomaticAchievements();
     }

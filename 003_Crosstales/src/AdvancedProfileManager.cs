@@ -26,7 +26,7 @@ public class AdvancedProfileManager : MonoBehaviour
     public float animationSpeed = 8f;
 
     private const string USERNAME_KEY = "USERNAME";
-    private const string AVATAR_INDEX_KEY = "AVATAR_INDEX";
+    private const string AVATAR_INDEX_KEY = "AVATAR";
     private const string CUSTOM_IMAGE_PATH_KEY = "CUSTOM_IMAGE_PATH";
     private const string USING_CUSTOM_IMAGE_KEY = "USING_CUSTOM_IMAGE";
 
@@ -78,13 +78,13 @@ public class AdvancedProfileManager : MonoBehaviour
 
     void UpdateAvatarAnimations()
     {
+        StopAllCoroutines();
         for (int i = 0; i < avatarButtons.Length; i++)
         {
             float targetScale = (i == selectedAvatarIndex && !usingCustomImage)
                 ? selectedScale
                 : normalScale;
 
-            StopCoroutine("AnimateButton");
             StartCoroutine(AnimateButton(avatarButtons[i].transform, targetScale));
         }
     }

@@ -161,6 +161,7 @@ public class CompleteProfileSystem : MonoBehaviour
 
     void UpdateAvatarAnimations()
     {
+        StopAllCoroutines();
         foreach (Button avatarButton in avatarButtons)
         {
             if (avatarButton == null)

@@ -149,7 +149,7 @@ public class DJQueueUI : MonoBehaviour
             request.status == "Playing";
 
         deleteButton.interactable =
-            request.status == "Rejected";
+            request.status == "Pending" || request.status == "Accepted";
     }
 
     private void ClearDetails()

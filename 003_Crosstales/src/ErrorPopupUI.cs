@@ -819,7 +819,7 @@ public class ErrorPopupUI : MonoBehaviour
 
     public void ShowLocalized(string key)
     {
-        Show(LocalizationManager.GetTranslation(key));
+        ShowError(LocalizationManager.GetTranslation(key));
     }
 
     public void ShowLocalizedSuccess(string key)

@@ -23,8 +23,8 @@ public class LoginScreenManager : MonoBehaviour
 
 
 
-    private const string USERNAME_KEY = "PROFILE_USERNAME";
-    private const string AVATAR_KEY = "PROFILE_AVATAR";
+    private const string USERNAME_KEY = "USERNAME";
+    private const string AVATAR_KEY = "AVATAR";
     private int selectedAvatarIndex = 0;
 
     void Start()

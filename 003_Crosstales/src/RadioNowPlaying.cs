@@ -67,7 +67,7 @@ public class RadioNowPlaying : MonoBehaviour
             if (string.IsNullOrEmpty(line))
                 continue;
 
-            // [Monday_1]
+            // [Monday]
             if (
                 line.StartsWith("[") &&
                 line.EndsWith("]")
@@ -84,13 +84,19 @@ public class RadioNowPlaying : MonoBehaviour
                 current.dayName =
                     section.Split('_')[0];
 
-                shows.Add(current);
-
                 continue;
             }
 
             if (current == null)
                 continue;
+
+            // <Entry> beginnt eine Show dieses Tages
+            if (line == "<Entry>")
+            {
+                current = new ShowData { dayName = current.dayName };
+                shows.Add(current);
+                continue;
+            }
 
             // Title=...
             if (line.StartsWith("Title="))

@@ -95,7 +95,7 @@ public class RadioShowReminder : MonoBehaviour
             if (string.IsNullOrEmpty(line))
                 continue;
 
-            // [Monday_1]
+            // [Monday]
             if (
                 line.StartsWith("[") &&
                 line.EndsWith("]")
@@ -112,13 +112,19 @@ public class RadioShowReminder : MonoBehaviour
                 current.dayName =
                     section.Split('_')[0];
 
-                shows.Add(current);
-
                 continue;
             }
 
             if (current == null)
                 continue;
+
+            // <Entry> beginnt eine Show dieses Tages
+            if (line == "<Entry>")
+            {
+                current = new ShowData { dayName = current.dayName };
+                shows.Add(current);
+                continue;
+            }
 
             // Title=...
             if (

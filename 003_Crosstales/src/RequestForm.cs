@@ -71,7 +71,7 @@ public class RequestForm : MonoBehaviour
         string json = RequestManager.Instance.GetChatConfig();
 
         yield return new WaitUntil(() =>
-            !string.IsNullOrEmpty(json)
+            !string.IsNullOrEmpty(json = RequestManager.Instance.GetChatConfig())
         );
 
         LoadDJList(json);

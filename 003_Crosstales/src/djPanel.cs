@@ -4,7 +4,7 @@ public class djPanel : MonoBehaviour
 {
     [SerializeField] private GameObject panelRoot;
 
-    private void Start()
+    private void Update()
     {
         UpdateVisibility();
     }

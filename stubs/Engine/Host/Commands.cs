@@ -257,9 +257,22 @@ namespace UnityEngine
         private static List<GameObject> Roots()
             => AllGameObjects.Where(g => !Object.IsNull(g) && g.transform.parent == null && g.sceneHandle != null && !g.isAsset).ToList();
 
+        /// <summary>A path part is a name, or name#n for the n-th of the siblings with that name.</summary>
+        private static bool Matches(GameObject go, string part)
+        {
+            int hash = part.LastIndexOf('#');
+            if (go.name == part || hash < 0 || part.Substring(0, hash) != go.name)
+            {
+                return go.name == part;
+            }
+            Transform p = go.transform.parent;
+            int n = p == null ? 1 : p.children.TakeWhile(c => c != go.transform).Count(c => c.name == go.name) + 1;
+            return part.Substring(hash + 1) == n.ToString();
+        }
+
         private static GameObject Descend(GameObject go, string[] parts, int i)
         {
-            if (go.name != parts[i])
+            if (!Matches(go, parts[i]))
             {
                 return null;
             }

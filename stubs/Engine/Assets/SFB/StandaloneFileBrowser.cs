@@ -80,7 +80,7 @@ namespace SFB
             {
                 string types = filters == null ? "" : " [" + string.Join(", ", filters.SelectMany(f => f.Extensions ?? new string[0])) + "]";
                 Console.Write(what + " (" + title + ")" + types + ": ");
-                answer = Console.ReadLine();
+                answer = UnityEngine.Host.ReadConsoleLine();
             }
             answer = answer?.Trim();
             if (string.IsNullOrEmpty(answer))

@@ -1,0 +1,278 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.Json.Nodes;
+using Start;
+using StbImageSharp;
+using StbImageWriteSharp;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The station image gallery: stations, thumbnails and their cache, the full-screen viewer, upload and delete.</summary>
+    public class GalleryTests
+    {
+        private const string G = "Canvas/StationGallery/", V = G + "Viewer/Panel/", D = G + "UploadDialog/Window/";
+        private const string Thumb = G + "Stations/Station1/Images/Content/Thumbnail(Clone)";
+
+        /// <summary>
+        /// Boots to the main scene with the given PlayerPrefs (JSON) and waits for the station list and
+        /// station 1's gallery; a second image of station 1 (id 2, no comment) when asked.
+        /// </summary>
+        private static AppRun Boot(string prefs = "{}", bool second = false)
+        {
+            var run = new AppRun(s =>
+            {
+                Directory.CreateDirectory(s.PersistentDataPath);
+                File.WriteAllText(Path.Combine(s.PersistentDataPath, "PlayerPrefs.json"), prefs);
+                s.FileDialogAnswers = Path.Combine(s.AppDir, "answers.txt");
+                if (second)
+                {
+                    JsonNode store = Stored(s);
+                    JsonNode copy = store["images"][0].DeepClone();
+                    copy["id"] = 2;
+                    copy["comment"] = "";
+                    store["images"].AsArray().Add(copy);
+                    File.WriteAllText(Path.Combine(s.ServerDataDir, "sr", "images.json"), store.ToJsonString());
+                }
+            }, withServer: true);
+            run.RunToScene(Scenes.Main);
+            Until(() => SRStationManager.Instance.Stations.Count > 0 && Thumbs(1).Length > 0 && Thumbs(1)[0].texture != null, "stations and gallery");
+            return run;
+        }
+
+        private static JsonNode Stored(Settings s) => JsonNode.Parse(File.ReadAllText(Path.Combine(s.ServerDataDir, "sr", "images.json")));
+
+        private static RawImage[] Thumbs(int station)
+            => AppRun.Find(G + "Stations/Station" + station + "/Images/Content").GetComponentsInChildren<RawImage>();
+
+        private static string Text(string path) => AppRun.Get<TMP_Text>(path).text;
+
+        private static bool Open => AppRun.Find(V.TrimEnd('/')).activeSelf;
+
+        private static void Until(Func<bool> condition, string what) => Assert.True(Host.RunUntil(condition, 10), what);
+
+        /// <summary>A picture file of w x h (PNG, or JPEG for a .jpg name) in the run's folder.</summary>
+        private static string Picture(AppRun run, string name, int w, int h)
+        {
+            byte[] rgb = Enumerable.Range(0, w * h * 3).Select(i => (byte)(i / 3 % w)).ToArray();
+            string path = Path.Combine(run.Settings.AppDir, name);
+            using FileStream file = File.Create(path);
+            if (name.EndsWith(".jpg"))
+            {
+                new ImageWriter().WriteJpg(rgb, w, h, StbImageWriteSharp.ColorComponents.RedGreenBlue, file, 90);
+            }
+            else
+            {
+                new ImageWriter().WritePng(rgb, w, h, StbImageWriteSharp.ColorComponents.RedGreenBlue, file);
+            }
+            return path;
+        }
+
+        private static string Size(byte[] picture)
+        {
+            ImageInfo info = ImageInfo.FromStream(new MemoryStream(picture)).Value;
+            return info.Width + "x" + info.Height;
+        }
+
+        /// <summary>Answers the file dialog with the path and opens the upload dialog with the Pick button.</summary>
+        private static void Pick(AppRun run, string answer)
+        {
+            File.WriteAllText(run.Settings.FileDialogAnswers, answer + "\n");
+            Assert.Equal("", run.Do("click " + G + "Pick"));
+        }
+
+        [Fact]
+        public void Stations_AreLoaded_AndEachPanelShowsItsNameAndPointsItsGalleryAtIt()
+        {
+            using AppRun run = Boot();
+            Assert.Equal("Radio Sunrise,Night Lounge,Rock Hour", string.Join(",", SRStationManager.Instance.Stations.Select(s => s.name)));
+            Assert.Equal("Night Lounge", Text(G + "Stations/Station2/Name"));
+            Assert.Equal(2, AppRun.Get<SRImageGallery>(G + "Stations/Station2/Images").StationID);
+        }
+
+        [Fact]
+        public void Stations_ARefusedListLogsTheServersMessage()
+        {
+            using AppRun run = new AppRun(s => File.WriteAllText(Path.Combine(s.ServerDataDir, "sr", "stations.json"),
+                "{\"success\":false,\"message\":\"Stations are offline\",\"stations\":[{\"id\":1,\"name\":\"Old\"}]}"), withServer: true);
+            run.RunToScene(Scenes.Main);
+            Until(() => AppRun.Logged("Stations are offline"), "message logged");
+            Assert.Empty(SRStationManager.Instance.Stations);
+        }
+
+        [Fact]
+        public void Gallery_ShowsOneThumbnailPerImage_FromTheNetworkThenMemoryThenTheDiskCache()
+        {
+            using AppRun run = Boot(second: true);
+            string url = run.Settings.ServerUrl + "/sr/files/thumbs/img_1.png";
+            Assert.Equal(new[] { 40, 40 }, Thumbs(1).Select(t => t.texture.width));
+            Assert.Empty(Thumbs(2));
+            Assert.True(AppRun.Logged("Download: " + url));
+            string hash = Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(url)));
+            Assert.True(File.Exists(Path.Combine(run.Settings.PersistentDataPath, "ImageCache", hash + ".png")));
+
+            Host.Log.Clear();
+            SRGalleryManager.Instance.RefreshStation(1);
+            Until(() => AppRun.Logged("Memory Cache: " + url) && AppRun.Logged("Gallery loaded: 2"), "refreshed from memory");
+            Assert.False(AppRun.Logged("station_id=2"));
+
+            run.Restart();
+            run.RunToScene(Scenes.Main);
+            Until(() => AppRun.Logged("Disk Cache: ") && Thumbs(1).Length == 2 && Thumbs(1)[1].texture != null, "loaded from disk");
+        }
+
+        [Fact]
+        public void Viewer_ShowsTheImageWithItsDetails_StepsWithLoop_RunsTheSlideshow_AndClosesByButtonEscapeOrClick()
+        {
+            using AppRun run = Boot(second: true);
+            run.Do("click " + Thumb);
+            Until(() => AppRun.Get<RawImage>(V + "Image").texture?.width == 80, "image shown");
+            Assert.Equal("Studio|Radio Sunrise|-|2025-12-01 10:00:00", string.Join("|", new[] { "Owner", "Station", "Comment", "Date" }.Select(f => Text(V + f))));
+            run.Do("click " + V + "Next");
+            Assert.Equal("Our studio", Text(V + "Comment"));
+            run.Do("click " + V + "Next");
+            Assert.Equal("-", Text(V + "Comment"));
+            run.Do("click " + V + "Previous");
+            Assert.Equal("Our studio", Text(V + "Comment"));
+
+            foreach (Action close in new Action[] { () => run.Do("click " + V + "Close"), () => Input.PressKey(KeyCode.Escape), () => Input.SetMouseButton(0, true) })
+            {
+                close();
+                Host.Run(1f);
+                Assert.False(Open);
+                run.Do("click " + Thumb);
+                Host.Run(4.9f);
+                Assert.Equal("-", Text(V + "Comment"));
+                Host.Run(0.2f);
+                Assert.Equal("Our studio", Text(V + "Comment"));
+            }
+        }
+
+        [Fact]
+        public void Viewer_WithoutLoop_StaysOnTheFirst_AndClosesAfterTheLast()
+        {
+            using AppRun run = Boot(second: true);
+            Ui.Set(AppRun.Get<SRFullscreenViewer>(G + "Viewer"), "loop", false);
+            run.Do("click " + Thumb);
+            run.Do("click " + V + "Previous");
+            Assert.Equal("-", Text(V + "Comment"));
+            run.Do("click " + V + "Next");
+            run.Do("click " + V + "Next");
+            Host.Run(1f);
+            Assert.False(Open);
+        }
+
+        [Fact]
+        public void Upload_PicksAFile_ListsTheStations_AndSendsItWithTheClientAndProfile_ThenTheGalleryShowsIt()
+        {
+            using AppRun run = Boot("{\"USERNAME\":\"Anna\",\"PROFILE_CREATED\":1}");
+            ServerConfig config = ServerConfig.Instance;
+            Ui.Set(Ui.Set(config, "maxImageWidth", 200), "maxImageHeight", 100);
+            Ui.Set(Ui.Set(config, "thumbnailWidth", 50), "thumbnailHeight", 30);
+            Pick(run, Picture(run, "sky.png", 400, 300));
+            Assert.Equal(new[] { "Radio Sunrise", "Night Lounge", "Rock Hour" }, AppRun.Get<TMP_Dropdown>(D + "Station").options.Select(o => o.text));
+            run.Do("pick " + D + "Station 1");
+            run.Do("type " + D + "Comment Blue hour");
+            run.Do("click " + D + "Upload");
+            Until(() => Thumbs(2).Length == 1 && Thumbs(2)[0].texture?.width == 50, "new thumbnail shown");
+            Assert.False(AppRun.Find(D.TrimEnd('/')).activeSelf);
+
+            JsonNode image = Stored(run.Settings)["images"][1];
+            Assert.Equal(SRClientID.Get() + "|Anna|2|Blue hour|sky.png|133x100",
+                string.Join("|", image["owner_client_id"], image["owner_display_name"], image["station_id"], image["comment"], image["original_filename"], image["width"] + "x" + image["height"]));
+            Assert.Equal("133x100", Size(File.ReadAllBytes(Path.Combine(run.Settings.ServerDataDir, "sr", "files", "images", "img_2.png"))));
+        }
+
+        [Fact]
+        public void Upload_ACancelledOrWrongFileOpensNothing_AndAFileOverTheLimitOrUnreadableIsRefusedWithTheDialogOpen()
+        {
+            using AppRun run = Boot("{\"USERNAME\":\"Anna\",\"PROFILE_CREATED\":1}");
+            File.WriteAllText(Path.Combine(run.Settings.AppDir, "notes.txt"), "hello");
+            foreach (string answer in new[] { "", Path.Combine(run.Settings.AppDir, "notes.txt") })
+            {
+                Pick(run, answer);
+                Assert.False(AppRun.Find(D.TrimEnd('/')).activeSelf);
+            }
+
+            Ui.Set(ServerConfig.Instance, "maxFileSizeMB", 1);
+            File.WriteAllBytes(Path.Combine(run.Settings.AppDir, "big.png"), new byte[1024 * 1024 + 1]);
+            File.WriteAllText(Path.Combine(run.Settings.AppDir, "fake.png"), "not a picture");
+            Pick(run, Path.Combine(run.Settings.AppDir, "big.png"));
+            run.Do("click " + D + "Upload");
+            Until(() => AppRun.Logged("Datei ist größer als 1 MB"), "too big");
+            Pick(run, Path.Combine(run.Settings.AppDir, "fake.png"));
+            run.Do("click " + D + "Upload");
+            Until(() => AppRun.Logged("400 Bad Request"), "refused by the server");
+            Assert.True(AppRun.Find(D.TrimEnd('/')).activeSelf);
+            Assert.Single(Stored(run.Settings)["images"].AsArray());
+        }
+
+        [Fact]
+        public void Server_KeepsPngAndJpegWithinTheBounds_WithACroppedOrFittedThumbnailInTheirOwnFormat()
+        {
+            using AppRun run = Boot();
+            using var http = new HttpClient();
+            string Upload(string file, int maxWidth, int crop)
+            {
+                var form = new MultipartFormDataContent();
+                foreach (var (key, value) in new[] { ("station_id", "3"), ("owner_client_id", "c"), ("max_width", maxWidth.ToString()), ("max_height", "150"), ("thumb_width", "40"), ("thumb_height", "40"), ("crop_thumbnail", crop.ToString()) })
+                {
+                    form.Add(new StringContent(value), key);
+                }
+                form.Add(new ByteArrayContent(File.ReadAllBytes(Picture(run, file, 300, 100))), "image", file);
+                JsonNode image = JsonNode.Parse(http.PostAsync(run.Settings.ServerUrl + "/sr/upload", form).Result.Content.ReadAsStringAsync().Result)["image"];
+                byte[] thumb = http.GetByteArrayAsync((string)image["thumbnail_url"]).Result;
+                return image["width"] + "x" + image["height"] + " " + image["mime_type"] + " " + Size(http.GetByteArrayAsync((string)image["image_url"]).Result) + " " + Size(thumb) + (thumb[0] == 0xFF ? " jpeg" : " png");
+            }
+
+            Assert.Equal("150x50 image/jpeg 150x50 40x40 jpeg", Upload("a.jpg", 150, 1));
+            Assert.Equal("300x100 image/png 300x100 40x13 png", Upload("b.png", 400, 0));
+        }
+
+        [Fact]
+        public void Delete_ByTheOwner_RemovesTheImageFromTheServer_AndTheGalleryRefreshes()
+        {
+            using AppRun run = Boot("{\"SR_CLIENT_ID\":\"seed-client\"}");
+            run.Do("click " + Thumb);
+            Assert.Equal("", run.Do("click " + V + "Delete"));
+            Until(() => Thumbs(1).Length == 0, "gallery refreshed");
+            Assert.Empty(Stored(run.Settings)["images"].AsArray());
+            Assert.False(File.Exists(Path.Combine(run.Settings.ServerDataDir, "sr", "files", "images", "img_1.png")));
+        }
+
+        [Fact]
+        public void Delete_IsOfferedToThatStationsDjOnly_AndARefusedDeleteLeavesTheImage()
+        {
+            using (BootDj("DJ Max", "max456"))
+            {
+                Assert.False(AppRun.Find(V + "Delete").activeSelf);
+            }
+
+            using AppRun run = BootDj("DJ Nova", "nova123");
+            Assert.True(AppRun.Find(V + "Delete").activeSelf);
+            string config = Path.Combine(run.Settings.ServerDataDir, "chat", "chatconfig.json");
+            File.WriteAllText(config, File.ReadAllText(config).Replace("nova123", "changed"));
+            run.Do("click " + V + "Delete");
+            Until(() => AppRun.Logged("403 Forbidden"), "refused");
+            Host.Run(1f);
+            Assert.True(Open);
+            Assert.Single(Thumbs(1));
+            Assert.Single(Stored(run.Settings)["images"].AsArray());
+        }
+
+        private static AppRun BootDj(string name, string password)
+        {
+            AppRun run = Boot("{\"USERNAME\":\"" + name + "\",\"PROFILE_CREATED\":1,\"DJ_PASSWORD\":\"" + password + "\",\"DJ_PASSWORD_SAVED\":1}");
+            Until(() => DJAuthorizationManager.Instance.IsAuthorized, "DJ authorised");
+            run.Do("click " + Thumb);
+            return run;
+        }
+    }
+}
