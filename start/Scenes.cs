@@ -54,6 +54,7 @@ namespace Start
             BuildRanks(canvas, world);
             BuildRequests(canvas, world);
             BuildGallery(canvas, world);
+            BuildAudio(canvas, world);
             Wire.Fill(canvas, world);
         }
     }

@@ -30,12 +30,11 @@ namespace Tests
 
         private static int Count(string text) => Host.Log.Count(l => l.Contains(text));
 
-        /// <summary>The load queue is a static of the library; end it with the run, as the end of the program does.</summary>
+        /// <summary>The library's hooks are statics that a test may set.</summary>
         public void Dispose()
         {
             UrlImage.UrlProxy = null;
             UrlImage.UrlImageHandler = null;
-            UnityEngine.Object.DestroyImmediate(UnityEngine.Object.FindObjectOfType<LoadQueue>());
         }
 
         [Fact]

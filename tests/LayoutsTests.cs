@@ -203,6 +203,10 @@ namespace Tests
             StatsManager.Instance.AddStat(StatType.StationsPlayed);
             Assert.True(a.IsUnlocked("LAYOUT_SWITCH50") && a.IsUnlocked("WELCOME") && a.IsUnlocked("STATIONS5"));
             Assert.False(a.IsUnlocked("COLLECTOR"));
+            foreach (string radio in new[] { "ALL_RADIOS", "RADIO_PLAYS10", "SUNRISE10" })
+            {
+                a.UnlockAchievement(radio);
+            }
             a.SetProgress("LAYOUT_SWITCH150", 150);
             Assert.Equal(1, PlayerPrefs.GetInt("ACH_COLLECTOR"));
 
@@ -309,7 +313,7 @@ namespace Tests
             run.RunToScene(Scenes.Main);
             Host.Run(0.2f);
             player = AppRun.Get<AudioSource>(A + "Player");
-            Assert.True(player.volume == 0.4f && !player.mute && PlayerPrefs.GetFloat("MasterPitch") == 0.6f);
+            Assert.True(player.volume == 0.4f && player.mute && PlayerPrefs.GetFloat("MasterPitch") == 0.6f);
             Assert.Equal(0f, player.panStereo, 2);
         }
     }

@@ -203,7 +203,7 @@ namespace Tests
 
             Counts("click " + M + "AchievementsButton", 2);
             Transform content = AppRun.Find(A + "Content").transform;
-            Assert.Equal(6, content.childCount);
+            Assert.Equal(9, content.childCount);
             Do(run, "click " + A + "Content/Achievement(Clone)");
             Assert.Equal("Welcome aboard|Start the radio for the first time.|Nicht freigeschaltet|0 / 1", string.Join("|", Text(A + "Detail/Title"), Text(A + "Detail/Description"), Text(A + "Detail/Status"), Text(A + "Detail/Progress")));
             ClickChild(A + "Content", 3);
@@ -225,7 +225,7 @@ namespace Tests
 
             system.UnlockAchievement("WELCOME");
             Host.Run(0.1f);
-            Assert.True(content.childCount == 6 && !content.GetChild(0).Find("Locked").gameObject.activeSelf && content.GetChild(1).Find("Locked").gameObject.activeSelf);
+            Assert.True(content.childCount == 9 && !content.GetChild(0).Find("Locked").gameObject.activeSelf && content.GetChild(1).Find("Locked").gameObject.activeSelf);
         }
 
         [Fact]

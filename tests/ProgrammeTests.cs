@@ -123,7 +123,7 @@ namespace Tests
 
             Click(run, P + "Panel/Websites/WebsiteButton(Clone)");
             Assert.Contains("https://example.org/karte", Host.OpenedUrls);
-            AppRun.Find(P + "Entries").transform.GetChild(1).GetComponent<Button>().onClick.Invoke();
+            Click(run, P + "Entries/EntryButton(Clone)#2");
             Host.Run(0.1f);
             Assert.True(Text(P + "Panel/Time") == "" && !video.isPlaying && !AppRun.Find(P + "Panel/VideoOutput").activeSelf && !image.gameObject.activeSelf);
             Click(run, P + "Days/Sunday");

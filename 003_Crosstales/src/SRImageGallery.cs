@@ -121,8 +121,6 @@ public class SRImageGallery : MonoBehaviour
             return;
         }
 
-        // A load still running is dropped, so that two loads never both add their thumbnails.
-        StopAllCoroutines();
         StartCoroutine(LoadRoutine());
     }
 

@@ -199,36 +199,6 @@ public class UIVideoPlaylistPlayer : MonoBehaviour
         videoPlayer.Stop();
     }
 
-    /// <summary>
-    /// Skips to the next clip of the playlist order at once (after the last comes the first).
-    /// </summary>
-    public void NextVideo()
-    {
-        if (videoClips.Count == 0)
-            return;
-
-        StopAllCoroutines();
-
-        currentIndex = (currentIndex + 1) % videoClips.Count;
-
-        PlayCurrentVideo();
-    }
-
-    /// <summary>
-    /// Goes back to the previous clip of the playlist order (before the first comes the last).
-    /// </summary>
-    public void PreviousVideo()
-    {
-        if (videoClips.Count == 0)
-            return;
-
-        StopAllCoroutines();
-
-        currentIndex = (currentIndex - 1 + videoClips.Count) % videoClips.Count;
-
-        PlayCurrentVideo();
-    }
-
     void OnDestroy()
     {
         if (renderTexture != null)

@@ -244,6 +244,9 @@ namespace UnityEngine
             public void Dispose() => suspendDepth--;
         }
 
+        /// <summary>Tells whether OnEnable has run (and OnDisable not since), as isActiveAndEnabled does.</summary>
+        internal static bool EnableDelivered(Component c) => states.TryGetValue(c, out State s) && s.EnableDelivered;
+
         private static void AwakeAndEnable(Component c)
         {
             if (Object.IsNull(c) || !(c is Behaviour b))

@@ -68,7 +68,7 @@ namespace UnityEngine
             }
         }
 
-        public bool isActiveAndEnabled => enabledValue && gameObject != null && gameObject.activeInHierarchy;
+        public bool isActiveAndEnabled => enabledValue && gameObject != null && gameObject.activeInHierarchy && Host.EnableDelivered(this);
     }
 
     public class MonoBehaviour : Behaviour

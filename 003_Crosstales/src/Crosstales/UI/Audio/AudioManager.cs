@@ -80,13 +80,13 @@ namespace Crosstales.UI.Audio
 			}
 			Instance = this;
 			DontDestroyOnLoad(gameObject);
+			// Saved values are loaded before any UI registers or the first apply, so sources and UI
+			// never start at the inspector values.
+			LoadSettings();
 		}
 
 		private void Start()
 		{
-			// Saved values are loaded before the first apply, so sources and UI never start at the
-			// inspector values.
-			LoadSettings();
 			if (findAllAudioSourcesOnStart)
 			{
 				// This also applies, and the apply below still covers the inspector array when
