@@ -1,16 +1,8 @@
-using System;
-using System.IO;
-using System.Linq;
 using Crosstales.UI.Audio;
 using I2.Loc;
 using KnobUI;
-using Start;
-using TMPro;
-using UnityEngine;
 using UnityEngine.Audio;
-using UnityEngine.UI;
 using UnityEngine.Video;
-using Xunit;
 
 namespace Tests
 {
@@ -19,47 +11,12 @@ namespace Tests
     {
         private const string M = "Canvas/Music/", R = "Canvas/Radio/", S = "Canvas/AudioSettings/", Sunrise = "{server}/streams/sunrise";
 
-        /// <summary>Boots with the local server to the main scene with the given PlayerPrefs ("{server}" is its URL); dialogs are answered from a file.</summary>
-        private static AppRun Boot(string prefs = "{}", Action<Settings> configure = null)
-        {
-            var run = new AppRun(s =>
-            {
-                Directory.CreateDirectory(s.PersistentDataPath);
-                File.WriteAllText(Path.Combine(s.PersistentDataPath, "PlayerPrefs.json"), prefs.Replace("{server}", s.ServerUrl));
-                s.FileDialogAnswers = Path.Combine(s.AppDir, "answers.txt");
-                configure?.Invoke(s);
-            }, withServer: true);
-            run.RunToScene(Scenes.Main);
-            Host.Run(0.5f);
-            return run;
-        }
+        /// <summary>Boots with the local server to the main scene with the given PlayerPrefs ("{server}" is its URL).</summary>
+        private static AppRun Boot(string prefs = null, Action<Settings> configure = null) => Main(prefs, configure, true);
 
-        private static void Restart(AppRun run)
-        {
-            run.Restart();
-            run.RunToScene(Scenes.Main);
-            Host.Run(0.5f);
-        }
+        private static string Text(string path) => Find(path).GetComponent<TMP_Text>()?.text ?? Get<Text>(path).text;
 
-        private static void Do(AppRun run, params string[] commands)
-        {
-            foreach (string command in commands)
-            {
-                Assert.Equal("", run.Do(command));
-            }
-        }
-
-        private static void Do(AppRun run, string command, float seconds)
-        {
-            Do(run, command);
-            Host.Run(seconds);
-        }
-
-        private static void Until(Func<bool> condition, string what, float seconds = 10f) => Assert.True(Host.RunUntil(condition, seconds), what);
-
-        private static string Text(string path) => AppRun.Find(path).GetComponent<TMP_Text>()?.text ?? AppRun.Get<Text>(path).text;
-
-        private static AudioSource Source(string path) => AppRun.Get<AudioSource>(path);
+        private static AudioSource Source(string path) => Get<AudioSource>(path);
 
         /// <summary>A mono 16-bit PCM WAV tone at 8 kHz.</summary>
         private static void Wav(string path, float seconds, float frequency)
@@ -90,17 +47,17 @@ namespace Tests
             Wav(Path.Combine(dir, "Sub", "c.wav"), 2f, 80);
             File.WriteAllText(Path.Combine(dir, "notes.txt"), "no music");
             File.AppendAllText(run.Settings.FileDialogAnswers, dir + "\n");
-            Do(run, "click " + M + "Browse");
+            run.Run("click " + M + "Browse");
             Until(() => Title == "a" && Source("Canvas/Music").isPlaying, "first track plays");
         }
 
         private static string Title => Text(M + "Title");
 
-        private static PlaylistItemUI[] Rows => AppRun.Find(M + "Playlist").GetComponentsInChildren<PlaylistItemUI>(true);
+        private static PlaylistItemUI[] Rows => Find(M + "Playlist").GetComponentsInChildren<PlaylistItemUI>(true);
 
         private static void Click(AppRun run, string button, string title)
         {
-            Do(run, "click " + M + button);
+            run.Run("click " + M + button);
             Until(() => Title == title && Source("Canvas/Music").isPlaying, title + " plays");
         }
 
@@ -121,17 +78,17 @@ namespace Tests
             Click(run, "Previous", "c");
 
             Host.Run(0.3f);
-            Do(run, "click " + M + "Pause", 0.5f);
+            run.Run("click " + M + "Pause", 0.5f);
             float paused = source.time;
             Assert.True(!source.isPlaying && paused > 0f);
-            Do(run, "click " + M + "Play", 0.2f);
+            run.Run("click " + M + "Play", 0.2f);
             Assert.True(source.isPlaying && source.time > paused);
-            Do(run, "click " + M + "Stop", 3f);
+            run.Run("click " + M + "Stop", 3f);
             Assert.True(!source.isPlaying && source.time == 0f && Title == "c" && Text(M + "Time") == "00:00");
 
-            Do(run, "slide " + M + "Volume 0.3");
+            run.Run("slide " + M + "Volume 0.3");
             Assert.Equal(0.3f, source.volume);
-            Do(run, "type " + M + "Search B");
+            run.Run("type " + M + "Search B");
             Assert.Equal("b", string.Join("|", Rows.Where(r => r.gameObject.activeSelf).Select(r => r.TrackName)));
         }
 
@@ -144,33 +101,33 @@ namespace Tests
             Click(run, "Playlist/Track(Clone)#3", "c");
             Until(() => Title == "a", "repeat all wraps to the first track", 3f);
 
-            Do(run, "click " + M + "Repeat");
+            run.Run("click " + M + "Repeat");
             Assert.Equal("Repeat: Off", Text(M + "Repeat/Label"));
             Click(run, "Playlist/Track(Clone)#2", "b");
             Until(() => Title == "c", "repeat off moves on before the last track", 2f);
             Host.Run(2.5f);
             Assert.True(Title == "c" && !source.isPlaying);
 
-            Do(run, "click " + M + "Repeat");
+            run.Run("click " + M + "Repeat");
             Assert.Equal("Repeat: One", Text(M + "Repeat/Label"));
             Click(run, "Playlist/Track(Clone)#2", "b");
             Host.Run(1.5f);
             Assert.True(Title == "b" && source.isPlaying && source.time < 0.6f);
 
-            Do(run, "slide " + M + "Seek 0.5");
+            run.Run("slide " + M + "Seek 0.5");
             Assert.Equal(0.5f, source.time, 2);
-            Do(run, "key Space", 0.1f);
+            run.Run("key Space", 0.1f);
             Assert.False(source.isPlaying);
-            Do(run, "key Space", 0.1f);
+            run.Run("key Space", 0.1f);
             Assert.True(source.isPlaying);
-            Do(run, "key RightArrow");
+            run.Run("key RightArrow");
             Until(() => Title == "c", "right arrow plays the next track");
-            Do(run, "key LeftArrow");
+            run.Run("key LeftArrow");
             Until(() => Title == "b", "left arrow plays the previous track");
 
-            Do(run, "click " + M + "Shuffle");
-            Assert.Equal(Color.green, AppRun.Get<Image>(M + "Shuffle").color);
-            Do(run, "click " + M + "Next");
+            run.Run("click " + M + "Shuffle");
+            Assert.Equal(Color.green, Get<Image>(M + "Shuffle").color);
+            run.Run("click " + M + "Next");
             Until(() => source.isPlaying && source.time > 0f, "shuffle plays some track");
         }
 
@@ -179,38 +136,38 @@ namespace Tests
         {
             using AppRun run = Boot();
             string server = run.Settings.ServerUrl, file = Path.Combine(run.Settings.PersistentDataPath, "ownstations.txt");
-            Do(run, "click " + R + "Play");
+            run.Run("click " + R + "Play");
             Assert.Equal("Enter URL", Text(R + "Status"));
-            Do(run, "type " + R + "Url " + server + "/streams/sunrise", "click " + R + "Play");
+            run.Run("type " + R + "Url " + server + "/streams/sunrise", "click " + R + "Play");
             Until(() => Text(R + "Status") == "Playing", "stream plays");
             Assert.Equal("Station: Radio Sunrise\nGenre: Pop\nBitrate: 128\nMorning hits all day", Text(R + "Info"));
             Assert.Equal("sunrise", Source("Canvas/Radio").clip.name);
 
-            Do(run, "click " + R + "Save");
+            run.Run("click " + R + "Save");
             Until(() => Text(R + "Status") == "Saved", "saved");
-            Do(run, "type " + R + "Url " + server + "/streams/lounge", "type " + R + "Alias Chill", "click " + R + "Save");
+            run.Run("type " + R + "Url " + server + "/streams/lounge", "type " + R + "Alias Chill", "click " + R + "Save");
             Until(() => File.ReadAllLines(file).Length == 3, "second station saved");
             Assert.Equal("Chill;" + server + "/streams/lounge;MP3;MP3;Night Lounge;Chillout;96;0;Calm music for the night;;0;0;;;;", File.ReadAllLines(file)[2]);
             Assert.Equal(2, File.ReadAllLines(Path.Combine(run.Settings.PersistentDataPath, "ownstations_backup.txt")).Length);
             const string Row = R + "Stations/StationRow(Clone)#";
             Assert.Equal("Radio Sunrise|Chill", Text(Row + "1/StationNameText") + "|" + Text(Row + "2/StationNameText"));
-            Assert.NotEqual(AppRun.Get<Image>(Row + "1").color, AppRun.Get<Image>(Row + "2").color);
+            Assert.NotEqual(Get<Image>(Row + "1").color, Get<Image>(Row + "2").color);
 
-            Do(run, "click " + Row + "2/PlayButton");
+            run.Run("click " + Row + "2/PlayButton");
             Until(() => Text(R + "Status") == "Playing" && Text(R + "Info").StartsWith("Station: Night Lounge"), "saved station plays");
-            Do(run, "type " + R + "Url " + server + "/streams/none", "click " + R + "Play");
+            run.Run("type " + R + "Url " + server + "/streams/none", "click " + R + "Play");
             Until(() => Text(R + "Status") == "Failed", "a missing stream fails");
-            Do(run, "click " + R + "Stop");
+            run.Run("click " + R + "Stop");
             Assert.True(Text(R + "Status") == "Stopped" && !Source("Canvas/Radio").isPlaying);
 
             string export = Path.Combine(run.Settings.AppDir, "export");
             File.AppendAllText(run.Settings.FileDialogAnswers, export + "\n" + file.Replace("ownstations", "other") + "\n");
             File.WriteAllLines(file.Replace("ownstations", "other"), File.ReadAllLines(file).Take(2));
-            Do(run, "click " + Row + "1/DeleteButton", 0.1f);
+            run.Run("click " + Row + "1/DeleteButton", 0.1f);
             Assert.Equal("Chill", string.Join("|", File.ReadAllLines(file).Skip(1).Select(l => l.Split(';')[0])));
-            Do(run, "click " + R + "Export");
+            run.Run("click " + R + "Export");
             Assert.Equal(File.ReadAllText(file), File.ReadAllText(export + ".txt"));
-            Do(run, "click " + R + "Import", 0.1f);
+            run.Run("click " + R + "Import", 0.1f);
             Assert.True(Text(R + "Status") == "Stations imported" && Text(Row + "1/StationNameText") == "Radio Sunrise");
         }
 
@@ -228,26 +185,26 @@ namespace Tests
             string server = run.Settings.ServerUrl, data = Path.Combine(run.Settings.PersistentDataPath, "radio_data.json");
             foreach (var (name, url) in new[] { ("Sun", "/streams/sunrise"), ("Broken", "/streams/none"), ("Chill", "/streams/lounge") })
             {
-                Do(run, "type " + G + "Name " + name, "type " + G + "Url " + server + url, "click " + G + "Add");
+                run.Run("type " + G + "Name " + name, "type " + G + "Url " + server + url, "click " + G + "Add");
             }
-            Do(run, "type " + G + "Name Sun", "click " + G + "Favorite", "click " + G + "Play");
+            run.Run("type " + G + "Name Sun", "click " + G + "Favorite", "click " + G + "Play");
             Until(() => source.isPlaying && source.clip.name == "sunrise", "a station plays by name");
-            Do(run, "type " + G + "Name Chill", "click " + G + "Favorite", "click " + G + "Unfavorite");
-            Do(run, "type " + G + "Name Broken", "click " + G + "Favorite", "click " + G + "Play");
+            run.Run("type " + G + "Name Chill", "click " + G + "Favorite", "click " + G + "Unfavorite");
+            run.Run("type " + G + "Name Broken", "click " + G + "Favorite", "click " + G + "Play");
             int Errors() => Host.Log.Count(l => l.Contains("Radio error"));
             Until(() => Errors() == 1, "a failing station");
             float failed = Time.time;
             Until(() => Errors() == 2, "a failing station is tried again", 5f);
             Assert.True(Time.time - failed >= 2f && !source.isPlaying);
-            Do(run, "click " + G + "Remove", "call " + G + " PlayFavorite 0");
+            run.Run("click " + G + "Remove", "call " + G + " PlayFavorite 0");
             Until(() => source.isPlaying && source.clip.name == "sunrise", "a favourite plays");
-            Do(run, "click " + G + "Stop", 3f);
+            run.Run("click " + G + "Stop", 3f);
             Assert.True(!source.isPlaying && source.clip == null);
             var db = JsonUtility.FromJson<UnityRadioManager.RadioDB>(File.ReadAllText(data));
             Assert.Equal("Sun,Chill|Sun|" + server + "/streams/sunrise", string.Join(",", db.stations.Select(s => s.name)) + "|" + string.Join(",", db.favorites.Select(s => s.name)) + "|" + db.lastStation);
 
             File.Delete(data);
-            Restart(run);
+            run.RestartToMain();
             Until(() => Source("Canvas/RadioManager").isPlaying && Source("Canvas/RadioManager").clip.name == "sunrise", "default station plays at start");
         }
 
@@ -256,9 +213,9 @@ namespace Tests
         {
             using AppRun run = Boot();
             string[] sources = { "Canvas/Music", "Canvas/Radio", "Canvas/Popups", "Canvas/Audio/Player" };
-            Do(run, "click Canvas/AudioSettingsButton", 0.1f);
-            Do(run, "slide " + S + "VolumeSlider 0.5", "slide " + S + "PanSlider -0.5", "toggle " + S + "Mute", "toggle " + S + "Loop", "click " + S + "PitchUp");
-            Do(run, "click " + S + "VolumeDown", 0.5f);
+            run.Run("click Canvas/AudioSettingsButton", 0.1f);
+            run.Run("slide " + S + "VolumeSlider 0.5", "slide " + S + "PanSlider -0.5", "toggle " + S + "Mute", "toggle " + S + "Loop", "click " + S + "PitchUp");
+            run.Run("click " + S + "VolumeDown", 0.5f);
             foreach (string path in sources)
             {
                 AudioSource s = Source(path);
@@ -267,16 +224,16 @@ namespace Tests
                 Assert.Equal(1.125f, s.pitch, 3);
             }
             Assert.Equal("45%|112%|25%", Text(S + "VolumeLabel") + "|" + Text(S + "PitchText") + "|" + Text(S + "PanLabel"));
-            Assert.True(Mathf.Approximately(AppRun.Get<Knob>(S + "VolumeKnob").getKnobValue(), 0.45f) && AppRun.Get<Toggle>(S + "Mute").isOn);
+            Assert.True(Mathf.Approximately(Get<Knob>(S + "VolumeKnob").getKnobValue(), 0.45f) && Get<Toggle>(S + "Mute").isOn);
             Assert.Equal("45%", Text("Canvas/Audio/VolumeText"));
-            Do(run, "slide Canvas/Audio/VolumeSlider 0.3", 0.2f);
-            Assert.Equal(0.3f, AppRun.Get<Slider>(S + "VolumeSlider").value);
+            run.Run("slide Canvas/Audio/VolumeSlider 0.3", 0.2f);
+            Assert.Equal(0.3f, Get<Slider>(S + "VolumeSlider").value);
 
-            Restart(run);
+            run.RestartToMain();
             Assert.True(Source("Canvas/Music").volume == 0.3f && Source("Canvas/Music").mute && PlayerPrefs.GetInt("MasterLoop") == 1);
-            Do(run, "click Canvas/AudioSettingsButton", 0.1f);
+            run.Run("click Canvas/AudioSettingsButton", 0.1f);
             Assert.Equal("30%", Text(S + "VolumeLabel"));
-            Do(run, "click " + S + "Reset", 0.2f);
+            run.Run("click " + S + "Reset", 0.2f);
             Assert.True(Source("Canvas/Radio").volume == 1f && !Source("Canvas/Radio").mute && Source("Canvas/Radio").pitch == 1f);
             Assert.Equal(0.2f, PlayerPrefs.GetFloat("MasterPitch"));
         }
@@ -286,16 +243,16 @@ namespace Tests
         {
             using AppRun run = Boot();
             const string K = "Canvas/AudioKnobs/";
-            Do(run, "drag " + K + "VolumeKnob -0.1 0.3");
-            Do(run, "drag " + K + "PitchKnob 0.1 0.3", 0.1f);
-            float volume = AppRun.Get<Knob>(K + "VolumeKnob").getKnobValue(), pitch = AppRun.Get<Knob>(K + "PitchKnob").getKnobValue();
+            run.Run("drag " + K + "VolumeKnob -0.1 0.3");
+            run.Run("drag " + K + "PitchKnob 0.1 0.3", 0.1f);
+            float volume = Get<Knob>(K + "VolumeKnob").getKnobValue(), pitch = Get<Knob>(K + "PitchKnob").getKnobValue();
             Assert.True(volume < 1f && pitch > 0.2f);
             AudioSource source = Source("Canvas/AudioKnobs");
             Assert.True(source.volume == volume && Mathf.Approximately(source.pitch, Mathf.Lerp(0.5f, 3f, pitch)));
             Assert.Equal(Mathf.RoundToInt(volume * 100f) + "%|" + Mathf.RoundToInt(source.pitch * 100f) + "%", Text(K + "VolumeText") + "|" + Text(K + "PitchText"));
 
-            Restart(run);
-            Assert.True(AppRun.Get<Knob>(K + "VolumeKnob").getKnobValue() == volume && Source("Canvas/AudioKnobs").volume == volume);
+            run.RestartToMain();
+            Assert.True(Get<Knob>(K + "VolumeKnob").getKnobValue() == volume && Source("Canvas/AudioKnobs").volume == volume);
         }
 
         [Fact]
@@ -304,14 +261,14 @@ namespace Tests
             using AppRun run = Boot();
             const string C = "Canvas/ChatSounds/";
             var played = Source("ChatAudio").PlayedOneShots;
-            Do(run, "click " + C + "Message", "click " + C + "DJMessage");
+            run.Run("click " + C + "Message", "click " + C + "DJMessage");
             Assert.Equal("messageSound|djMessageSound", string.Join("|", played.Select(c => c.name)));
-            Do(run, "slide " + C + "Volume 0.4", "toggle " + C + "Mute", "click " + C + "Mention");
+            run.Run("slide " + C + "Volume 0.4", "toggle " + C + "Mute", "click " + C + "Mention");
             Assert.Equal(2, played.Count);
 
-            Restart(run);
+            run.RestartToMain();
             Assert.True(ChatAudioManager.Instance.IsMuted() && ChatAudioManager.Instance.GetVolume() == 0.4f);
-            Do(run, "click " + C + "Reset", "click " + C + "System");
+            run.Run("click " + C + "Reset", "click " + C + "System");
             Assert.True(!PlayerPrefs.HasKey("CHAT_VOLUME") && ChatAudioManager.Instance.GetVolume() == 1f);
             Assert.Equal("systemSound", Source("ChatAudio").PlayedOneShots.Single().name);
         }
@@ -320,9 +277,9 @@ namespace Tests
         public void EqualiserBarsPeaksBeatsAndParticlesFollowWhatPlaysAndFallInSilence()
         {
             using AppRun run = Boot();
-            Do(run, "click Canvas/RadioManager/Stop", 1f);
-            Transform[] music = AppRun.Find("World/MusicBars").GetComponentsInChildren<Transform>().Skip(1).ToArray();
-            AdvancedMusicEqualizer eq = AppRun.Get<AdvancedMusicEqualizer>("World/Visualizer");
+            run.Run("click Canvas/RadioManager/Stop", 1f);
+            Transform[] music = Find("World/MusicBars").GetComponentsInChildren<Transform>().Skip(1).ToArray();
+            AdvancedMusicEqualizer eq = Get<AdvancedMusicEqualizer>("World/Visualizer");
             Assert.True(music.All(b => b.localScale.y == 0.1f) && eq.bars3D.All(b => b.localScale.y == 0.1f));
             Assert.True(Vector3.Distance(new Vector3(0f, 0f, 5f), eq.bars3D[2].localPosition) < 0.001f);
             Color background = Camera.main.backgroundColor;
@@ -334,11 +291,11 @@ namespace Tests
             Assert.True(eq.bars3D[1].localScale.y > 1f && eq.uiBars[1].rectTransform.sizeDelta.y == eq.bars3D[1].localScale.y);
             Assert.True(eq.peakIndicators[1].localPosition.y > 1f && eq.GetBassLevel() > 0f);
             Assert.Equal(eq.colorGradient.Evaluate(1f), eq.uiBars[7].color);
-            Assert.True(AppRun.Logged("Beat Detected") && !Camera.main.backgroundColor.Equals(background));
-            ParticleSystem particles = AppRun.Get<ParticleSystem>("World/MusicParticles");
+            Assert.True(Logged("Beat Detected") && !Camera.main.backgroundColor.Equals(background));
+            ParticleSystem particles = Get<ParticleSystem>("World/MusicParticles");
             Assert.True(particles.emission.rateOverTime.constant > 5f && particles.main.startSize.constant > 0.2f && particles.main.startSpeed.constant > 1f);
 
-            Do(run, "click " + M + "Stop", 3f);
+            run.Run("click " + M + "Stop", 3f);
             Assert.True(music.All(b => b.localScale.y == 0.1f) && eq.bars3D.All(b => b.localScale.y == 0.1f));
             Assert.True(particles.emission.rateOverTime.constant == 5f && eq.peakIndicators[1].localPosition.y < 2f);
         }
@@ -348,16 +305,16 @@ namespace Tests
         {
             using AppRun run = Boot();
             const string E = "Canvas/Equalizer/";
-            AudioMixer Mixer() => (AudioMixer)typeof(Unity2022Equalizer).GetField("mixer", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(AppRun.Get<Unity2022Equalizer>("Canvas/Equalizer"));
-            Do(run, "slide " + E + "Air 2.5", "click " + E + "VocalBoost");
+            AudioMixer Mixer() => (AudioMixer)typeof(Unity2022Equalizer).GetField("mixer", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(Get<Unity2022Equalizer>("Canvas/Equalizer"));
+            run.Run("slide " + E + "Air 2.5", "click " + E + "VocalBoost");
             Assert.True(Mixer().GetFloat("EQ_Air", out float air) && air == 1f && Mixer().GetFloat("EQ_UpperMid", out float upper) && upper == 2.5f);
-            Do(run, "slide " + E + "Bass 3");
+            run.Run("slide " + E + "Bass 3");
 
-            Restart(run);
-            Assert.Equal(3f, AppRun.Get<Slider>(E + "Bass").value);
+            run.RestartToMain();
+            Assert.Equal(3f, Get<Slider>(E + "Bass").value);
             Assert.True(Mixer().GetFloat("EQ_Bass", out float bass) && bass == 3f && Mixer().GetFloat("EQ_Mid", out float mid) && mid == 2f);
-            Do(run, "click " + E + "Reset");
-            Assert.True(AppRun.Get<Slider>(E + "Mid").value == 1f && PlayerPrefs.GetFloat("EQ_Bass") == 1f);
+            run.Run("click " + E + "Reset");
+            Assert.True(Get<Slider>(E + "Mid").value == 1f && PlayerPrefs.GetFloat("EQ_Bass") == 1f);
         }
 
         [Fact]
@@ -365,18 +322,18 @@ namespace Tests
         {
             using AppRun run = Boot();
             const string V = "Canvas/Video/";
-            VideoPlayer player = AppRun.Get<VideoPlayer>("Canvas/Video");
-            Assert.True(AppRun.Get<RawImage>(V + "Screen").texture == player.targetTexture && player.clip.name == "Intro");
+            VideoPlayer player = Get<VideoPlayer>("Canvas/Video");
+            Assert.True(Get<RawImage>(V + "Screen").texture == player.targetTexture && player.clip.name == "Intro");
             float start = Time.time;
             Until(() => player.clip.name == "Studio" && player.isPlaying, "the next clip after the end and the pause");
-            Assert.True(Time.time - start >= 4f && AppRun.Logged("Playing: Studio"));
+            Assert.True(Time.time - start >= 4f && Logged("Playing: Studio"));
             Host.Run(0.5f);
-            Do(run, "click " + V + "Pause", 0.5f);
+            run.Run("click " + V + "Pause", 0.5f);
             double paused = player.time;
             Assert.True(!player.isPlaying && paused > 0);
-            Do(run, "click " + V + "Play", 0.5f);
+            run.Run("click " + V + "Play", 0.5f);
             Assert.True(player.isPlaying && player.time > paused);
-            Do(run, "click " + V + "Stop", 3f);
+            run.Run("click " + V + "Stop", 3f);
             Assert.True(!player.isPlaying && player.time == 0);
         }
 
@@ -385,13 +342,13 @@ namespace Tests
         {
             using AppRun run = Boot("{\"PROFILE_CREATED\":1,\"RADIO_TOTAL_PLAYS\":9,\"RADIO_URL_COUNT_" + Sunrise + "\":9}");
             AchievementSystem a = AchievementSystem.Instance;
-            Do(run, "click Canvas/Stations/Play");
+            run.Run("click Canvas/Stations/Play");
             Until(() => a.IsUnlocked("RADIO_PLAYS10"), "ten plays in all");
             Assert.True(a.IsUnlocked("SUNRISE10") && !a.IsUnlocked("ALL_RADIOS") && a.GetProgress("ALL_RADIOS") == 1);
-            Do(run, "click Canvas/Stations/Play");
+            run.Run("click Canvas/Stations/Play");
             Until(() => PlayerPrefs.GetInt("RADIO_TOTAL_PLAYS") == 11, "a station played again");
             Assert.Equal(1, a.GetProgress("ALL_RADIOS"));
-            Do(run, "click Canvas/Stations/Next");
+            run.Run("click Canvas/Stations/Next");
             Until(() => a.IsUnlocked("ALL_RADIOS"), "every station played");
             Assert.Equal(1, PlayerPrefs.GetInt("RADIO_URL_COUNT_" + run.Settings.ServerUrl + "/streams/lounge"));
         }
@@ -401,19 +358,19 @@ namespace Tests
         {
             using AppRun run = Boot();
             const string T = "Canvas/Toast/Panel";
-            Assert.False(AppRun.Find(T).activeSelf);
+            Assert.False(Find(T).activeSelf);
             LocalizationManager.CurrentLanguage = "German";
-            Do(run, "click Canvas/Stations/Play");
-            Assert.True(AppRun.Find(T).activeSelf && Text(T + "/Message") == "Verbinde...");
+            run.Run("click Canvas/Stations/Play");
+            Assert.True(Find(T).activeSelf && Text(T + "/Message") == "Verbinde...");
             Until(() => Text(T + "/Message") == "Läuft", "playing");
-            Do(run, "click Canvas/Stations/Stop", 3.9f);
-            Assert.True(AppRun.Find(T).activeSelf && Text(T + "/Message") == "Gestoppt");
+            run.Run("click Canvas/Stations/Stop", 3.9f);
+            Assert.True(Find(T).activeSelf && Text(T + "/Message") == "Gestoppt");
             Host.Run(0.2f);
-            Assert.False(AppRun.Find(T).activeSelf);
-            Do(run, "call Canvas/Toast ShowMessage Radio/Status/Error");
-            Assert.True(AppRun.Find(T).activeSelf);
-            Do(run, "call Canvas/Toast ShowMessage \"\"");
-            Assert.False(AppRun.Find(T).activeSelf);
+            Assert.False(Find(T).activeSelf);
+            run.Run("call Canvas/Toast ShowMessage Radio/Status/Error");
+            Assert.True(Find(T).activeSelf);
+            run.Run("call Canvas/Toast ShowMessage \"\"");
+            Assert.False(Find(T).activeSelf);
         }
     }
 }

@@ -1,12 +1,4 @@
-using System;
-using System.IO;
-using System.Linq;
 using System.Text.Json.Nodes;
-using Start;
-using TMPro;
-using UnityEngine;
-using UnityEngine.UI;
-using Xunit;
 
 namespace Tests
 {
@@ -15,19 +7,13 @@ namespace Tests
     {
         private const string F = "Canvas/Feedback/";
 
-        private static AppRun Boot(Action<Settings> configure = null)
-        {
-            var run = new AppRun(configure, withServer: true);
-            run.RunToScene(Scenes.Main);
-            Host.Run(0.1f);
-            return run;
-        }
+        private static AppRun Boot(Action<Settings> configure = null) => Main(null, configure, true, 0.1f);
 
-        private static string Text(string path) => AppRun.Get<TMP_Text>(F + path).text;
+        private static string Text(string path) => Get<TMP_Text>(F + path).text;
 
-        private static string Input(string path) => AppRun.Get<TMP_InputField>(F + path).text;
+        private static string Input(string path) => Get<TMP_InputField>(F + path).text;
 
-        private static bool Interactable => AppRun.Get<Button>(F + "SubmitButton").interactable;
+        private static bool Interactable => Get<Button>(F + "SubmitButton").interactable;
 
         /// <summary>The fields of every response the server's form has kept.</summary>
         private static JsonNode[] Responses(AppRun run)
@@ -52,14 +38,14 @@ namespace Tests
         {
             using AppRun run = Boot();
             Fill(run);
-            Assert.True(Host.RunUntil(() => Text("Popup/Message") == "✓ Thank you! Your feedback has been sent."));
+            Until(() => Text("Popup/Message") == "✓ Thank you! Your feedback has been sent.");
             JsonNode fields = Assert.Single(Responses(run));
             Assert.Equal("Anna", (string)fields["entry.2073682704"]);
             Assert.Equal("Bug Report", (string)fields["entry.2113896106"]);
             string body = (string)fields["entry.1770301015"];
             Assert.StartsWith("The stream stutters at night.\n\n------------------------\nSystem Information\n", body);
             Assert.Contains("\nPlayer Name: Anna\nGame Version: 1.0.0\n", body);
-            Assert.Equal(("", "", 0, "General"), (Input("Name"), Input("Text"), AppRun.Get<TMP_Dropdown>(F + "Category").value, Text("Category/Label")));
+            Assert.Equal(("", "", 0, "General"), (Input("Name"), Input("Text"), Get<TMP_Dropdown>(F + "Category").value, Text("Category/Label")));
             Assert.Equal("✓ Sent", Text("SubmitButton/Label"));
             Host.Run(1.6f);
             Assert.True(Interactable);
@@ -73,7 +59,7 @@ namespace Tests
         {
             using AppRun run = Boot();
             run.Do("type " + F + "Name Anna");
-            AppRun.Get<TMP_InputField>(F + "Text").text = text;
+            Get<TMP_InputField>(F + "Text").text = text;
             run.Do("click " + F + "SubmitButton");
             Assert.Equal("Please enter feedback first.", Text("Popup/Message"));
             Host.Run(1f);
@@ -86,7 +72,7 @@ namespace Tests
         {
             using AppRun run = Boot(s => File.WriteAllText(Path.Combine(s.ServerDataDir, "forms", "settings.json"), "{ \"status\": 503 }"));
             Fill(run);
-            Assert.True(Host.RunUntil(() => Text("Popup/Message") == "✗ Feedback could not be sent."));
+            Until(() => Text("Popup/Message") == "✗ Feedback could not be sent.");
             Assert.Equal("Try Again", Text("SubmitButton/Label"));
             Assert.False(Interactable);
             Assert.Empty(Responses(run));

@@ -1,11 +1,5 @@
-using System;
-using System.Linq;
 using EasyAspectRatio;
-using Start;
-using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityEngine.UI;
-using Xunit;
 
 namespace Tests
 {
@@ -14,13 +8,7 @@ namespace Tests
     {
         private static float DeltaAngle(float a, float b) => ((b - a) % 360f + 540f) % 360f - 180f;
 
-        private static AppRun Main(Action<Settings> configure = null)
-        {
-            var run = new AppRun(configure);
-            run.RunToScene(Scenes.Main);
-            Host.Step(1f / 30f);
-            return run;
-        }
+        private static AppRun Main(Action<Settings> configure = null) => AppRun.Main(null, configure, false, 1f / 30f);
 
         [Fact]
         public void ScenesFollowEachOtherFromTheSplashToTheMainScene()
@@ -30,7 +18,7 @@ namespace Tests
             Host.Run(2.9f);
             Assert.Equal("Splash", SceneManager.GetActiveScene().name);
             run.RunToScene("MainMenu");
-            Assert.True(AppRun.Logged("ZERSTÖRT: Splash"));
+            Assert.True(Logged("ZERSTÖRT: Splash"));
             Host.Step(1f / 30f);
             Host.Step(1f / 30f);
             Assert.Equal(Scenes.Main, SceneManager.GetActiveScene().name);
@@ -41,9 +29,9 @@ namespace Tests
         public void NextSceneLoaderAtTheLastSceneLogsThatThereIsNone()
         {
             using var run = Main();
-            AppRun.Find("World").AddComponent<NextSceneLoader>();
+            Find("World").AddComponent<NextSceneLoader>();
             Host.Run(3.1f);
-            Assert.True(AppRun.Logged("No next scene found."));
+            Assert.True(Logged("No next scene found."));
             Assert.Equal(Scenes.Main, SceneManager.GetActiveScene().name);
         }
 
@@ -51,8 +39,8 @@ namespace Tests
         public void RotatorsTurnBySpeedTimesDeltaTime()
         {
             using var run = Main();
-            Transform spinner = AppRun.Find("Canvas/Spinner").transform;
-            Transform rotator = AppRun.Find("World/Rotator").transform;
+            Transform spinner = Find("Canvas/Spinner").transform;
+            Transform rotator = Find("World/Rotator").transform;
             Quaternion before = spinner.localRotation;
             Host.Run(1f);
             float z = (spinner.localRotation * Quaternion.Inverse(before)).eulerAngles.z;
@@ -68,7 +56,7 @@ namespace Tests
         public void AnimatedDashMovesItsTextureOffset()
         {
             using var run = Main();
-            Material m = AppRun.Get<LineRenderer>("World/Dash").material;
+            Material m = Get<LineRenderer>("World/Dash").material;
             float x = m.mainTextureOffset.x;
             Host.Run(2f);
             Assert.InRange(m.mainTextureOffset.x - x, 0.95f, 1.05f);
@@ -79,14 +67,14 @@ namespace Tests
         {
             using var run = Main();
             Host.Run(1f);
-            Assert.InRange(AppRun.Get<Image>("Canvas/Progress").fillAmount, 0.45f, 0.6f);
-            Assert.InRange(AppRun.Get<Slider>("Canvas/Slider").value, 0.45f, 0.6f);
-            Assert.Matches("^(4[5-9]|5[0-9]|60)%$", AppRun.Get<Text>("Canvas/SliderLabel").text);
-            Assert.Matches("^(4[5-9]|5[0-9]|60)%$", AppRun.Get<Text>("Canvas/Circle/Percent").text);
+            Assert.InRange(Get<Image>("Canvas/Progress").fillAmount, 0.45f, 0.6f);
+            Assert.InRange(Get<Slider>("Canvas/Slider").value, 0.45f, 0.6f);
+            Assert.Matches("^(4[5-9]|5[0-9]|60)%$", Get<Text>("Canvas/SliderLabel").text);
+            Assert.Matches("^(4[5-9]|5[0-9]|60)%$", Get<Text>("Canvas/Circle/Percent").text);
             Host.Run(1.5f);
-            Assert.True(AppRun.Get<Image>("Canvas/Circle").fillAmount < 0.5f, "the fill loops back to 0");
+            Assert.True(Get<Image>("Canvas/Circle").fillAmount < 0.5f, "the fill loops back to 0");
             run.Do("call Canvas/SliderLabel UpdateProgress 0.456");
-            Assert.Equal("46%", AppRun.Get<Text>("Canvas/SliderLabel").text);
+            Assert.Equal("46%", Get<Text>("Canvas/SliderLabel").text);
         }
 
         [Fact]
@@ -94,35 +82,35 @@ namespace Tests
         {
             using var run = Main();
             run.Do("click Canvas/Stargate/Dial");
-            Assert.True(AppRun.Find("Canvas/Stargate/Chevron1").activeSelf);
-            Assert.False(AppRun.Find("Canvas/Stargate/Chevron2").activeSelf);
+            Assert.True(Find("Canvas/Stargate/Chevron1").activeSelf);
+            Assert.False(Find("Canvas/Stargate/Chevron2").activeSelf);
             Host.Run(0.55f);
-            Assert.True(AppRun.Find("Canvas/Stargate/Chevron2").activeSelf);
-            Assert.False(AppRun.Find("Canvas/Stargate/Chevron3").activeSelf);
+            Assert.True(Find("Canvas/Stargate/Chevron2").activeSelf);
+            Assert.False(Find("Canvas/Stargate/Chevron3").activeSelf);
             Host.Run(3.2f);
-            Assert.True(AppRun.Find("Canvas/Stargate/Chevron7").activeSelf);
+            Assert.True(Find("Canvas/Stargate/Chevron7").activeSelf);
             run.Do("click Canvas/Stargate/Reset");
-            Assert.DoesNotContain(Enumerable.Range(1, 7), i => AppRun.Find("Canvas/Stargate/Chevron" + i).activeSelf);
+            Assert.DoesNotContain(Enumerable.Range(1, 7), i => Find("Canvas/Stargate/Chevron" + i).activeSelf);
         }
 
         [Fact]
         public void TitleEffectFollowsTransitionValue()
         {
             using var run = Main();
-            AppRun.Get<TitleFXControls>("Canvas/Title").TransitionValue = 0.7f;
+            Get<TitleFXControls>("Canvas/Title").TransitionValue = 0.7f;
             Host.Step(1f / 30f);
-            Assert.Equal(0.7f, AppRun.Get<Image>("Canvas/Title").material.GetFloat("_Animation_Factor"));
+            Assert.Equal(0.7f, Get<Image>("Canvas/Title").material.GetFloat("_Animation_Factor"));
         }
 
         [Fact]
         public void CamerasFollowTheScreenAspect()
         {
             using var run = Main(s => { s.ScreenWidth = 1024; s.ScreenHeight = 768; });
-            Camera cam = AppRun.Get<Camera>("World/Main Camera");
+            Camera cam = Get<Camera>("World/Main Camera");
             Assert.Equal(5f * (16f / 9f) / (4f / 3f), cam.orthographicSize, 3);
             Assert.Equal(0.75f, cam.rect.height, 3);
             Assert.Equal(0.125f, cam.rect.y, 3);
-            Assert.NotNull(AppRun.Find("World/Main Camera/BlackBar Camera"));
+            Assert.NotNull(Find("World/Main Camera/BlackBar Camera"));
             Screen.width = 1920;
             Screen.height = 1080;
             Host.Step(1f / 30f);
@@ -133,17 +121,17 @@ namespace Tests
         public void ScalersFollowTheCanvasScaleFactor()
         {
             using var run = Main();
-            AppRun.Get<CanvasScaler>("Canvas").scaleFactor = 2f;
+            Get<CanvasScaler>("Canvas").scaleFactor = 2f;
             Host.Step(1f / 30f);
-            Assert.Equal(2f, AppRun.Find("Canvas/ScaledIcon").transform.localScale.x);
-            Assert.Equal(2f, AppRun.Find("Canvas/ScaledParticles").transform.localScale.x);
+            Assert.Equal(2f, Find("Canvas/ScaledIcon").transform.localScale.x);
+            Assert.Equal(2f, Find("Canvas/ScaledParticles").transform.localScale.x);
         }
 
         [Fact]
         public void CameraRigTurnsWithTheAxesAndResetsOnR()
         {
             using var run = Main();
-            Transform pivot = AppRun.Find("World/ForceFieldsRig/Pivot").transform;
+            Transform pivot = Find("World/ForceFieldsRig/Pivot").transform;
             Input.SetAxis("Horizontal", 1f);
             Host.Run(1f);
             Input.SetAxis("Horizontal", 0f);
@@ -158,9 +146,9 @@ namespace Tests
         public void BillboardFacesTheMainCamera()
         {
             using var run = Main();
-            AppRun.Find("World/Main Camera").transform.rotation = Quaternion.Euler(0f, 90f, 0f);
+            Find("World/Main Camera").transform.rotation = Quaternion.Euler(0f, 90f, 0f);
             Host.Step(1f / 30f);
-            Vector3 f = AppRun.Find("World/Billboard").transform.forward;
+            Vector3 f = Find("World/Billboard").transform.forward;
             Assert.Equal(-1f, f.x, 3);
         }
 
@@ -168,15 +156,15 @@ namespace Tests
         public void ParticleSystemsPlayRewindAndShowAsImages()
         {
             using var run = Main();
-            var ps = AppRun.Get<ParticleSystem>("Canvas/Particles");
+            var ps = Get<ParticleSystem>("Canvas/Particles");
             Assert.True(ps.isPlaying);
             Host.Run(1f);
             Assert.True(ps.particleCount > 0);
-            Assert.Equal(ps.particleCount, AppRun.Find("Canvas").GetComponentsInChildren<Image>().Count(i => i.name == "UIParticle"));
+            Assert.Equal(ps.particleCount, Find("Canvas").GetComponentsInChildren<Image>().Count(i => i.name == "UIParticle"));
             run.Do("call Canvas/Particles SetActive false");
-            AppRun.Find("Canvas/Particles").SetActive(false);
+            Find("Canvas/Particles").SetActive(false);
             Assert.Equal(0, ps.particleCount);
-            var burst = AppRun.Get<ParticleSystem>("Canvas/Rewind/Burst");
+            var burst = Get<ParticleSystem>("Canvas/Rewind/Burst");
             float t = burst.time;
             Host.Run(0.5f);
             Assert.True(burst.time < t, "the simulated time falls");
@@ -188,7 +176,7 @@ namespace Tests
         public void ModelViewerShowsACopyOfThePrefabOnItsRenderTexture()
         {
             using var run = Main();
-            var image = AppRun.Get<RawImage>("Canvas/ModelViewer");
+            var image = Get<RawImage>("Canvas/ModelViewer");
             Assert.IsType<RenderTexture>(image.texture);
             GameObject model = GameObject.Find("Model(Clone)");
             Assert.NotNull(model);
@@ -200,15 +188,15 @@ namespace Tests
         public void SmallHelpersFollowPanelsPlaySoundsAndSetTheCursor()
         {
             using var run = Main();
-            Assert.True(AppRun.Find("Canvas/Companion1").activeSelf);
-            AppRun.Find("Canvas/Panel").SetActive(false);
-            Assert.False(AppRun.Find("Canvas/Companion1").activeSelf);
-            Assert.False(AppRun.Find("Canvas/Companion2").activeSelf);
+            Assert.True(Find("Canvas/Companion1").activeSelf);
+            Find("Canvas/Panel").SetActive(false);
+            Assert.False(Find("Canvas/Companion1").activeSelf);
+            Assert.False(Find("Canvas/Companion2").activeSelf);
             run.Do("click Canvas/ErrorSound/PlayError");
-            var source = AppRun.Get<AudioSource>("Canvas/ErrorSound");
+            var source = Get<AudioSource>("Canvas/ErrorSound");
             Assert.Single(source.PlayedOneShots);
-            Assert.Same(AppRun.Get<PlayErrorSound>("Canvas/ErrorSound").errorClip, source.PlayedOneShots[0]);
-            Assert.Same(AppRun.Get<SetCursor>("Canvas/Cursor").CursorTexture, Cursor.Texture);
+            Assert.Same(Get<PlayErrorSound>("Canvas/ErrorSound").errorClip, source.PlayedOneShots[0]);
+            Assert.Same(Get<SetCursor>("Canvas/Cursor").CursorTexture, Cursor.Texture);
         }
 
         [Fact]

@@ -1,17 +1,9 @@
-using System;
-using System.IO;
-using System.Linq;
 using System.Net.Http;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json.Nodes;
-using Start;
 using StbImageSharp;
 using StbImageWriteSharp;
-using TMPro;
-using UnityEngine;
-using UnityEngine.UI;
-using Xunit;
 
 namespace Tests
 {
@@ -25,13 +17,10 @@ namespace Tests
         /// Boots to the main scene with the given PlayerPrefs (JSON) and waits for the station list and
         /// station 1's gallery; a second image of station 1 (id 2, no comment) when asked.
         /// </summary>
-        private static AppRun Boot(string prefs = "{}", bool second = false)
+        private static AppRun Boot(string prefs = null, bool second = false)
         {
-            var run = new AppRun(s =>
+            AppRun run = Main(prefs, s =>
             {
-                Directory.CreateDirectory(s.PersistentDataPath);
-                File.WriteAllText(Path.Combine(s.PersistentDataPath, "PlayerPrefs.json"), prefs);
-                s.FileDialogAnswers = Path.Combine(s.AppDir, "answers.txt");
                 if (second)
                 {
                     JsonNode store = Stored(s);
@@ -41,8 +30,7 @@ namespace Tests
                     store["images"].AsArray().Add(copy);
                     File.WriteAllText(Path.Combine(s.ServerDataDir, "sr", "images.json"), store.ToJsonString());
                 }
-            }, withServer: true);
-            run.RunToScene(Scenes.Main);
+            }, true, 0f);
             Until(() => SRStationManager.Instance.Stations.Count > 0 && Thumbs(1).Length > 0 && Thumbs(1)[0].texture != null, "stations and gallery");
             return run;
         }
@@ -50,13 +38,9 @@ namespace Tests
         private static JsonNode Stored(Settings s) => JsonNode.Parse(File.ReadAllText(Path.Combine(s.ServerDataDir, "sr", "images.json")));
 
         private static RawImage[] Thumbs(int station)
-            => AppRun.Find(G + "Stations/Station" + station + "/Images/Content").GetComponentsInChildren<RawImage>();
+            => Find(G + "Stations/Station" + station + "/Images/Content").GetComponentsInChildren<RawImage>();
 
-        private static string Text(string path) => AppRun.Get<TMP_Text>(path).text;
-
-        private static bool Open => AppRun.Find(V.TrimEnd('/')).activeSelf;
-
-        private static void Until(Func<bool> condition, string what) => Assert.True(Host.RunUntil(condition, 10), what);
+        private static bool Open => Find(V.TrimEnd('/')).activeSelf;
 
         /// <summary>A picture file of w x h (PNG, or JPEG for a .jpg name) in the run's folder.</summary>
         private static string Picture(AppRun run, string name, int w, int h)
@@ -85,7 +69,7 @@ namespace Tests
         private static void Pick(AppRun run, string answer)
         {
             File.WriteAllText(run.Settings.FileDialogAnswers, answer + "\n");
-            Assert.Equal("", run.Do("click " + G + "Pick"));
+            run.Run("click " + G + "Pick");
         }
 
         [Fact]
@@ -94,16 +78,15 @@ namespace Tests
             using AppRun run = Boot();
             Assert.Equal("Radio Sunrise,Night Lounge,Rock Hour", string.Join(",", SRStationManager.Instance.Stations.Select(s => s.name)));
             Assert.Equal("Night Lounge", Text(G + "Stations/Station2/Name"));
-            Assert.Equal(2, AppRun.Get<SRImageGallery>(G + "Stations/Station2/Images").StationID);
+            Assert.Equal(2, Get<SRImageGallery>(G + "Stations/Station2/Images").StationID);
         }
 
         [Fact]
         public void Stations_ARefusedListLogsTheServersMessage()
         {
-            using AppRun run = new AppRun(s => File.WriteAllText(Path.Combine(s.ServerDataDir, "sr", "stations.json"),
-                "{\"success\":false,\"message\":\"Stations are offline\",\"stations\":[{\"id\":1,\"name\":\"Old\"}]}"), withServer: true);
-            run.RunToScene(Scenes.Main);
-            Until(() => AppRun.Logged("Stations are offline"), "message logged");
+            using AppRun run = Main(null, s => File.WriteAllText(Path.Combine(s.ServerDataDir, "sr", "stations.json"),
+                "{\"success\":false,\"message\":\"Stations are offline\",\"stations\":[{\"id\":1,\"name\":\"Old\"}]}"), true, 0f);
+            Until(() => Logged("Stations are offline"), "message logged");
             Assert.Empty(SRStationManager.Instance.Stations);
         }
 
@@ -114,18 +97,17 @@ namespace Tests
             string url = run.Settings.ServerUrl + "/sr/files/thumbs/img_1.png";
             Assert.Equal(new[] { 40, 40 }, Thumbs(1).Select(t => t.texture.width));
             Assert.Empty(Thumbs(2));
-            Assert.True(AppRun.Logged("Download: " + url));
+            Assert.True(Logged("Download: " + url));
             string hash = Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(url)));
             Assert.True(File.Exists(Path.Combine(run.Settings.PersistentDataPath, "ImageCache", hash + ".png")));
 
             Host.Log.Clear();
             SRGalleryManager.Instance.RefreshStation(1);
-            Until(() => AppRun.Logged("Memory Cache: " + url) && AppRun.Logged("Gallery loaded: 2"), "refreshed from memory");
-            Assert.False(AppRun.Logged("station_id=2"));
+            Until(() => Logged("Memory Cache: " + url) && Logged("Gallery loaded: 2"), "refreshed from memory");
+            Assert.False(Logged("station_id=2"));
 
-            run.Restart();
-            run.RunToScene(Scenes.Main);
-            Until(() => AppRun.Logged("Disk Cache: ") && Thumbs(1).Length == 2 && Thumbs(1)[1].texture != null, "loaded from disk");
+            run.RestartToMain(0f);
+            Until(() => Logged("Disk Cache: ") && Thumbs(1).Length == 2 && Thumbs(1)[1].texture != null, "loaded from disk");
         }
 
         [Fact]
@@ -133,7 +115,7 @@ namespace Tests
         {
             using AppRun run = Boot(second: true);
             run.Do("click " + Thumb);
-            Until(() => AppRun.Get<RawImage>(V + "Image").texture?.width == 80, "image shown");
+            Until(() => Get<RawImage>(V + "Image").texture?.width == 80, "image shown");
             Assert.Equal("Studio|Radio Sunrise|-|2025-12-01 10:00:00", string.Join("|", new[] { "Owner", "Station", "Comment", "Date" }.Select(f => Text(V + f))));
             run.Do("click " + V + "Next");
             Assert.Equal("Our studio", Text(V + "Comment"));
@@ -159,7 +141,7 @@ namespace Tests
         public void Viewer_WithoutLoop_StaysOnTheFirst_AndClosesAfterTheLast()
         {
             using AppRun run = Boot(second: true);
-            Ui.Set(AppRun.Get<SRFullscreenViewer>(G + "Viewer"), "loop", false);
+            Ui.Set(Get<SRFullscreenViewer>(G + "Viewer"), "loop", false);
             run.Do("click " + Thumb);
             run.Do("click " + V + "Previous");
             Assert.Equal("-", Text(V + "Comment"));
@@ -177,12 +159,12 @@ namespace Tests
             Ui.Set(Ui.Set(config, "maxImageWidth", 200), "maxImageHeight", 100);
             Ui.Set(Ui.Set(config, "thumbnailWidth", 50), "thumbnailHeight", 30);
             Pick(run, Picture(run, "sky.png", 400, 300));
-            Assert.Equal(new[] { "Radio Sunrise", "Night Lounge", "Rock Hour" }, AppRun.Get<TMP_Dropdown>(D + "Station").options.Select(o => o.text));
+            Assert.Equal(new[] { "Radio Sunrise", "Night Lounge", "Rock Hour" }, Get<TMP_Dropdown>(D + "Station").options.Select(o => o.text));
             run.Do("pick " + D + "Station 1");
             run.Do("type " + D + "Comment Blue hour");
             run.Do("click " + D + "Upload");
             Until(() => Thumbs(2).Length == 1 && Thumbs(2)[0].texture?.width == 50, "new thumbnail shown");
-            Assert.False(AppRun.Find(D.TrimEnd('/')).activeSelf);
+            Assert.False(Find(D.TrimEnd('/')).activeSelf);
 
             JsonNode image = Stored(run.Settings)["images"][1];
             Assert.Equal(SRClientID.Get() + "|Anna|2|Blue hour|sky.png|133x100",
@@ -198,7 +180,7 @@ namespace Tests
             foreach (string answer in new[] { "", Path.Combine(run.Settings.AppDir, "notes.txt") })
             {
                 Pick(run, answer);
-                Assert.False(AppRun.Find(D.TrimEnd('/')).activeSelf);
+                Assert.False(Find(D.TrimEnd('/')).activeSelf);
             }
 
             Ui.Set(ServerConfig.Instance, "maxFileSizeMB", 1);
@@ -206,11 +188,11 @@ namespace Tests
             File.WriteAllText(Path.Combine(run.Settings.AppDir, "fake.png"), "not a picture");
             Pick(run, Path.Combine(run.Settings.AppDir, "big.png"));
             run.Do("click " + D + "Upload");
-            Until(() => AppRun.Logged("Datei ist größer als 1 MB"), "too big");
+            Until(() => Logged("Datei ist größer als 1 MB"), "too big");
             Pick(run, Path.Combine(run.Settings.AppDir, "fake.png"));
             run.Do("click " + D + "Upload");
-            Until(() => AppRun.Logged("400 Bad Request"), "refused by the server");
-            Assert.True(AppRun.Find(D.TrimEnd('/')).activeSelf);
+            Until(() => Logged("400 Bad Request"), "refused by the server");
+            Assert.True(Find(D.TrimEnd('/')).activeSelf);
             Assert.Single(Stored(run.Settings)["images"].AsArray());
         }
 
@@ -241,7 +223,7 @@ namespace Tests
         {
             using AppRun run = Boot("{\"SR_CLIENT_ID\":\"seed-client\"}");
             run.Do("click " + Thumb);
-            Assert.Equal("", run.Do("click " + V + "Delete"));
+            run.Run("click " + V + "Delete");
             Until(() => Thumbs(1).Length == 0, "gallery refreshed");
             Assert.Empty(Stored(run.Settings)["images"].AsArray());
             Assert.False(File.Exists(Path.Combine(run.Settings.ServerDataDir, "sr", "files", "images", "img_1.png")));
@@ -252,15 +234,15 @@ namespace Tests
         {
             using (BootDj("DJ Max", "max456"))
             {
-                Assert.False(AppRun.Find(V + "Delete").activeSelf);
+                Assert.False(Find(V + "Delete").activeSelf);
             }
 
             using AppRun run = BootDj("DJ Nova", "nova123");
-            Assert.True(AppRun.Find(V + "Delete").activeSelf);
+            Assert.True(Find(V + "Delete").activeSelf);
             string config = Path.Combine(run.Settings.ServerDataDir, "chat", "chatconfig.json");
             File.WriteAllText(config, File.ReadAllText(config).Replace("nova123", "changed"));
             run.Do("click " + V + "Delete");
-            Until(() => AppRun.Logged("403 Forbidden"), "refused");
+            Until(() => Logged("403 Forbidden"), "refused");
             Host.Run(1f);
             Assert.True(Open);
             Assert.Single(Thumbs(1));

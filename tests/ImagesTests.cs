@@ -1,13 +1,6 @@
-using System;
-using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using Start;
-using UnityEngine;
-using UnityEngine.UI;
 using UrlImagePro;
-using Xunit;
 
 namespace Tests
 {
@@ -16,17 +9,11 @@ namespace Tests
     {
         private const string U = "Canvas/Images/Urls/";
 
-        private static AppRun Boot(Action<Settings> configure = null)
-        {
-            var run = new AppRun(configure, withServer: true);
-            run.RunToScene(Scenes.Main);
-            Host.Run(0.1f);
-            return run;
-        }
+        private static AppRun Boot(Action<Settings> configure = null) => Main(null, configure, true, 0.1f);
 
         private static string Picture(AppRun run, string name) => run.Settings.ServerUrl + "/content/images/" + name;
 
-        private static bool Loaded(params string[] names) => names.All(n => AppRun.Get<Image>(U + n).sprite != null);
+        private static bool Loaded(params string[] names) => names.All(n => Get<Image>(U + n).sprite != null);
 
         private static int Count(string text) => Host.Log.Count(l => l.Contains(text));
 
@@ -46,7 +33,7 @@ namespace Tests
             Assert.Contains("Morning fade=0", loading);
             Assert.DoesNotContain("[off]", loading);
             Assert.Equal(2, Count("[UrlImage]Load queue"));
-            Assert.True(Host.RunUntil(() => Loaded("Morning", "Evening", "Night")));
+            Until(() => Loaded("Morning", "Evening", "Night"));
             Assert.Equal(3, Count("[UrlImage]From network"));
             Host.Run(0.3f);
             string shown = run.Do("show " + U + "Evening");
@@ -56,18 +43,18 @@ namespace Tests
 
             LoadQueue.ClearMemoryCache();
             run.Do("call " + U + "Night SetPath " + Picture(run, "morning.png"));
-            Assert.True(Host.RunUntil(() => Loaded("Night")));
-            Assert.True(AppRun.Logged("[UrlImage]From file " + Picture(run, "morning.png")));
+            Until(() => Loaded("Night"));
+            Assert.True(Logged("[UrlImage]From file " + Picture(run, "morning.png")));
 
             // Two images of one new URL at once: the second waits and shares the sprite instead of replacing it.
             string twice = Picture(run, "evening.png?twice");
             run.Do("call " + U + "Morning SetPath " + twice);
             run.Do("call " + U + "Evening SetPath " + twice);
-            Assert.True(Host.RunUntil(() => Loaded("Morning", "Evening")));
+            Until(() => Loaded("Morning", "Evening"));
             Host.Run(0.5f);
             Assert.True(Loaded("Morning", "Evening"));
-            Assert.Same(AppRun.Get<Image>(U + "Morning").sprite, AppRun.Get<Image>(U + "Evening").sprite);
-            Assert.True(AppRun.Logged("[UrlImage]From memory " + twice));
+            Assert.Same(Get<Image>(U + "Morning").sprite, Get<Image>(U + "Evening").sprite);
+            Assert.True(Logged("[UrlImage]From memory " + twice));
         }
 
         [Fact]
@@ -76,9 +63,9 @@ namespace Tests
             using AppRun run = Boot();
             run.Do("click " + U + "LoadAll");
             run.Do("call " + U + "Evening Cancel");
-            Assert.True(Host.RunUntil(() => Loaded("Morning", "Night")));
+            Until(() => Loaded("Morning", "Night"));
             Assert.False(Loaded("Evening"));
-            Assert.False(AppRun.Logged("[UrlImage]requesting " + Picture(run, "evening.png")));
+            Assert.False(Logged("[UrlImage]requesting " + Picture(run, "evening.png")));
             Assert.EndsWith("[off]", run.Do("show " + U + "Evening"));
 
             run.Do("click " + U + "ClearCaches");
@@ -90,7 +77,7 @@ namespace Tests
             run.Do("click " + U + "LoadAll");
             run.Do("call " + U + "Evening Cancel");
             run.Do("call " + U + "Evening LoadDefaultPath");
-            Assert.True(Host.RunUntil(() => Loaded("Morning", "Evening", "Night")));
+            Until(() => Loaded("Morning", "Evening", "Night"));
             Assert.True(Host.Log.FindLastIndex(l => l.Contains("Dequeuing " + Picture(run, "night.png")))
                 < Host.Log.FindLastIndex(l => l.Contains("Dequeuing " + Picture(run, "evening.png"))));
         }
@@ -121,26 +108,26 @@ namespace Tests
             run.Do("call " + U + "Morning SetPath mem:logo");
             run.Do("call " + U + "Evening SetPath http://pictures.invalid/night.png");
             run.Do("call " + U + "Night SetPath http://pictures.invalid/morning.png");
-            Assert.True(Host.RunUntil(() => Loaded("Morning", "Evening", "Night")));
-            Assert.Equal(7, AppRun.Get<Image>(U + "Morning").sprite.texture.width);
-            Assert.Equal(Picture(run, "night.png"), AppRun.Get<Image>(U + "Evening").sprite.name);
-            Assert.Equal(Picture(run, "morning.png"), AppRun.Get<Image>(U + "Night").sprite.name);
+            Until(() => Loaded("Morning", "Evening", "Night"));
+            Assert.Equal(7, Get<Image>(U + "Morning").sprite.texture.width);
+            Assert.Equal(Picture(run, "night.png"), Get<Image>(U + "Evening").sprite.name);
+            Assert.Equal(Picture(run, "morning.png"), Get<Image>(U + "Night").sprite.name);
 
-            Assert.Throws<UriFormatException>(() => AppRun.Get<UrlImage>(U + "Night").SetPath("images/night.png"));
+            Assert.Throws<UriFormatException>(() => Get<UrlImage>(U + "Night").SetPath("images/night.png"));
         }
 
         [Fact]
         public void AsyncLoader_FillsRawImageAndImage_TimesOut_AndCancelsWhenDestroyed()
         {
             using AppRun run = Boot();
-            Assert.True(Host.RunUntil(() => run.Do("show Canvas/Images/Async").Contains("Raw texture=96x64\n  Sprite sprite=96x64")));
+            Until(() => run.Do("show Canvas/Images/Async").Contains("Raw texture=96x64\n  Sprite sprite=96x64"));
 
             var stalled = new TcpListener(IPAddress.Loopback, 0);
             stalled.Start();
             string url = "http://127.0.0.1:" + ((IPEndPoint)stalled.LocalEndpoint).Port + "/never.png";
             AsyncImageLoader Loader(string name, int timeout)
             {
-                RawImage raw = Ui.Add<RawImage>(name, AppRun.Find("Canvas/Images").transform);
+                RawImage raw = Ui.Add<RawImage>(name, Find("Canvas/Images").transform);
                 AsyncImageLoader loader = raw.gameObject.AddComponent<AsyncImageLoader>();
                 Ui.Set(loader, "imageUrl", url);
                 Ui.Set(loader, "timeoutSeconds", timeout);
@@ -150,9 +137,9 @@ namespace Tests
             AsyncImageLoader doomed = Loader("Doomed", 30);
             Host.Run(0.2f);
             UnityEngine.Object.Destroy(doomed.gameObject);
-            Assert.True(Host.RunUntil(() => AppRun.Logged("Image download cancelled.")));
-            Assert.True(Host.RunUntil(() => AppRun.Logged("Image download failed: HTTP Error: 0 - Request timeout")));
-            Assert.Null(AppRun.Get<RawImage>("Canvas/Images/Slow").texture);
+            Until(() => Logged("Image download cancelled."));
+            Until(() => Logged("Image download failed: HTTP Error: 0 - Request timeout"));
+            Assert.Null(Get<RawImage>("Canvas/Images/Slow").texture);
             stalled.Stop();
         }
 
@@ -161,15 +148,15 @@ namespace Tests
         {
             using (AppRun run = Boot())
             {
-                Assert.True(Host.RunUntil(() => AppRun.Logged("Downloaded 3 images.")));
-                Assert.Equal(3, AppRun.Find("Canvas/Images/Gallery/GalleryParent").transform.Cast<Transform>()
+                Until(() => Logged("Downloaded 3 images."));
+                Assert.Equal(3, Find("Canvas/Images/Gallery/GalleryParent").transform.Cast<Transform>()
                     .Count(t => t.GetComponent<Image>().sprite?.texture.width == 64));
             }
             using (AppRun run = Boot(s => File.WriteAllText(Path.Combine(s.ServerDataDir, "gallery", "broken.png"), "no picture")))
             {
-                Assert.True(Host.RunUntil(() => AppRun.Logged("Gallery download failed")));
-                Assert.True(AppRun.Logged("/gallery/broken.png"));
-                Assert.Equal(0, AppRun.Find("Canvas/Images/Gallery/GalleryParent").transform.childCount);
+                Until(() => Logged("Gallery download failed"));
+                Assert.True(Logged("/gallery/broken.png"));
+                Assert.Equal(0, Find("Canvas/Images/Gallery/GalleryParent").transform.childCount);
             }
         }
     }

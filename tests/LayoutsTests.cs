@@ -1,12 +1,6 @@
-using System.IO;
 using KnobUI;
 using Photon.Pun;
 using Photon.Realtime;
-using Start;
-using TMPro;
-using UnityEngine;
-using UnityEngine.UI;
-using Xunit;
 
 namespace Tests
 {
@@ -17,22 +11,9 @@ namespace Tests
         private const string Button = "Canvas/LayoutBar/LayoutButton(Clone)";
 
         /// <summary>Boots to the main scene with the given PlayerPrefs (JSON) already saved.</summary>
-        private static AppRun Boot(string prefs = null)
-        {
-            var run = new AppRun(s =>
-            {
-                if (prefs != null)
-                {
-                    Directory.CreateDirectory(s.PersistentDataPath);
-                    File.WriteAllText(Path.Combine(s.PersistentDataPath, "PlayerPrefs.json"), prefs);
-                }
-            });
-            run.RunToScene(Scenes.Main);
-            Host.Run(1f);
-            return run;
-        }
+        private static AppRun Boot(string prefs = null) => Main(prefs, seconds: 1f);
 
-        private static GameObject Go(string path) => AppRun.Find(path.StartsWith("Canvas") ? path : L + path);
+        private static GameObject Go(string path) => Find(path.StartsWith("Canvas") ? path : L + path);
 
         private static bool Active(string path) => Go(path).activeSelf;
 
@@ -40,15 +21,11 @@ namespace Tests
 
         private static string Text(string path) => Go(path).GetComponent<TMP_Text>().text;
 
-        private static int Current => AppRun.Get<LayoutManager>("Canvas/Layouts").CurrentLayoutIndex;
+        private static int Current => Get<LayoutManager>("Canvas/Layouts").CurrentLayoutIndex;
 
-        private static void Do(AppRun run, string command, float seconds = 0.6f)
-        {
-            Assert.Equal("", run.Do(command));
-            Host.Run(seconds);
-        }
+        private static void Do(AppRun run, string command, float seconds = 0.6f) => run.Run(command, seconds);
 
-        private static string LastSound => AppRun.Get<AudioSource>("Canvas/Popups").PlayedOneShots is var s && s.Count > 0 ? s[s.Count - 1].name : null;
+        private static string LastSound => Get<AudioSource>("Canvas/Popups").PlayedOneShots is var s && s.Count > 0 ? s[s.Count - 1].name : null;
 
         [Fact]
         public void LayoutsRestoreSwitchWithFadeWrapShowHoverNamesResetAndTakeChatAndAudioAlong()
@@ -108,7 +85,7 @@ namespace Tests
             using AppRun run = Boot();
             Assert.True(Active("Classic/Help") && Alpha("Classic/Help") == 1f);
             Do(run, "click " + L + "Classic/Help/Close");
-            Assert.False(Active("Classic/Help") || AppRun.Get<LayoutHelpManager>("Canvas/LayoutHelp").IsHelpOpen);
+            Assert.False(Active("Classic/Help") || Get<LayoutHelpManager>("Canvas/LayoutHelp").IsHelpOpen);
             Do(run, "click " + L + "Classic/ShowHelp");
             Assert.True(Active("Classic/Help"));
             Do(run, "click " + L + "Classic/Next");
@@ -130,8 +107,7 @@ namespace Tests
             Assert.False(Active(S + "Screen"));
             Do(run, "click " + S + "OpenOnce");
             Assert.False(Active(S + "Screen"));
-            run.Restart();
-            run.RunToScene(Scenes.Main);
+            run.RestartToMain(0f);
             Do(run, "click " + S + "OpenOnce");
             Assert.False(Active(S + "Screen"));
             Do(run, "click " + S + "Open");
@@ -173,12 +149,12 @@ namespace Tests
             Host.Run(0.5f);
             Assert.False(Active("Classic/Popup"));
 
-            int played = AppRun.Get<AudioSource>("Canvas/Popups").PlayedOneShots.Count;
+            int played = Get<AudioSource>("Canvas/Popups").PlayedOneShots.Count;
             Do(run, "click Canvas/Popups/ToggleSound", 0f);
             popups.ShowInfo("Quiet");
             Host.Run(0.5f);
             Assert.True(Text("Classic/Popup/Normal/Message") == "Quiet" && PlayerPrefs.GetInt("POPUP_SOUND_ENABLED") == 0);
-            Assert.Equal(played, AppRun.Get<AudioSource>("Canvas/Popups").PlayedOneShots.Count);
+            Assert.Equal(played, Get<AudioSource>("Canvas/Popups").PlayedOneShots.Count);
         }
 
         [Fact]
@@ -267,10 +243,10 @@ namespace Tests
         {
             using AppRun run = Boot();
             const string K = "Canvas/Audio/VolumeKnob";
-            Knob knob = AppRun.Get<Knob>(K);
+            Knob knob = Get<Knob>(K);
             float reported = -1f;
             knob.OnValueChanged.AddListener(v => reported = v);
-            Assert.Equal("", run.Do("drag " + K + " -0.1 0.3"));
+            run.Run("drag " + K + " -0.1 0.3");
             Do(run, "drag " + K + " -0.1 0.3", 0.1f);
             Assert.Equal(0.7f, knob.getKnobValue(), 2);
             Assert.Equal(knob.getKnobValue(), reported);
@@ -291,8 +267,8 @@ namespace Tests
         {
             using AppRun run = Boot();
             const string A = "Canvas/Audio/";
-            AudioSource player = AppRun.Get<AudioSource>(A + "Player");
-            AudioSource popup = AppRun.Get<AudioSource>("Canvas/Popups");
+            AudioSource player = Get<AudioSource>(A + "Player");
+            AudioSource popup = Get<AudioSource>("Canvas/Popups");
             Do(run, "slide " + A + "VolumeSlider 0.4");
             Do(run, "slide " + A + "PitchSlider 0.6");
             Do(run, "slide " + A + "PanSlider 0.5");
@@ -303,16 +279,15 @@ namespace Tests
                 Assert.True(s.volume == 0.4f && s.panStereo == 0.5f && s.mute && s.loop);
                 Assert.Equal(2f, s.pitch, 3);
             }
-            Assert.Equal("40%|200%|75%", string.Join("|", AppRun.Get<Text>(A + "VolumeText").text, AppRun.Get<Text>(A + "PitchText").text, AppRun.Get<Text>(A + "PanText").text));
-            Assert.Equal(0.5f, AppRun.Get<Slider>(A + "PanSlider").value);
-            Assert.Equal(0.75f, AppRun.Get<Knob>(A + "PanKnob").getKnobValue());
+            Assert.Equal("40%|200%|75%", string.Join("|", Get<Text>(A + "VolumeText").text, Get<Text>(A + "PitchText").text, Get<Text>(A + "PanText").text));
+            Assert.Equal(0.5f, Get<Slider>(A + "PanSlider").value);
+            Assert.Equal(0.75f, Get<Knob>(A + "PanKnob").getKnobValue());
             Do(run, "drag " + A + "PanKnob -0.1 0.5");
             Assert.Equal(0f, player.panStereo, 2);
 
-            run.Restart();
-            run.RunToScene(Scenes.Main);
+            run.RestartToMain(0f);
             Host.Run(0.2f);
-            player = AppRun.Get<AudioSource>(A + "Player");
+            player = Get<AudioSource>(A + "Player");
             Assert.True(player.volume == 0.4f && player.mute && PlayerPrefs.GetFloat("MasterPitch") == 0.6f);
             Assert.Equal(0f, player.panStereo, 2);
         }

@@ -1,11 +1,4 @@
-using System;
 using System.Globalization;
-using System.Linq;
-using Start;
-using TMPro;
-using UnityEngine;
-using UnityEngine.UI;
-using Xunit;
 
 namespace Tests
 {
@@ -14,15 +7,9 @@ namespace Tests
     {
         private const string P = "Canvas/Panels/";
 
-        private static AppRun Boot(Action<Settings> configure = null)
-        {
-            var run = new AppRun(configure);
-            run.RunToScene(Scenes.Main);
-            Host.Run(0.1f);
-            return run;
-        }
+        private static AppRun Boot(string prefs = null) => Main(prefs, seconds: 0.1f);
 
-        private static GameObject Go(string path) => AppRun.Find(P + path);
+        private static GameObject Go(string path) => Find(P + path);
 
         private static bool Active(string path) => Go(path).activeSelf;
 
@@ -51,7 +38,7 @@ namespace Tests
             Clicks(run, "Windows/ToggleAbout", "Windows/OpenNews", "HelpBar/Help", "ShowPopup");
             Host.Run(0.5f);
             Assert.False(Active("Windows/About"));
-            Assert.True(AppRun.Logged("Window 'news' not found on Windows") && AppRun.Logged("No WindowManager assigned on Help"));
+            Assert.True(Logged("Window 'news' not found on Windows") && Logged("No WindowManager assigned on Help"));
             Assert.True(Active("Popup") && Alpha("Popup") == 1f);
             Clicks(run, "Popup/HidePopup");
             Host.Run(0.5f);
@@ -101,7 +88,7 @@ namespace Tests
             Host.Run(1.1f);
             Assert.Equal(1f, Go("ImageFade/Picture").GetComponent<Image>().color.a);
             Clicks(run, "HelpBar/Spotlight");
-            Assert.True(AppRun.Logged("Kein Image zugewiesen!"));
+            Assert.True(Logged("Kein Image zugewiesen!"));
 
             Clicks(run, "Activator/FadeInInfo");
             Host.Run(0.8f);
@@ -173,9 +160,7 @@ namespace Tests
             Assert.False(Active("Selector/Object1") || Active("Selector/Object2") || Active("Selector/Object3"));
             Clicks(run, "Selector/Choice2");
             run.Do("toggle " + P + "SaveToggle");
-            run.Restart();
-            run.RunToScene(Scenes.Main);
-            Host.Run(0.1f);
+            run.RestartToMain(0.1f);
             Assert.True(Active("Selector/Object2") && !Active("Selector/Object1") && !Active("Selector/Object3"));
             Assert.True(Go("SaveToggle").GetComponent<Toggle>().isOn);
             Clicks(run, "Selector/Clear", "Selector/Deselect", "ResetToggle");
@@ -287,11 +272,7 @@ namespace Tests
         [Fact]
         public void ASavedSelectionOutOfRangeSelectsNothing()
         {
-            using AppRun run = Boot(s =>
-            {
-                System.IO.Directory.CreateDirectory(s.PersistentDataPath);
-                System.IO.File.WriteAllText(System.IO.Path.Combine(s.PersistentDataPath, "PlayerPrefs.json"), "{\"SelectedObject\":7}");
-            });
+            using AppRun run = Boot("{\"SelectedObject\":7}");
             Assert.False(Active("Selector/Object1") || Active("Selector/Object2") || Active("Selector/Object3"));
         }
 

@@ -1,12 +1,5 @@
-using System;
-using System.IO;
 using I2.Loc;
 using Photon.Pun;
-using Start;
-using TMPro;
-using UnityEngine;
-using UnityEngine.UI;
-using Xunit;
 
 namespace Tests
 {
@@ -15,55 +8,29 @@ namespace Tests
     {
         private const string P = "Canvas/Profile/", M = P + "Main/", L = "Canvas/Layouts/", S = "Canvas/ProfileSystems/";
 
-        /// <summary>Boots to the main scene with the given PlayerPrefs (JSON) already saved.</summary>
-        private static AppRun Boot(string prefs = null)
-        {
-            var run = new AppRun(s =>
-            {
-                if (prefs != null)
-                {
-                    Directory.CreateDirectory(s.PersistentDataPath);
-                    File.WriteAllText(Path.Combine(s.PersistentDataPath, "PlayerPrefs.json"), prefs);
-                }
-            });
-            run.RunToScene(Scenes.Main);
-            Host.Run(0.5f);
-            return run;
-        }
-
         private static void Do(AppRun run, params string[] commands)
         {
             foreach (string c in commands)
             {
-                Assert.Equal("", run.Do(c));
-                Host.Run(0.1f);
+                run.Run(c, 0.1f);
             }
         }
 
-        private static void Restart(AppRun run)
-        {
-            run.Restart();
-            run.RunToScene(Scenes.Main);
-            Host.Run(0.5f);
-        }
+        private static string Input(string path) => Get<TMP_InputField>(path).text;
 
-        private static string Text(string path) => AppRun.Get<TMP_Text>(path).text;
+        private static string Sprite(string path) => Get<Image>(path).sprite.name;
 
-        private static string Input(string path) => AppRun.Get<TMP_InputField>(path).text;
+        private static bool Active(string path) => Find(path).activeSelf;
 
-        private static string Sprite(string path) => AppRun.Get<Image>(path).sprite.name;
-
-        private static bool Active(string path) => AppRun.Find(path).activeSelf;
-
-        private static float Scale(string path) => AppRun.Find(path).transform.localScale.x;
+        private static float Scale(string path) => Find(path).transform.localScale.x;
 
         /// <summary>Clicks the n-th of the generated buttons (they share one name).</summary>
-        private static void ClickChild(string path, int index) => AppRun.Find(path).transform.GetChild(index).GetComponent<Button>().onClick.Invoke();
+        private static void ClickChild(string path, int index) => Find(path).transform.GetChild(index).GetComponent<Button>().onClick.Invoke();
 
         [Fact]
         public void CreatingAProfileOnTheLoginScreenOpensTheMainScreenAndTheNextStartLogsIn()
         {
-            using AppRun run = Boot();
+            using AppRun run = Main();
             Assert.True(Active(P + "Login") && !Active(P + "Main"));
             Do(run, "type " + P + "Login/Name Mia", "type " + P + "Login/Age 31", "type " + P + "Login/DutyTime 2y", "pick " + P + "Login/Gender 1");
             ClickChild(P + "Login/Avatars", 2);
@@ -73,7 +40,7 @@ namespace Tests
                 PlayerPrefs.GetString("DUTYTIME"), PlayerPrefs.GetInt("GENDER"), PlayerPrefs.GetInt("AVATAR"), PlayerPrefs.GetString("FIRST_LOGIN_DATE")));
             Assert.True(Text(L + "Studio/Profile/GenderText") == "Female" && Text(L + "Studio/Profile/DutyText") == "0 days on duty");
 
-            Restart(run);
+            run.RestartToMain();
             Assert.True(Active(P + "Main") && !Active(P + "Login"));
             Assert.True(Text(M + "Chat/Name") == "Mia" && Sprite(M + "Chat/Avatar") == "Avatar3" && Text(L + "Neon/Profile/NameText") == "Mia");
         }
@@ -81,7 +48,7 @@ namespace Tests
         [Fact]
         public void LayoutsChooseAvatarPreviewLiveSaveTheirOwnFieldsResetAndDeleteWithTheChatClosed()
         {
-            using AppRun run = Boot("{\"PROFILE_CREATED\":1,\"USERNAME\":\"Mia\"}");
+            using AppRun run = Main("{\"PROFILE_CREATED\":1,\"USERNAME\":\"Mia\"}");
             ClickChild(L + "Neon/Profile/Avatars", 3);
             Assert.True(Sprite(L + "Classic/Profile/Preview") == "Avatar4" && Sprite(L + "Studio/Profile/Avatar") == "Avatar4");
             Do(run, "type " + L + "Classic/Profile/Name Lena", "pick " + L + "Classic/Profile/Gender 2");
@@ -108,7 +75,7 @@ namespace Tests
         [Fact]
         public void GenderAndDutyTimeFollowTheLanguageAndCountDays()
         {
-            using AppRun run = Boot("{\"PROFILE_CREATED\":1,\"GENDER\":1,\"FIRST_LOGIN_DATE\":\"" + DateTime.Now.AddDays(-3).ToString("yyyy-MM-dd") + "\"}");
+            using AppRun run = Main("{\"PROFILE_CREATED\":1,\"GENDER\":1,\"FIRST_LOGIN_DATE\":\"" + DateTime.Now.AddDays(-3).ToString("yyyy-MM-dd") + "\"}");
             Assert.True(Text(L + "Classic/Profile/GenderText") == "Female" && Text(L + "Classic/Profile/DutyText") == "3 days on duty");
             Do(run, "click " + P + "Language/German");
             Assert.True(Text(L + "Neon/Profile/GenderText") == "Weiblich" && Text(L + "Neon/Profile/DutyText") == "3 Tage im Dienst");
@@ -121,17 +88,17 @@ namespace Tests
         public void CompleteProfileSystemSavesSkipsEditsResetsAnimatesTheAvatarAndLogsInByItself()
         {
             const string C = S + "Complete/";
-            using AppRun run = Boot();
+            using AppRun run = Main();
             Assert.True(Active(C + "Login") && !Active(C + "Main"));
             Do(run, "type " + C + "Login/Name \"  Tom  \"", "pick " + C + "Login/Gender 3", "click " + C + "Login/Avatar2");
-            Assert.Equal("", run.Do("click " + C + "Login/Avatar3"));
+            run.Run("click " + C + "Login/Avatar3");
             Host.Run(1f);
             Assert.True(Scale(C + "Login/Avatar3") == 1.2f && Scale(C + "Login/Avatar2") == 1f && Scale(C + "Login/Avatar1") == 1f);
             Do(run, "click " + C + "Login/Save");
             Assert.True(Active(C + "Main") && !Active(C + "Login"));
             Assert.Equal("Tom|None of your business|Avatar3", Text(C + "Main/Name") + "|" + Text(C + "Main/Gender") + "|" + Sprite(C + "Main/Avatar"));
 
-            Restart(run);
+            run.RestartToMain();
             Host.Run(1f);
             Assert.True(Active(C + "Main") && Input(C + "Login/Name") == "Tom" && Scale(C + "Login/Avatar1") == 1f);
             Do(run, "click " + C + "Main/Edit");
@@ -146,17 +113,17 @@ namespace Tests
         public void AdvancedProfileManagerSavesNameAndAvatarUnderTheProfileKeysLoadsThemAndResets()
         {
             const string A = S + "Advanced/";
-            using AppRun run = Boot();
+            using AppRun run = Main();
             Assert.Equal("Player", Input(A + "Name"));
             Do(run, "type " + A + "Name Kai", "click " + A + "Avatar2");
-            Assert.Equal("", run.Do("click " + A + "Avatar4"));
+            run.Run("click " + A + "Avatar4");
             Host.Run(1f);
             Assert.True(Scale(A + "Avatar4") == 1.2f && Scale(A + "Avatar2") == 1f && Scale(A + "Avatar1") == 1f);
             Do(run, "click " + A + "Save", "click " + A + "Gallery");
-            Assert.True(Text(A + "DisplayName") == "Kai" && Sprite(A + "DisplayAvatar") == "Avatar4" && AppRun.Logged("Gallery only works on mobile devices."));
+            Assert.True(Text(A + "DisplayName") == "Kai" && Sprite(A + "DisplayAvatar") == "Avatar4" && Logged("Gallery only works on mobile devices."));
             Assert.True(ProfileManager.Instance.GetPlayerName() == "Kai" && ProfileManager.Instance.GetAvatarIndex() == 3);
 
-            Restart(run);
+            run.RestartToMain();
             Assert.True(Input(A + "Name") == "Kai" && Sprite(A + "Avatar") == "Avatar4" && Text(A + "DisplayName") == "Kai");
             Do(run, "click " + A + "Reset");
             Assert.True(Input(A + "Name") == "" && Sprite(A + "Avatar") == "Avatar1" && !PlayerPrefs.HasKey("USERNAME"));
@@ -166,7 +133,7 @@ namespace Tests
         public void LoginScreenManagerLoadsSavesABlankNameAsPlayerAndResets()
         {
             const string N = S + "Simple/";
-            using AppRun run = Boot("{\"USERNAME\":\"Ada\",\"AVATAR\":1}");
+            using AppRun run = Main("{\"USERNAME\":\"Ada\",\"AVATAR\":1}");
             Assert.True(Input(N + "Name") == "Ada" && Text(N + "DisplayName") == "Ada" && Sprite(N + "DisplayAvatar") == "Avatar2");
             Do(run, "type " + N + "Name \"  \"", "click " + N + "Avatar3", "click " + N + "Save");
             Assert.True(Text(N + "DisplayName") == "Player" && Sprite(N + "DisplayAvatar") == "Avatar3");
@@ -178,13 +145,13 @@ namespace Tests
         [Fact]
         public void LanguageSwitchesOnlyToKnownLanguagesAndRetranslatesDropdownsCallbacksAndParameters()
         {
-            using AppRun run = Boot();
+            using AppRun run = Main();
             const string G = P + "Language/";
             Assert.True(Text(G + "PlayerColor") == "Your colour is red." && Text(G + "Winner") == "Morgan won, 5 players took part.");
             Do(run, "click " + G + "German", "click " + G + "French", "click " + G + "Debug");
-            Assert.True(LocalizationManager.CurrentLanguage == "German" && AppRun.Logged("Current Language = German"));
+            Assert.True(LocalizationManager.CurrentLanguage == "German" && Logged("Current Language = German"));
             Assert.True(Text(G + "PlayerColor") == "Deine Farbe ist rot." && Text(G + "Winner") == "Morgan hat gewonnen, 5 Spieler haben teilgenommen.");
-            Assert.Equal("Männlich|Weiblich|Divers|Geht dich nichts an", string.Join("|", AppRun.Get<TMP_Dropdown>(P + "Login/Gender").options.ConvertAll(o => o.text)));
+            Assert.Equal("Männlich|Weiblich|Divers|Geht dich nichts an", string.Join("|", Get<TMP_Dropdown>(P + "Login/Gender").options.ConvertAll(o => o.text)));
             Assert.Equal("Männlich", Text(P + "Login/Gender/Label"));
         }
 
@@ -192,7 +159,7 @@ namespace Tests
         public void AchievementScreensListEveryAchievementShowDetailsAndCountTheirTriggers()
         {
             const string A = M + "Achievements/", T = A + "Triggers/";
-            using AppRun run = Boot("{\"PROFILE_CREATED\":1}");
+            using AppRun run = Main("{\"PROFILE_CREATED\":1}");
             AchievementSystem system = AchievementSystem.Instance;
             int progress = 0;
             void Counts(string command, int by)
@@ -202,16 +169,16 @@ namespace Tests
             }
 
             Counts("click " + M + "AchievementsButton", 2);
-            Transform content = AppRun.Find(A + "Content").transform;
+            Transform content = Find(A + "Content").transform;
             Assert.Equal(9, content.childCount);
             Do(run, "click " + A + "Content/Achievement(Clone)");
             Assert.Equal("Welcome aboard|Start the radio for the first time.|Nicht freigeschaltet|0 / 1", string.Join("|", Text(A + "Detail/Title"), Text(A + "Detail/Description"), Text(A + "Detail/Status"), Text(A + "Detail/Progress")));
             ClickChild(A + "Content", 3);
             Counts("click " + T + "Button", 1);
-            Assert.True(Text(A + "Detail/Progress") == "3 / 150" && AppRun.Get<Slider>(A + "Detail/Bar").value == 3f && AppRun.Get<Slider>(A + "Detail/Bar").maxValue == 150f);
+            Assert.True(Text(A + "Detail/Progress") == "3 / 150" && Get<Slider>(A + "Detail/Bar").value == 3f && Get<Slider>(A + "Detail/Bar").maxValue == 150f);
             Counts("toggle " + T + "Toggle", 1);
             Counts("slide " + T + "Slider 0.5", 1);
-            AppRun.Get<Slider>(T + "Slider").value = 0.2f;
+            Get<Slider>(T + "Slider").value = 0.2f;
             Counts("pick " + T + "Dropdown 1", 1);
             Counts("type " + T + "Input hi", 0);
             Counts("submit " + T + "Input", 1);
@@ -231,7 +198,7 @@ namespace Tests
         [Fact]
         public void ConnectingToChatNeedsANameSetsThePlayerAndOpensTheChatOrShowsWhyNot()
         {
-            using AppRun run = Boot();
+            using AppRun run = Main();
             Do(run, "click " + P + "Login/Skip", "click " + M + "Chat/Connect");
             Host.Run(4f);
             Assert.True(Active(M + "Chat") && Text(L + "Classic/Popup/Normal/Message") == "Please create a profile first." && !PhotonNetwork.IsConnected);
@@ -244,7 +211,7 @@ namespace Tests
 
             Do(run, "call Canvas/ChatSession CloseChat", "call Guests Limit 1", "call Guests Join Zoe", "call Guests Join Ute", "click " + M + "Chat/Connect");
             Host.Run(4f);
-            Assert.True(AppRun.Logged("The room is full: Ute stays outside.") && !Active(L + "Classic/Chat"));
+            Assert.True(Logged("The room is full: Ute stays outside.") && !Active(L + "Classic/Chat"));
             Assert.Equal("Chatraum konnte nicht betreten werden.\n\nGame full", Text(L + "Classic/Popup/Normal/Message"));
             Assert.Equal(color, PhotonNetwork.LocalPlayer.CustomProperties["NameColor"]);
         }
@@ -252,8 +219,8 @@ namespace Tests
         [Fact]
         public void UserListShowsEveryoneInTheRoomWithMarksColoursAvatarsAndFollowsArrivalsAndDepartures()
         {
-            using AppRun run = Boot("{\"PROFILE_CREATED\":1,\"USERNAME\":\"Ada\",\"AVATAR\":2,\"CHAT_COLOR\":\"#112233\"}");
-            Transform content = AppRun.Find(M + "Users/Content").transform;
+            using AppRun run = Main("{\"PROFILE_CREATED\":1,\"USERNAME\":\"Ada\",\"AVATAR\":2,\"CHAT_COLOR\":\"#112233\"}");
+            Transform content = Find(M + "Users/Content").transform;
             string Row(int i) => content.GetChild(i).Find("Name").GetComponent<TMP_Text>().text + " " + content.GetChild(i).Find("Avatar").GetComponent<Image>().sprite.name;
 
             Do(run, "call Guests Join Alice", "click " + M + "Chat/Connect");

@@ -1,13 +1,5 @@
-using System;
-using System.IO;
-using System.Linq;
 using System.Text;
-using Start;
-using TMPro;
-using UnityEngine;
-using UnityEngine.UI;
 using UnityEngine.Video;
-using Xunit;
 
 namespace Tests
 {
@@ -24,7 +16,7 @@ namespace Tests
         /// <summary>Boots to the main scene; weekdays replaces the shipped file, server (when given) is the server's copy, otherwise offline.</summary>
         private static AppRun Boot(string weekdays = null, string server = null)
         {
-            var run = new AppRun(s =>
+            return Main(null, s =>
             {
                 if (weekdays != null)
                 {
@@ -42,9 +34,7 @@ namespace Tests
                 {
                     s.ServerUrl = Offline;
                 }
-            }, server != null);
-            run.RunToScene(Scenes.Main);
-            return run;
+            }, server != null, 0f);
         }
 
         /// <summary>Today's shows (local day for the reminders, UTC day for what is on now), each with local and UTC times.</summary>
@@ -64,37 +54,34 @@ namespace Tests
             return sb.ToString();
         }
 
-        private static string Text(string path) => AppRun.Get<TMP_Text>(path).text;
-
         private static int Count(string start) => Host.Log.Count(l => l.StartsWith(start));
 
-        private static void Click(AppRun run, string path) => Assert.Equal("", run.Do("click " + path));
+        private static void Click(AppRun run, string path) => run.Run("click " + path);
 
         [Fact]
         public void ShippedDatabaseIsCopiedAndReadWholeThenTheServersCopyReplacesItAndStaysOffline()
         {
             using AppRun run = Boot(server: Media);
-            Assert.True(Host.RunUntil(() => AppRun.Logged("Database reloaded: 1 days")));
-            Assert.True(AppRun.Logged("Initial database copied from StreamingAssets.") && AppRun.Logged("Loaded 7 days."));
-            Assert.True(AppRun.Logged("Loaded 14 events.") && AppRun.Logged("Reminder-System geladen: 14 Shows") && AppRun.Logged("NowPlaying geladen: 14 Shows"));
+            Until(() => Logged("Database reloaded: 1 days"));
+            Assert.True(Logged("Initial database copied from StreamingAssets.") && Logged("Loaded 7 days."));
+            Assert.True(Logged("Loaded 14 events.") && Logged("Reminder-System geladen: 14 Shows") && Logged("NowPlaying geladen: 14 Shows"));
             string local = Path.Combine(run.Settings.PersistentDataPath, "weekdays.txt");
             Assert.Equal(Media, File.ReadAllText(local));
 
             run.Settings.ServerUrl = Offline;
-            run.Restart();
-            run.RunToScene(Scenes.Main);
-            Assert.True(Host.RunUntil(() => AppRun.Logged("Database update skipped")));
-            Assert.True(AppRun.Logged("Loaded 1 days.") && File.ReadAllText(local) == Media);
+            run.RestartToMain(0f);
+            Until(() => Logged("Database update skipped"));
+            Assert.True(Logged("Loaded 1 days.") && File.ReadAllText(local) == Media);
         }
 
         [Fact]
         public void MediaIsDownloadedIntoTheCacheOnceAndReused()
         {
             using AppRun run = Boot(server: Media);
-            Assert.True(Host.RunUntil(() => AppRun.Logged("Database reloaded")));
+            Until(() => Logged("Database reloaded"));
             Click(run, P + "Days/Monday");
-            Assert.True(Host.RunUntil(() => Count("Cached:") == 2));
-            Assert.True(Host.RunUntil(() => Count("Cached:") == 3, 6f));
+            Until(() => Count("Cached:") == 2);
+            Until(() => Count("Cached:") == 3, null, 6f);
             Host.Run(6f);
             Click(run, P + "Days/Monday");
             Host.Run(1f);
@@ -109,31 +96,31 @@ namespace Tests
             using AppRun run = Boot(server: Media);
             Click(run, P + "Days/Monday");
             Assert.Equal("Guten Morgen", Text(P + "Panel/Title"));
-            VideoPlayer video = AppRun.Get<VideoPlayer>(P + "Panel/Video");
-            Image image = AppRun.Get<Image>(P + "Panel/Image");
-            Assert.True(Host.RunUntil(() => Text(P + "Panel/Title") == "Frühshow" && video.isPlaying && image.sprite.texture.width == 96));
-            Assert.Equal(new[] { "08:15  Frühshow", "--:--  Ohne Zeit" }, AppRun.Find(P + "Entries").GetComponentsInChildren<TMP_Text>().Select(t => t.text));
+            VideoPlayer video = Get<VideoPlayer>(P + "Panel/Video");
+            Image image = Get<Image>(P + "Panel/Image");
+            Until(() => Text(P + "Panel/Title") == "Frühshow" && video.isPlaying && image.sprite.texture.width == 96);
+            Assert.Equal(new[] { "08:15  Frühshow", "--:--  Ohne Zeit" }, Find(P + "Entries").GetComponentsInChildren<TMP_Text>().Select(t => t.text));
             Assert.Equal("Monday|Zeile eins\n|Studio Z|08:15 - 09:45", string.Join("|", new[] { "Day", "Description", "Location", "Time" }.Select(n => Text(P + "Panel/" + n))));
-            Assert.True(AppRun.Find(P + "Panel/VideoOutput").activeSelf);
+            Assert.True(Find(P + "Panel/VideoOutput").activeSelf);
 
             Sprite first = image.sprite;
             Host.Run(4f);
             Assert.Same(first, image.sprite);
-            Assert.True(Host.RunUntil(() => image.sprite != first && image.sprite.texture.width == 96, 2f));
+            Until(() => image.sprite != first && image.sprite.texture.width == 96, null, 2f);
 
             Click(run, P + "Panel/Websites/WebsiteButton(Clone)");
             Assert.Contains("https://example.org/karte", Host.OpenedUrls);
             Click(run, P + "Entries/EntryButton(Clone)#2");
             Host.Run(0.1f);
-            Assert.True(Text(P + "Panel/Time") == "" && !video.isPlaying && !AppRun.Find(P + "Panel/VideoOutput").activeSelf && !image.gameObject.activeSelf);
+            Assert.True(Text(P + "Panel/Time") == "" && !video.isPlaying && !Find(P + "Panel/VideoOutput").activeSelf && !image.gameObject.activeSelf);
             Click(run, P + "Days/Sunday");
-            Assert.True(AppRun.Logged("No data found for Sunday"));
+            Assert.True(Logged("No data found for Sunday"));
 
             Click(run, P + "Panel/Close");
             Host.Run(0.15f);
-            Assert.InRange(AppRun.Get<CanvasGroup>(P + "Panel").alpha, 0.1f, 0.9f);
+            Assert.InRange(Get<CanvasGroup>(P + "Panel").alpha, 0.1f, 0.9f);
             Host.Run(0.5f);
-            Assert.False(AppRun.Find(P + "Panel").activeSelf);
+            Assert.False(Find(P + "Panel").activeSelf);
         }
 
         [Fact]
@@ -142,16 +129,16 @@ namespace Tests
             DateTime now = DateTime.Now, minute = now.AddTicks(-(now.Ticks % TimeSpan.TicksPerMinute));
             using AppRun run = Boot(Today(("A", minute, 60), ("B", minute.AddMinutes(1), 60)));
             const string E = "Canvas/Layouts/Classic/Popup/Event/";
-            Assert.True(Host.RunUntil(() => Text(E + "Title") != ""));
+            Until(() => Text(E + "Title") != "");
             string title = Text(E + "Title");
             string start = (title == "A" ? minute : minute.AddMinutes(1)).ToString("HH:mm");
             Assert.Equal($"Studio {title}|{start}|Die Veranstaltung beginnt jetzt.", $"{Text(E + "Location")}|{Text(E + "Time")}|{Text(E + "Description")}");
             Host.Run(65f, 0.5f);
             Assert.Equal(1, Count("Reminder: "));
 
-            Ui.Set(AppRun.Get<ShowNotificationManager>("World/ShowNotifications"), "currentDayName", "");
+            Ui.Set(Get<ShowNotificationManager>("World/ShowNotifications"), "currentDayName", "");
             Host.Run(31f, 0.5f);
-            Assert.True(AppRun.Logged("New Day") && Count("Reminder: ") == 2);
+            Assert.True(Logged("New Day") && Count("Reminder: ") == 2);
         }
 
         [Fact]
@@ -164,7 +151,7 @@ namespace Tests
             Assert.Equal($"Bald\n\nBeginnt in 5 Minuten\n\nStart: {show:HH:mm}", Text("Canvas/ShowReminder/Panel/Message"));
             Click(run, "Canvas/ShowReminder/Panel/Close");
             Host.Run(1f);
-            Assert.False(AppRun.Find("Canvas/ShowReminder/Panel").activeSelf);
+            Assert.False(Find("Canvas/ShowReminder/Panel").activeSelf);
         }
 
         [Fact]
@@ -190,13 +177,13 @@ namespace Tests
         {
             using AppRun run = Boot();
             const string L = "Canvas/LiveInfo/";
-            AppRun.Get<TMP_Text>(P + "Panel/Title").text = "Titel";
-            AppRun.Get<TMP_Text>(L + "ProfileText2Source").text = "Profil";
-            Image source = AppRun.Get<Image>(P + "Panel/Image");
+            Get<TMP_Text>(P + "Panel/Title").text = "Titel";
+            Get<TMP_Text>(L + "ProfileText2Source").text = "Profil";
+            Image source = Get<Image>(P + "Panel/Image");
             source.color = Color.red;
             source.enabled = false;
             Host.Step(1f / 30f);
-            Image display = AppRun.Get<Image>(L + "ImageDisplay");
+            Image display = Get<Image>(L + "ImageDisplay");
             Assert.True(Text(L + "TitleDisplay") == "Titel" && Text(L + "ProfileText2Display") == "Profil");
             Assert.True(display.sprite == source.sprite && display.color.Equals(Color.red) && !display.enabled);
         }

@@ -1,11 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
-using System.Linq;
-using Start;
-using TMPro;
-using UnityEngine;
-using UnityEngine.UI;
-using Xunit;
 
 namespace Tests
 {
@@ -14,22 +7,6 @@ namespace Tests
     {
         private const string R = "Canvas/Ranking/";
         private const string Q = "Canvas/Quiz/QuizPanel/";
-
-        /// <summary>Boots to the main scene with the given PlayerPrefs (JSON) already saved.</summary>
-        private static AppRun Boot(string prefs = null)
-        {
-            var run = new AppRun(s =>
-            {
-                if (prefs != null)
-                {
-                    Directory.CreateDirectory(s.PersistentDataPath);
-                    File.WriteAllText(Path.Combine(s.PersistentDataPath, "PlayerPrefs.json"), prefs);
-                }
-            });
-            run.RunToScene(Scenes.Main);
-            Host.Run(0.5f);
-            return run;
-        }
 
         private static void Do(AppRun run, params string[] commands)
         {
@@ -40,24 +17,20 @@ namespace Tests
             Host.Run(0.2f);
         }
 
-        private static string Text(string path) => AppRun.Get<TMP_Text>(path).text;
-
         private static int Score => PlayerPrefs.GetInt("USER_SCORE", -1);
 
-        private static List<string> Sounds => AppRun.Get<AudioSource>("RankingSystem").PlayedOneShots.Select(c => c.name).ToList();
+        private static List<string> Sounds => Get<AudioSource>("RankingSystem").PlayedOneShots.Select(c => c.name).ToList();
 
         [Fact]
         public void RewardsGiveFirstPointsOncePerSceneAndObjectThenRepeatPointsOrOnlyOnceUntilReset()
         {
-            using AppRun run = Boot();
+            using AppRun run = Main();
             Assert.Equal(10, Score);
             Do(run, "click " + R + "Rewards/Like", "click " + R + "Rewards/Like", "click " + R + "Rewards/Share", "click " + R + "Rewards/Share");
             Assert.Equal(37, Score);
             Assert.Equal(1, PlayerPrefs.GetInt("REWARD_" + Scenes.Main + "_Like"));
 
-            run.Restart();
-            run.RunToScene(Scenes.Main);
-            Host.Run(0.5f);
+            run.RestartToMain();
             Do(run, "click " + R + "Rewards/Like", "click " + R + "Rewards/Share");
             Assert.Equal(37 + 1 + 2 + 5, Score);
             Do(run, "click " + R + "Rewards/ResetRewards", "click " + R + "Rewards/Like", "click " + R + "Rewards/Share");
@@ -68,17 +41,17 @@ namespace Tests
         [Fact]
         public void RankUpSavesPlaysSoundShowsFadingPopupCapsAtTheLastRankAndResets()
         {
-            using AppRun run = Boot();
+            using AppRun run = Main();
             Do(run, "call RankingSystem AddPoints 45");
             Assert.Equal(55, Score);
             Assert.Equal(new[] { "RankUp" }, Sounds);
-            Assert.InRange(AppRun.Get<CanvasGroup>("Canvas/RankUp/Popup").alpha, 0.1f, 0.9f);
+            Assert.InRange(Get<CanvasGroup>("Canvas/RankUp/Popup").alpha, 0.1f, 0.9f);
             Assert.Equal("Regular listener", Text("Canvas/RankUp/Popup/RankName"));
-            Assert.Equal("Regular", AppRun.Get<Image>("Canvas/RankUp/Popup/RankImage").sprite.name);
+            Assert.Equal("Regular", Get<Image>("Canvas/RankUp/Popup/RankImage").sprite.name);
             Host.Run(2f);
-            Assert.Equal(1f, AppRun.Get<CanvasGroup>("Canvas/RankUp/Popup").alpha);
+            Assert.Equal(1f, Get<CanvasGroup>("Canvas/RankUp/Popup").alpha);
             Host.Run(2f);
-            Assert.False(AppRun.Find("Canvas/RankUp/Popup").activeSelf);
+            Assert.False(Find("Canvas/RankUp/Popup").activeSelf);
 
             Do(run, "call RankingSystem AddPoints 1000", "call RankingSystem AddPoints 5");
             Assert.Equal(500, Score);
@@ -92,28 +65,26 @@ namespace Tests
         [Fact]
         public void RankingDisplayShowsTranslatedRankProgressAndPointsToNextOrTheMaxRank()
         {
-            using AppRun run = Boot("{\"USER_SCORE\":90,\"I2 Language\":\"German\"}");
+            using AppRun run = Main("{\"USER_SCORE\":90,\"I2 Language\":\"German\"}");
             Assert.Equal("100", Text(R + "PointsText"));
             Assert.Equal("Stammhörer", Text(R + "RankText"));
             Assert.Equal("Noch 50 Punkte bis zum nächsten Rang", Text(R + "NextRankText"));
-            Assert.Equal(0.5f, AppRun.Get<Slider>(R + "ProgressSlider").value);
+            Assert.Equal(0.5f, Get<Slider>(R + "ProgressSlider").value);
             Do(run, "call RankingSystem AddPoints 400");
-            Assert.Equal(("Legende", "Höchster Rang erreicht", 1f), (Text(R + "RankText"), Text(R + "NextRankText"), AppRun.Get<Slider>(R + "ProgressSlider").value));
-            Assert.Equal("Legend", AppRun.Get<Image>(R + "RankImage").sprite.name);
+            Assert.Equal(("Legende", "Höchster Rang erreicht", 1f), (Text(R + "RankText"), Text(R + "NextRankText"), Get<Slider>(R + "ProgressSlider").value));
+            Assert.Equal("Legend", Get<Image>(R + "RankImage").sprite.name);
         }
 
         [Fact]
         public void SoundToggleShowsAndSwitchesTheRankUpSound()
         {
-            using AppRun run = Boot();
-            Assert.True(AppRun.Get<Toggle>(R + "RankSound/SoundToggle").isOn);
+            using AppRun run = Main();
+            Assert.True(Get<Toggle>(R + "RankSound/SoundToggle").isOn);
             Do(run, "toggle " + R + "RankSound/SoundToggle", "call RankingSystem AddPoints 45");
             Assert.Equal(0, PlayerPrefs.GetInt("RANK_SOUND_ENABLED"));
             Assert.Empty(Sounds);
-            run.Restart();
-            run.RunToScene(Scenes.Main);
-            Host.Run(0.5f);
-            Assert.False(AppRun.Get<Toggle>(R + "RankSound/SoundToggle").isOn);
+            run.RestartToMain();
+            Assert.False(Get<Toggle>(R + "RankSound/SoundToggle").isOn);
             Do(run, "toggle " + R + "RankSound/SoundToggle", "call RankingSystem AddPoints 100");
             Assert.Equal(new[] { "RankUp" }, Sounds);
         }
@@ -121,7 +92,7 @@ namespace Tests
         [Fact]
         public void QuizRoundOfShuffledQuestionsScoresAnswersTimesOutKeepsHighScoresAndRestartsAndQuits()
         {
-            using AppRun run = Boot("{\"HighScore_0\":100,\"HighScore_1\":40}");
+            using AppRun run = Main("{\"HighScore_0\":100,\"HighScore_1\":40}");
             var answers = File.ReadLines(Path.Combine(run.Settings.StreamingAssets, "QuizQuestions.txt"))
                 .Where(l => !l.StartsWith("#")).Select(l => l.Split('|')).ToDictionary(p => p[1], p => int.Parse(p[6]));
             var seen = new List<string>();
@@ -141,22 +112,22 @@ namespace Tests
                     Do(run, "click " + Q + "Answer" + pick);
                 }
                 Assert.Equal(pick < 0 ? "Time's Up!" : pick == correct ? "Correct!" : "Wrong!", Text(Q + "Result"));
-                Assert.Equal(Color.green, AppRun.Get<Image>(Q + "Answer" + correct).color);
-                Assert.True(pick < 0 || pick == correct || AppRun.Get<Image>(Q + "Answer" + pick).color.Equals(Color.red));
+                Assert.Equal(Color.green, Get<Image>(Q + "Answer" + correct).color);
+                Assert.True(pick < 0 || pick == correct || Get<Image>(Q + "Answer" + pick).color.Equals(Color.red));
                 Host.Run(1.6f);
             }
             Assert.Equal(10, seen.Distinct().Count());
             Assert.NotEqual(answers.Keys.Take(10), seen);
-            Assert.True(AppRun.Find("Canvas/Quiz/ResultsPanel").activeSelf);
+            Assert.True(Find("Canvas/Quiz/ResultsPanel").activeSelf);
             Assert.Contains("Score: 60\nCorrect: 6\nWrong: 4\nAccuracy: 60%\nBest Score: 100", Text("Canvas/Quiz/ResultsPanel/FinalScore"));
             Assert.Equal(10 + 25, Score);
 
             Do(run, "click Canvas/Quiz/HighScores");
             Assert.Equal("TOP 10 SCORES\n\n1. 100\n2. 60\n3. 40\n", Text("Canvas/Quiz/HighScorePanel/List"));
             Do(run, "click Canvas/Quiz/HighScorePanel/Close", "click Canvas/Quiz/ResultsPanel/Restart");
-            Assert.True(AppRun.Find("Canvas/Quiz/StartPanel").activeSelf && !AppRun.Find("Canvas/Quiz/ResultsPanel").activeSelf);
+            Assert.True(Find("Canvas/Quiz/StartPanel").activeSelf && !Find("Canvas/Quiz/ResultsPanel").activeSelf);
             Do(run, "click Canvas/Quiz/StartPanel/Start", "click Canvas/Quiz/Quit");
-            Assert.DoesNotContain(new[] { "StartPanel", "QuizPanel", "ResultsPanel", "HighScorePanel" }, p => AppRun.Find("Canvas/Quiz/" + p).activeSelf);
+            Assert.DoesNotContain(new[] { "StartPanel", "QuizPanel", "ResultsPanel", "HighScorePanel" }, p => Find("Canvas/Quiz/" + p).activeSelf);
             Host.Run(20f);
             Assert.Equal("", Text(Q + "Result"));
         }

@@ -1,14 +1,6 @@
-using System;
-using System.IO;
-using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Text.Json.Nodes;
-using Start;
-using TMPro;
-using UnityEngine;
-using UnityEngine.UI;
-using Xunit;
 
 namespace Tests
 {
@@ -26,11 +18,10 @@ namespace Tests
         /// </summary>
         private static AppRun Boot(string name, string password = null, params string[] requests)
         {
-            var run = new AppRun(s =>
+            string prefs = name == null ? null
+                : "{\"USERNAME\":\"" + name + "\",\"PROFILE_CREATED\":1" + (password == null ? "" : ",\"DJ_PASSWORD\":\"" + password + "\",\"DJ_PASSWORD_SAVED\":1") + "}";
+            return Main(prefs, s =>
             {
-                Directory.CreateDirectory(s.PersistentDataPath);
-                File.WriteAllText(Path.Combine(s.PersistentDataPath, "PlayerPrefs.json"), name == null ? "{}"
-                    : "{\"USERNAME\":\"" + name + "\",\"PROFILE_CREATED\":1" + (password == null ? "" : ",\"DJ_PASSWORD\":\"" + password + "\",\"DJ_PASSWORD_SAVED\":1") + "}");
                 var list = new JsonArray(requests.Select((r, i) => r.Split('|')).Select((f, i) => (JsonNode)new JsonObject
                 {
                     ["id"] = i + 1, ["requester"] = f[0], ["targetDJ"] = f[1], ["status"] = f[2], ["song"] = f[3],
@@ -38,14 +29,12 @@ namespace Tests
                 }).ToArray());
                 File.WriteAllText(Path.Combine(s.ServerDataDir, "requests", "requests.json"),
                     new JsonObject { ["version"] = 1, ["nextId"] = requests.Length + 1, ["requests"] = list }.ToJsonString());
-            }, withServer: true);
-            run.RunToScene(Scenes.Main);
-            return run;
+            }, true, 0f);
         }
 
         /// <summary>Runs until the chat config, the DJ authorisation and the first request list have arrived.</summary>
         private static void Ready()
-            => Assert.True(Host.RunUntil(() => RequestManager.Instance.GetChatConfig() != null && DJAuthorizationManager.Instance.IsLoaded && AppRun.Logged("STATUS CHECK"), 10));
+            => AppRun.Until(() => RequestManager.Instance.GetChatConfig() != null && DJAuthorizationManager.Instance.IsLoaded && Logged("STATUS CHECK"));
 
         private static JsonArray Stored(AppRun run)
             => JsonNode.Parse(File.ReadAllText(Path.Combine(run.Settings.ServerDataDir, "requests", "requests.json")))["requests"].AsArray();
@@ -54,15 +43,13 @@ namespace Tests
         private static void Post(AppRun run, string path, string form)
             => Http.PostAsync(run.Settings.ServerUrl + path, new StringContent(form, Encoding.UTF8, "application/x-www-form-urlencoded")).Result.EnsureSuccessStatusCode();
 
-        private static RequestItemUI[] Rows(string queue) => AppRun.Find(queue + "Queue").GetComponentsInChildren<RequestItemUI>();
+        private static RequestItemUI[] Rows(string queue) => Find(queue + "Queue").GetComponentsInChildren<RequestItemUI>();
 
         private static string Songs(string queue) => string.Join(",", Rows(queue).Select(r => r.GetRequest().song + ":" + r.GetRequest().status));
 
-        private static string Text(string path) => AppRun.Get<TMP_Text>(path).text;
+        private static string Enabled(string panel, params string[] buttons) => string.Join(" ", buttons.Where(b => Get<Button>(panel + b).interactable));
 
-        private static string Enabled(string panel, params string[] buttons) => string.Join(" ", buttons.Where(b => AppRun.Get<Button>(panel + b).interactable));
-
-        private static void Until(Func<bool> condition, string what) => Assert.True(Host.RunUntil(condition, 8), what);
+        private static void Until(Func<bool> condition, string what) => AppRun.Until(condition, what, 8);
 
         [Fact]
         public void RequestWindow_AsksForAProfile_ThenFadesInForTheCurrentLayoutHidingItsButton_AndCloses()
@@ -70,34 +57,34 @@ namespace Tests
             using AppRun run = Boot(null);
             Host.Run(1f);
             run.Do("click Canvas/Layouts/Classic/RequestButton");
-            Until(() => AppRun.Logged("SHOW MESSAGE = Please create a profile first."), "profile popup");
-            Assert.False(AppRun.Find(Window).activeSelf);
+            Until(() => Logged("SHOW MESSAGE = Please create a profile first."), "profile popup");
+            Assert.False(Find(Window).activeSelf);
 
             run.Do("type Canvas/Profile/Login/Name Anna");
             run.Do("click Canvas/Profile/Login/Create");
-            Assert.Equal("", run.Do("click Canvas/Layouts/Classic/RequestButton"));
+            run.Run("click Canvas/Layouts/Classic/RequestButton");
             Host.Run(0.1f);
-            Assert.InRange(AppRun.Get<CanvasGroup>(Window).alpha, 0.1f, 0.9f);
-            Assert.False(AppRun.Find("Canvas/Layouts/Classic/RequestButton").activeSelf);
+            Assert.InRange(Get<CanvasGroup>(Window).alpha, 0.1f, 0.9f);
+            Assert.False(Find("Canvas/Layouts/Classic/RequestButton").activeSelf);
             Host.Run(0.3f);
-            Assert.Equal(1f, AppRun.Get<CanvasGroup>(Window).alpha);
+            Assert.Equal(1f, Get<CanvasGroup>(Window).alpha);
             run.Do("click " + Window + "Close");
             Host.Run(0.4f);
-            Assert.True(!AppRun.Find(Window).activeSelf && AppRun.Find("Canvas/Layouts/Classic/RequestButton").activeSelf);
+            Assert.True(!Find(Window).activeSelf && Find("Canvas/Layouts/Classic/RequestButton").activeSelf);
 
             run.Do("click Canvas/Layouts/Classic/Next");
             Host.Run(1f);
             run.Do("click Canvas/Layouts/Neon/RequestButton");
             Host.Run(0.5f);
-            Assert.True(AppRun.Find("Canvas/Layouts/Neon/RequestWindow").activeSelf && !AppRun.Find(Window).activeSelf);
+            Assert.True(Find("Canvas/Layouts/Neon/RequestWindow").activeSelf && !Find(Window).activeSelf);
         }
 
         [Fact]
         public void Form_OpenBeforeTheConfigArrived_ListsTheDJs_AndSubmitSendsTheRequestAsTheProfile()
         {
             using AppRun run = Boot("Anna");
-            AppRun.Find(Window).SetActive(true);
-            Until(() => AppRun.Get<TMP_Dropdown>(Window + "DJ").options.Count == 2, "the DJ list never filled");
+            Find(Window).SetActive(true);
+            Until(() => Get<TMP_Dropdown>(Window + "DJ").options.Count == 2, "the DJ list never filled");
 
             run.Do("type " + Window + "Song Song One");
             run.Do("type " + Window + "Recipient my sister");
@@ -105,7 +92,7 @@ namespace Tests
             run.Do("type " + Window + "Comment loud");
             run.Do("pick " + Window + "DJ 1");
             run.Do("click " + Window + "Submit");
-            Assert.Equal("", AppRun.Get<TMP_InputField>(Window + "Song").text + AppRun.Get<TMP_InputField>(Window + "Greeting").text);
+            Assert.Equal("", Get<TMP_InputField>(Window + "Song").text + Get<TMP_InputField>(Window + "Greeting").text);
             Until(() => Songs(Mine) == "Song One:Pending", "the list did not refresh");
             JsonNode r = Stored(run)[0];
             Assert.Equal("1 Anna DJ Max my sister Song One Happy birthday loud DJ Max Pending",
@@ -122,24 +109,23 @@ namespace Tests
             run.Do("toggle Canvas/DJSettings/SavePassword");
             run.Do("click Canvas/DJSettings/Save");
             Host.Run(0.1f);
-            Assert.True(AppRun.Logged("Keine DJ Autorisierung für dj max") && !AppRun.Find(Dj).activeSelf);
+            Assert.True(Logged("Keine DJ Autorisierung für dj max") && !Find(Dj).activeSelf);
             run.Do("type Canvas/DJSettings/Password max456");
             run.Do("click Canvas/DJSettings/Save");
             Host.Run(0.1f);
-            Assert.True(AppRun.Logged("DJ autorisiert: dj max") && AppRun.Find(Dj).activeSelf);
+            Assert.True(Logged("DJ autorisiert: dj max") && Find(Dj).activeSelf);
 
-            run.Restart();
-            run.RunToScene(Scenes.Main);
+            run.RestartToMain(0f);
             Ready();
             Host.Run(0.1f);
-            Assert.True(DJAuthorizationManager.Instance.IsAuthorized && AppRun.Find(Dj).activeSelf);
-            Assert.Equal("max456", AppRun.Get<TMP_InputField>("Canvas/DJSettings/Password").text);
+            Assert.True(DJAuthorizationManager.Instance.IsAuthorized && Find(Dj).activeSelf);
+            Assert.Equal("max456", Get<TMP_InputField>("Canvas/DJSettings/Password").text);
 
             run.Do("toggle Canvas/DJSettings/SavePassword");
             run.Do("click Canvas/DJSettings/Save");
             Host.Run(0.1f);
-            Assert.True(!DJAuthorizationManager.Instance.IsAuthorized && !AppRun.Find(Dj).activeSelf);
-            Assert.True(!PlayerPrefs.HasKey("DJ_PASSWORD") && AppRun.Get<TMP_InputField>("Canvas/DJSettings/Password").text == "");
+            Assert.True(!DJAuthorizationManager.Instance.IsAuthorized && !Find(Dj).activeSelf);
+            Assert.True(!PlayerPrefs.HasKey("DJ_PASSWORD") && Get<TMP_InputField>("Canvas/DJSettings/Password").text == "");
         }
 
         [Fact]
@@ -187,7 +173,7 @@ namespace Tests
             Assert.Equal("A:1 B:0 C:1 D:1", string.Join(" ", Rows(Mine).Select(r =>
             {
                 r.GetComponent<Button>().onClick.Invoke();
-                return Text(Mine + "SongText") + ":" + (AppRun.Get<Button>(Mine + "Delete").interactable ? 1 : 0);
+                return Text(Mine + "SongText") + ":" + (Get<Button>(Mine + "Delete").interactable ? 1 : 0);
             })));
             Rows(Mine)[2].GetComponent<Button>().onClick.Invoke();
             Assert.Equal("too slow DJ Nova Rejected", Text(Mine + "RejectReasonText") + " " + Text(Mine + "DjText") + " " + Text(Mine + "StatusText"));
@@ -199,7 +185,7 @@ namespace Tests
             Until(() => Songs(Mine) == "A:Pending,B:Playing,D:Played", "refresh");
             run.Do("click " + Mine + "Queue/RequestItem(Clone)");
             run.Do("click " + Mine + "ClearSelection");
-            Assert.True(Text(Mine + "SongText") == "" && !AppRun.Get<Button>(Mine + "Delete").interactable);
+            Assert.True(Text(Mine + "SongText") == "" && !Get<Button>(Mine + "Delete").interactable);
         }
 
         [Fact]
@@ -209,14 +195,14 @@ namespace Tests
             Ready();
             Post(run, "/requests/update", "id=3&status=Accepted&rejectReason=");
             Post(run, "/requests/update", "id=1&status=Accepted&rejectReason=");
-            Until(() => AppRun.Logged("SHOW MESSAGE = ✔ Your request was accepted."), "accepted");
+            Until(() => Logged("SHOW MESSAGE = ✔ Your request was accepted."), "accepted");
             Post(run, "/requests/update", "id=1&status=Playing&rejectReason=");
-            Until(() => AppRun.Logged("SHOW MESSAGE = Your request \"One\" is playing now."), "playing");
-            Until(() => AppRun.Logged("SHOW MESSAGE = Anna requests \"One\" for you.\nGreeting: hello"), "news of the own request");
+            Until(() => Logged("SHOW MESSAGE = Your request \"One\" is playing now."), "playing");
+            Until(() => Logged("SHOW MESSAGE = Anna requests \"One\" for you.\nGreeting: hello"), "news of the own request");
             Post(run, "/requests/update", "id=2&status=Rejected&rejectReason=too slow");
             Post(run, "/requests/update", "id=3&status=Playing&rejectReason=");
-            Until(() => AppRun.Logged("SHOW MESSAGE = Your request was rejected: too slow"), "rejected");
-            Until(() => AppRun.Logged("SHOW MESSAGE = Ben requests \"Three\" for you.\nGreeting: hello"), "news of another's request");
+            Until(() => Logged("SHOW MESSAGE = Your request was rejected: too slow"), "rejected");
+            Until(() => Logged("SHOW MESSAGE = Ben requests \"Three\" for you.\nGreeting: hello"), "news of another's request");
             Assert.Single(Host.Log, l => l.Contains("Your request was accepted."));
         }
 
@@ -225,10 +211,10 @@ namespace Tests
         {
             using AppRun run = Boot("DJ Max", "max456");
             Ready();
-            Until(() => AppRun.Find(Dj).activeSelf, "panel");
+            Until(() => Find(Dj).activeSelf, "panel");
             Post(run, "/requests/add", "requester=Ben&targetDJ=DJ Max&recipient=all&song=New&greeting=&comment=&djName=DJ Max");
             Until(() => Songs(Dj) == "New:Pending", "polling");
-            Assert.True(AppRun.Logged("REQUEST POLLING -> REFRESH"));
+            Assert.True(Logged("REQUEST POLLING -> REFRESH"));
         }
     }
 }

@@ -1,15 +1,8 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
-using Start;
-using TMPro;
-using UnityEngine;
 using UnityEngine.SceneManagement;
-using Xunit;
 
 namespace Tests
 {
@@ -32,7 +25,7 @@ namespace Tests
             var run = new AppRun(configure ?? (s => Offer(s)), withServer: true);
             booted?.Invoke();
             run.RunToScene("Boot");
-            Assert.True(Host.RunUntil(() => Host.FindPath("Canvas/StartupUpdatePanel").activeSelf), "no update panel");
+            Until(() => Host.FindPath("Canvas/StartupUpdatePanel").activeSelf, "no update panel");
             Settle();
             return run;
         }
@@ -40,13 +33,11 @@ namespace Tests
         /// <summary>Runs frames until no web request is under way, and a few more for the coroutine to go on.</summary>
         private static void Settle()
         {
-            Assert.True(Host.RunUntil(() => !Host.WaitingOnIo));
+            Until(() => !Host.WaitingOnIo);
             Host.Run(0.1f);
         }
 
-        private static string Text(string path) => AppRun.Get<TMP_Text>(path).text;
-
-        private static bool Active(string path) => AppRun.Find(path).activeInHierarchy;
+        private static bool Active(string path) => Find(path).activeInHierarchy;
 
         private static void AssertFacts(string panel, string title)
         {
@@ -85,7 +76,7 @@ namespace Tests
             Assert.Equal(new[] { "Checking", "Checking.", "Checking..", "Checking..." }, shown.OrderBy(x => x.Length));
             silent.Stop();
             run.RunToScene("MainMenu");
-            Assert.True(AppRun.Logged("HTTP Status: 0"));
+            Assert.True(Logged("HTTP Status: 0"));
         }
 
         [Theory]
@@ -106,7 +97,7 @@ namespace Tests
                 }
             }, withServer: branch != "failed");
             run.RunToScene("MainMenu");
-            Assert.True(AppRun.Logged(logged));
+            Assert.True(Logged(logged));
         }
 
         [Fact]
@@ -139,11 +130,11 @@ namespace Tests
             string target = Path.Combine(run.Settings.AppDir, "AppSetup-1.1.0.exe");
             var progress = new List<string>();
             run.Do("click " + Startup + "UpdateButton");
-            Assert.True(Host.RunUntil(() =>
+            Until(() =>
             {
                 progress.Add(Text(Startup + "Progress"));
-                return AppRun.Logged("Starting update installer: " + target);
-            }));
+                return Logged("Starting update installer: " + target);
+            });
             Assert.Equal(installer, File.ReadAllBytes(target));
             Assert.Contains(progress, p => Regex.IsMatch(p, @"^\d{1,3}%\n\d+\.\d MB / 8\.0 MB$"));
             Assert.Equal(progress.Last(), Text(Panel + "Progress"));
@@ -161,11 +152,11 @@ namespace Tests
             run.Restart();
             run.RunToScene("Boot");
             bool panelShown = false;
-            Assert.True(Host.RunUntil(() =>
+            Until(() =>
             {
                 panelShown |= Host.FindPath("Canvas/StartupUpdatePanel")?.activeSelf == true;
                 return SceneManager.GetActiveScene().name == "MainMenu";
-            }));
+            });
             Assert.False(panelShown);
         }
 
