@@ -22,7 +22,7 @@ namespace Tests
 
         private readonly IDisposable server;
 
-        /// <summary>Boots the program; with server, the local server first starts on a free loopback port.</summary>
+        /// <summary>Boots the program; with server, the local server first starts on a free loopback port (else no server answers).</summary>
         public AppRun(Action<Settings> configure = null, bool withServer = false)
         {
             string dir = Path.Combine(Path.GetTempPath(), "app-tests", Guid.NewGuid().ToString("N"));
@@ -31,6 +31,10 @@ namespace Tests
             {
                 Settings.ServerUrl = "http://127.0.0.1:0";
                 server = ServerHost.Start(Settings);
+            }
+            else
+            {
+                Settings.ServerUrl = "http://127.0.0.1:1";
             }
             configure?.Invoke(Settings);
             Host.EchoLog = false;
