@@ -249,7 +249,7 @@ namespace UnityEngine
 
         private static void AwakeAndEnable(Component c)
         {
-            if (Object.IsNull(c) || !(c is Behaviour b))
+            if (Object.IsNull(c) || c is Transform)
             {
                 return;
             }
@@ -257,21 +257,21 @@ namespace UnityEngine
             if (!s.Awoken)
             {
                 s.Awoken = true;
-                Call(b, "Awake");
+                Call(c, "Awake");
             }
-            if (!Object.IsNull(b) && b.enabled && !s.EnableDelivered && b.gameObject.activeInHierarchy)
+            if (!Object.IsNull(c) && (!(c is Behaviour b) || b.enabled) && !s.EnableDelivered && c.gameObject.activeInHierarchy)
             {
                 s.EnableDelivered = true;
-                Call(b, "OnEnable");
+                Call(c, "OnEnable");
             }
         }
 
         private static void Disable(Component c)
         {
-            if (c is Behaviour b && states.TryGetValue(c, out State s) && s.EnableDelivered)
+            if (states.TryGetValue(c, out State s) && s.EnableDelivered)
             {
                 s.EnableDelivered = false;
-                Call(b, "OnDisable");
+                Call(c, "OnDisable");
             }
         }
 
@@ -405,11 +405,20 @@ namespace UnityEngine
             return true;
         }
 
-        private static void Call(Behaviour b, string name)
+        /// <summary>A message to a script; the engine's own components hear only of enabling and disabling.</summary>
+        private static void Call(Component c, string name)
         {
-            if (b is MonoBehaviour mb)
+            if (c is MonoBehaviour mb)
             {
                 CallMessage(mb, name, null);
+            }
+            else if (name == "OnEnable")
+            {
+                c.OnEngineEnable();
+            }
+            else if (name == "OnDisable")
+            {
+                c.OnEngineDisable();
             }
         }
 

@@ -4,6 +4,7 @@
 // at the playing position.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -18,9 +19,6 @@ namespace UnityEngine
             public double Position;
         }
 
-        /// <summary>Every source made, for the frame loop and the listener's mix.</summary>
-        internal static readonly List<AudioSource> All = new List<AudioSource>();
-
         [SerializeField] private AudioClip m_Clip;
         [SerializeField] private float m_Volume = 1f;
         [SerializeField] private float m_Pitch = 1f;
@@ -33,11 +31,10 @@ namespace UnityEngine
         private double position;
         private bool playing;
         private bool paused;
-        private bool wasActive;
 
         private AudioSource()
         {
-            All.Add(this);
+            Host.FramePlayers.Add(this);
         }
 
         /// <summary>Host: every clip given to PlayOneShot, oldest first.</summary>
@@ -243,32 +240,26 @@ namespace UnityEngine
             return c.Sample((int)Math.Floor(t * c.frequency), channel);
         }
 
-        /// <summary>One frame: plays on activation when playOnAwake, stops on deactivation, advances the playing position.</summary>
-        private void Advance(float dt)
+        /// <summary>Plays on activation when playOnAwake.</summary>
+        internal override void OnEngineEnable()
         {
-            bool active = isActiveAndEnabled;
-            if (!active)
+            if (m_PlayOnAwake && m_Clip != null && !playing)
             {
-                if (wasActive)
-                {
-                    Stop();
-                }
-                wasActive = false;
-                return;
+                Play();
             }
-            if (!wasActive)
-            {
-                wasActive = true;
-                if (m_PlayOnAwake && m_Clip != null && !playing)
-                {
-                    Play();
-                }
-            }
-            if (paused || AudioListener.pause)
+        }
+
+        /// <summary>Stops on deactivation.</summary>
+        internal override void OnEngineDisable() => Stop();
+
+        /// <summary>One frame of Time.deltaTime: advances the playing position.</summary>
+        internal override void AdvanceFrame()
+        {
+            if (!isActiveAndEnabled || paused || AudioListener.pause)
             {
                 return;
             }
-            double step = dt * (double)m_Pitch;
+            double step = Time.deltaTime * (double)m_Pitch;
             if (playing)
             {
                 if (m_Clip == null)
@@ -306,19 +297,6 @@ namespace UnityEngine
             }
             oneShots.RemoveAll(s => s.Clip == null || s.Position >= s.Clip.length);
         }
-
-        /// <summary>Advances every live source by one frame of Time.deltaTime.</summary>
-        internal static void AdvanceAll()
-        {
-            All.RemoveAll(s => IsNull(s));
-            foreach (AudioSource source in All.ToArray())
-            {
-                if (!IsNull(source))
-                {
-                    source.Advance(Time.deltaTime);
-                }
-            }
-        }
     }
 
     public sealed class AudioListener : Behaviour
@@ -351,7 +329,7 @@ namespace UnityEngine
             {
                 return;
             }
-            foreach (AudioSource source in AudioSource.All)
+            foreach (AudioSource source in Host.FramePlayers.OfType<AudioSource>())
             {
                 if (!IsNull(source))
                 {

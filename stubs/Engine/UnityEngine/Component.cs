@@ -22,6 +22,20 @@ namespace UnityEngine
 
         public GameObject gameObject => owner;
 
+        /// <summary>For the engine's own components that play in frame time (audio, video, particles):
+        /// becoming active and enabled, ceasing to be, and one frame.</summary>
+        internal virtual void OnEngineEnable()
+        {
+        }
+
+        internal virtual void OnEngineDisable()
+        {
+        }
+
+        internal virtual void AdvanceFrame()
+        {
+        }
+
         public Transform transform => owner.transform;
 
         public string tag

@@ -155,9 +155,6 @@ namespace UnityEngine
         /// <summary>Longest step of the simulation, so that particles emitted in one step age apart.</summary>
         private const float MaxStep = 1f / 30f;
 
-        /// <summary>Every system made, for the frame loop.</summary>
-        internal static readonly List<ParticleSystem> All = new List<ParticleSystem>();
-
         [SerializeField] private float m_Duration = 5f;
         [SerializeField] private bool m_Loop = true;
         [SerializeField] private MinMaxCurve m_StartLifetime = 5f;
@@ -178,11 +175,10 @@ namespace UnityEngine
         private bool paused;
         private bool emitting;
         private float emitDebt;
-        private bool wasActive;
 
         private ParticleSystem()
         {
-            All.Add(this);
+            Host.FramePlayers.Add(this);
         }
 
         public MainModule main => new MainModule(this);
@@ -382,46 +378,30 @@ namespace UnityEngine
             });
         }
 
-        /// <summary>One frame: plays on activation when playOnAwake, stops and clears on deactivation, and simulates a playing system.</summary>
-        private void Advance()
+        /// <summary>Plays on activation when playOnAwake.</summary>
+        internal override void OnEngineEnable()
         {
-            bool active = gameObject.activeInHierarchy;
-            if (!active)
+            if (m_PlayOnAwake && isStopped)
             {
-                if (wasActive)
-                {
-                    particles.Clear();
-                    playing = false;
-                    paused = false;
-                    emitting = false;
-                }
-                wasActive = false;
-                return;
-            }
-            if (!wasActive)
-            {
-                wasActive = true;
-                if (m_PlayOnAwake && isStopped)
-                {
-                    PlaySelf();
-                }
-            }
-            if (isPlaying)
-            {
-                Step((m_UseUnscaledTime ? Time.unscaledDeltaTime : Time.deltaTime) * m_SimulationSpeed);
+                PlaySelf();
             }
         }
 
-        /// <summary>Advances every live system by one frame.</summary>
-        internal static void AdvanceAll()
+        /// <summary>Stops and clears on deactivation.</summary>
+        internal override void OnEngineDisable()
         {
-            All.RemoveAll(s => IsNull(s));
-            foreach (ParticleSystem system in All.ToArray())
+            particles.Clear();
+            playing = false;
+            paused = false;
+            emitting = false;
+        }
+
+        /// <summary>One frame: simulates a playing system.</summary>
+        internal override void AdvanceFrame()
+        {
+            if (gameObject.activeInHierarchy && isPlaying)
             {
-                if (!IsNull(system))
-                {
-                    system.Advance();
-                }
+                Step((m_UseUnscaledTime ? Time.unscaledDeltaTime : Time.deltaTime) * m_SimulationSpeed);
             }
         }
     }

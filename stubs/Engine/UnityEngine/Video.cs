@@ -36,9 +36,6 @@ namespace UnityEngine.Video
         /// <summary>The length in seconds given to a video read from a URL (its file is not read).</summary>
         internal const double PlainLength = 5.0;
 
-        /// <summary>Every player made, for the frame loop.</summary>
-        internal static readonly List<VideoPlayer> All = new List<VideoPlayer>();
-
         [SerializeField] private VideoSource m_Source = VideoSource.VideoClip;
         [SerializeField] private VideoClip m_Clip;
         [SerializeField] private string m_Url = "";
@@ -49,12 +46,11 @@ namespace UnityEngine.Video
         private bool preparing;
         private bool prepared;
         private bool playing;
-        private bool wasActive;
         private double position;
 
         private VideoPlayer()
         {
-            All.Add(this);
+            Host.FramePlayers.Add(this);
         }
 
         public event EventHandler prepareCompleted;
@@ -192,26 +188,24 @@ namespace UnityEngine.Video
             position = 0;
         }
 
-        /// <summary>One frame: plays on activation when playOnAwake, stops on deactivation, ends preparation, advances the time.</summary>
-        private void Advance(float dt)
+        /// <summary>Plays on activation when playOnAwake.</summary>
+        internal override void OnEngineEnable()
         {
-            bool active = isActiveAndEnabled;
-            if (!active)
+            if (m_PlayOnAwake && !playing)
             {
-                if (wasActive)
-                {
-                    Stop();
-                }
-                wasActive = false;
-                return;
+                Play();
             }
-            if (!wasActive)
+        }
+
+        /// <summary>Stops on deactivation.</summary>
+        internal override void OnEngineDisable() => Stop();
+
+        /// <summary>One frame of Time.deltaTime: ends preparation, advances the time.</summary>
+        internal override void AdvanceFrame()
+        {
+            if (!isActiveAndEnabled)
             {
-                wasActive = true;
-                if (m_PlayOnAwake && !playing)
-                {
-                    Play();
-                }
+                return;
             }
             if (preparing)
             {
@@ -224,7 +218,7 @@ namespace UnityEngine.Video
             {
                 return;
             }
-            position += dt;
+            position += Time.deltaTime;
             if (position >= length)
             {
                 position = length;
@@ -242,19 +236,6 @@ namespace UnityEngine.Video
             catch (Exception e)
             {
                 Debug.LogException(e);
-            }
-        }
-
-        /// <summary>Advances every live player by one frame of Time.deltaTime.</summary>
-        internal static void AdvanceAll()
-        {
-            All.RemoveAll(p => IsNull(p));
-            foreach (VideoPlayer player in All.ToArray())
-            {
-                if (!IsNull(player))
-                {
-                    player.Advance(Time.deltaTime);
-                }
             }
         }
     }
