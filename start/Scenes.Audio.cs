@@ -114,6 +114,7 @@ namespace Start
             Ui.Button("Stop", stations.transform, stations.Stop);
             Ui.Button("Next", stations.transform, stations.Next);
             Ui.Button("Previous", stations.transform, stations.Previous);
+            stations.OnStationChange += station => StatsManager.Instance.AddStat(StatType.StationsPlayed);
             RadioAchievementTracker tracker = stations.gameObject.AddComponent<RadioAchievementTracker>();
             Ui.Set(tracker, "player", stations);
             Ui.Set(tracker, "total10Achievement", "RADIO_PLAYS10");
@@ -161,10 +162,9 @@ namespace Start
             Ui.Button("System", c, () => ChatAudioManager.Instance.PlaySystem());
             Ui.Button("RequestPopup", c, () => ChatAudioManager.Instance.PlayRequestPopup());
             Ui.Button("Reset", c, () => ChatAudioManager.Instance.ResetAudioSettings());
-            Slider chatVolume = Ui.Add<Slider>("Volume", c);
-            chatVolume.value = 1f;
-            chatVolume.onValueChanged.AddListener(v => ChatAudioManager.Instance.SetVolume(v));
-            Ui.Add<Toggle>("Mute", c).onValueChanged.AddListener(m => ChatAudioManager.Instance.SetMuted(m));
+            ChatSoundControls controls = c.gameObject.AddComponent<ChatSoundControls>();
+            controls.volume = Ui.Add<Slider>("Volume", c);
+            controls.mute = Ui.Add<Toggle>("Mute", c);
 
             // ---- spectrum of everything heard: 3D bars in a circle with peaks, UI bars, particles
             AdvancedMusicEqualizer visualizer = Ui.Add<AdvancedMusicEqualizer>("Visualizer", world.transform);
@@ -289,6 +289,21 @@ namespace Start
 
         private static Gradient Gradient(Color from, Color to)
             => new Gradient { colorKeys = new[] { new GradientColorKey(from, 0f), new GradientColorKey(to, 1f) } };
+    }
+
+    /// <summary>The chat volume slider and mute toggle: they show the saved values of the living ChatAudioManager (awake by Start), then set them.</summary>
+    public sealed class ChatSoundControls : MonoBehaviour
+    {
+        public Slider volume;
+        public Toggle mute;
+
+        private void Start()
+        {
+            volume.value = ChatAudioManager.Instance.GetVolume();
+            mute.isOn = ChatAudioManager.Instance.IsMuted();
+            volume.onValueChanged.AddListener(v => ChatAudioManager.Instance.SetVolume(v));
+            mute.onValueChanged.AddListener(m => ChatAudioManager.Instance.SetMuted(m));
+        }
     }
 
     /// <summary>Shows its target in its Start, after the Starts of the objects made before it.</summary>

@@ -63,8 +63,11 @@ namespace Start
 
             GameObject model = Host.Prefab("Model");
             model.AddComponent<MeshRenderer>();
+            GameObject largeModel = Host.Prefab("LargeModel");
+            largeModel.AddComponent<MeshRenderer>();
+            largeModel.transform.localScale = Vector3.one * 4f;
             UI3DModelViewer viewer = Ui.Add<RawImage>("ModelViewer", ui).gameObject.AddComponent<UI3DModelViewer>();
-            Ui.Set(viewer, "modelPrefabs", new[] { model });
+            Ui.Set(viewer, "modelPrefabs", new[] { model, largeModel });
 
             PanelView panel = Ui.Add<PanelView>("Panel", ui);
             Ui.Set(panel, "otherPanels", new[] { Ui.Obj("Companion1", ui), Ui.Obj("Companion2", ui) });

@@ -122,7 +122,9 @@ namespace Start
             Ui.Button("Open", screen.transform, screen.OpenHelpScreen);
             Ui.Button("Reset", screen.transform, screen.ResetHelpScreenOnce);
 
-            manager.audioController = BuildAudioControls(ui);
+            // The controller sets its own source only: every source is the master AudioManager's.
+            BuildAudioControls(ui);
+            Wire.LeaveEmpty(manager, "audioController");
 
             AchievementSystem achievements = Ui.Add<AchievementSystem>("AchievementSystem");
             Ui.Set(achievements, "achievements", new[]
@@ -137,12 +139,14 @@ namespace Start
             Ui.Obj("StatsManager").AddComponent<StatsManager>();
         }
 
-        /// <summary>Knobs with value labels and bars, sliders, labels, mute and loop for every audio source.</summary>
-        private static AudioSourceController BuildAudioControls(Transform ui)
+        /// <summary>Knobs with value labels and bars, sliders, labels, mute and loop for its own audio source (every source is the master AudioManager's).</summary>
+        private static void BuildAudioControls(Transform ui)
         {
             AudioSourceController audio = Ui.Add<AudioSourceController>("Audio", ui);
             AudioSource player = Ui.Add<AudioSource>("Player", audio.transform);
             player.clip = Placeholders.Clip("Song");
+            audio.FindAllAudioSourcesOnStart = false;
+            audio.AudioSources = new[] { player };
 
             Knob Knob(string name, float min, float max, int decimals)
             {
@@ -179,7 +183,6 @@ namespace Start
             audio.StereoPanTexts = new[] { Ui.Text("PanText", audio.transform) };
             Ui.Add<Toggle>("Mute", audio.transform).onValueChanged.AddListener(audio.MuteEnabled);
             Ui.Add<Toggle>("Loop", audio.transform).onValueChanged.AddListener(audio.LoopEnabled);
-            return audio;
         }
     }
 }

@@ -11,7 +11,8 @@ namespace Start
         /// <summary>
         /// The weekly programme: the content cache and media downloader in Canvas/Content (before the
         /// programme, so the shipped database is copied before it is read), the weekday buttons, entry list
-        /// and info panel in Canvas/Programme, the show reminder, what is on now and the live info display;
+        /// and info panel in Canvas/Programme, the show reminder, what is on now and the live info display
+        /// (with the first layout's profile);
         /// the event reminders in World/ShowNotifications use the popups of the layouts.
         /// </summary>
         private static void BuildProgramme(GameObject canvas, GameObject world)
@@ -64,6 +65,11 @@ namespace Start
             Ui.Set(live, "titleSource", programme.titleText);
             Ui.Set(live, "descriptionSource", programme.descriptionText);
             Ui.Set(live, "imageSource", programme.dayImage);
+            ProfileUIGroup profile = canvas.GetComponentInChildren<LayoutManager>(true).layouts[0].GetComponentInChildren<ProfileUIGroup>(true);
+            Ui.Set(live, "profileText1Source", profile.usernameTexts[0]);
+            Ui.Set(live, "profileText2Source", profile.ageTexts[0]);
+            Ui.Set(live, "profileText3Source", profile.genderTexts[0]);
+            Ui.Set(live, "profileImageSource", profile.currentAvatarDisplays[0]);
         }
 
         /// <summary>A button prefab with a label, as the programme's lists instantiate it.</summary>

@@ -40,8 +40,16 @@ namespace Start
                 Ui.Set(form, "recipientInput", Ui.Add<TMP_InputField>("Recipient", window));
                 Ui.Set(form, "greetingInput", Ui.Add<TMP_InputField>("Greeting", window));
                 Ui.Set(form, "commentInput", Ui.Add<TMP_InputField>("Comment", window));
-                Ui.Set(form, "djDropdown", Ui.Add<TMP_Dropdown>("DJ", window));
-                Ui.Set(form, "submitButton", Ui.Button("Submit", window));
+                TMP_Dropdown djs = Ui.Add<TMP_Dropdown>("DJ", window);
+                Ui.Set(form, "djDropdown", djs);
+                // A request is sent once the DJs are listed: each counts towards the statistics.
+                Ui.Set(form, "submitButton", Ui.Button("Submit", window, () =>
+                {
+                    if (djs.options.Count > 0)
+                    {
+                        StatsManager.Instance.AddStat(StatType.SongRequests);
+                    }
+                }));
                 Ui.Button("Close", window, guard.CloseRequestWindow);
                 layouts[i] = new RequestUILayout { layoutName = LayoutNames[i], requestWindow = window.gameObject, deactivateObjects = new[] { open }, activateObjects = new[] { open } };
             }

@@ -26,6 +26,11 @@ namespace Start
             { typeof(Transform), typeof(RectTransform) },
         };
 
+        private static readonly HashSet<(MonoBehaviour, string)> LeftEmpty = new HashSet<(MonoBehaviour, string)>();
+
+        /// <summary>A reference that the scene leaves empty (the next Fill passes it by).</summary>
+        public static void LeaveEmpty(MonoBehaviour component, string field) => LeftEmpty.Add((component, field));
+
         /// <summary>Fills the unassigned references of every app component below the given roots.</summary>
         public static void Fill(params GameObject[] roots)
         {
@@ -34,6 +39,7 @@ namespace Start
             {
                 FillComponent(mb, all);
             }
+            LeftEmpty.Clear();
         }
 
         private static void FillComponent(MonoBehaviour mb, List<MonoBehaviour> scene)
@@ -42,7 +48,7 @@ namespace Start
             {
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField), true)))
+                    if (f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField), true)) || LeftEmpty.Contains((mb, f.Name)))
                     {
                         continue;
                     }

@@ -86,7 +86,7 @@ namespace Tests
             run.Run("click " + M + "Stop", 3f);
             Assert.True(!source.isPlaying && source.time == 0f && Title == "c" && Text(M + "Time") == "00:00");
 
-            run.Run("slide " + M + "Volume 0.3");
+            run.Run("slide " + M + "Volume 0.3", 0.2f);
             Assert.Equal(0.3f, source.volume);
             run.Run("type " + M + "Search B");
             Assert.Equal("b", string.Join("|", Rows.Where(r => r.gameObject.activeSelf).Select(r => r.TrackName)));
@@ -268,6 +268,7 @@ namespace Tests
 
             run.RestartToMain();
             Assert.True(ChatAudioManager.Instance.IsMuted() && ChatAudioManager.Instance.GetVolume() == 0.4f);
+            Assert.True(Get<Toggle>(C + "Mute").isOn && Get<Slider>(C + "Volume").value == 0.4f);
             run.Run("click " + C + "Reset", "click " + C + "System");
             Assert.True(!PlayerPrefs.HasKey("CHAT_VOLUME") && ChatAudioManager.Instance.GetVolume() == 1f);
             Assert.Equal("systemSound", Source("ChatAudio").PlayedOneShots.Single().name);
@@ -338,9 +339,9 @@ namespace Tests
         }
 
         [Fact]
-        public void StationPlaysCountAndUnlockTheTotalPerStationAndAllStationsAchievements()
+        public void StationPlaysCountAndUnlockTheTotalPerStationAllStationsAndStatisticAchievements()
         {
-            using AppRun run = Boot("{\"PROFILE_CREATED\":1,\"RADIO_TOTAL_PLAYS\":9,\"RADIO_URL_COUNT_" + Sunrise + "\":9}");
+            using AppRun run = Boot("{\"PROFILE_CREATED\":1,\"STAT_StationsPlayed\":2,\"RADIO_TOTAL_PLAYS\":9,\"RADIO_URL_COUNT_" + Sunrise + "\":9}");
             AchievementSystem a = AchievementSystem.Instance;
             run.Run("click Canvas/Stations/Play");
             Until(() => a.IsUnlocked("RADIO_PLAYS10"), "ten plays in all");
@@ -351,6 +352,7 @@ namespace Tests
             run.Run("click Canvas/Stations/Next");
             Until(() => a.IsUnlocked("ALL_RADIOS"), "every station played");
             Assert.Equal(1, PlayerPrefs.GetInt("RADIO_URL_COUNT_" + run.Settings.ServerUrl + "/streams/lounge"));
+            Assert.True(a.IsUnlocked("STATIONS5") && PlayerPrefs.GetInt("STAT_StationsPlayed") == 5);
         }
 
         [Fact]

@@ -132,9 +132,7 @@ namespace Tests
         {
             using var run = Main();
             Transform pivot = Find("World/ForceFieldsRig/Pivot").transform;
-            Input.SetAxis("Horizontal", 1f);
-            Host.Run(1f);
-            Input.SetAxis("Horizontal", 0f);
+            run.Do("axis Horizontal 1 1");
             float turned = DeltaAngle(0f, pivot.localEulerAngles.y);
             Assert.True(turned > 10f, "turned " + turned);
             run.Do("key R");
@@ -181,7 +179,13 @@ namespace Tests
             GameObject model = GameObject.Find("Model(Clone)");
             Assert.NotNull(model);
             Assert.Equal(Vector3.zero, model.transform.position);
-            Assert.True(GameObject.Find("ViewerCamera").transform.position.z < 0f);
+            float near = GameObject.Find("ViewerCamera").transform.position.z;
+            Assert.True(near < 0f);
+            run.Do("call Canvas/ModelViewer ShowModel 1");
+            Host.Step(1f / 30f);
+            Assert.Null(GameObject.Find("Model(Clone)"));
+            Assert.NotNull(GameObject.Find("LargeModel(Clone)"));
+            Assert.True(GameObject.Find("ViewerCamera").transform.position.z < near);
         }
 
         [Fact]

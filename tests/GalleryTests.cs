@@ -197,28 +197,6 @@ namespace Tests
         }
 
         [Fact]
-        public void Server_KeepsPngAndJpegWithinTheBounds_WithACroppedOrFittedThumbnailInTheirOwnFormat()
-        {
-            using AppRun run = Boot();
-            using var http = new HttpClient();
-            string Upload(string file, int maxWidth, int crop)
-            {
-                var form = new MultipartFormDataContent();
-                foreach (var (key, value) in new[] { ("station_id", "3"), ("owner_client_id", "c"), ("max_width", maxWidth.ToString()), ("max_height", "150"), ("thumb_width", "40"), ("thumb_height", "40"), ("crop_thumbnail", crop.ToString()) })
-                {
-                    form.Add(new StringContent(value), key);
-                }
-                form.Add(new ByteArrayContent(File.ReadAllBytes(Picture(run, file, 300, 100))), "image", file);
-                JsonNode image = JsonNode.Parse(http.PostAsync(run.Settings.ServerUrl + "/sr/upload", form).Result.Content.ReadAsStringAsync().Result)["image"];
-                byte[] thumb = http.GetByteArrayAsync((string)image["thumbnail_url"]).Result;
-                return image["width"] + "x" + image["height"] + " " + image["mime_type"] + " " + Size(http.GetByteArrayAsync((string)image["image_url"]).Result) + " " + Size(thumb) + (thumb[0] == 0xFF ? " jpeg" : " png");
-            }
-
-            Assert.Equal("150x50 image/jpeg 150x50 40x40 jpeg", Upload("a.jpg", 150, 1));
-            Assert.Equal("300x100 image/png 300x100 40x13 png", Upload("b.png", 400, 0));
-        }
-
-        [Fact]
         public void Delete_ByTheOwner_RemovesTheImageFromTheServer_AndTheGalleryRefreshes()
         {
             using AppRun run = Boot("{\"SR_CLIENT_ID\":\"seed-client\"}");

@@ -82,6 +82,17 @@ namespace Tests
                 < Host.Log.FindLastIndex(l => l.Contains("Dequeuing " + Picture(run, "evening.png"))));
         }
 
+        [Fact]
+        public void ACacheThatCannotBeWritten_LeavesTheQueueFreeForTheNextImages()
+        {
+            using AppRun run = Boot();
+            run.Do("click " + U + "LoadAll");
+            string cache = Path.Combine(run.Settings.PersistentDataPath, "UrlImageCache");
+            Directory.Delete(cache, true);
+            File.WriteAllText(cache, "a file where the cache folder goes");
+            Until(() => Logged("[UrlImage]requesting " + Picture(run, "night.png")), "the queue stopped after a failed cache write");
+        }
+
         private sealed class Handler : IUrlImageHandler
         {
             public bool Load(UrlImage urlImage)

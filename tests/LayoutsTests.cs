@@ -28,14 +28,12 @@ namespace Tests
         private static string LastSound => Get<AudioSource>("Canvas/Popups").PlayedOneShots is var s && s.Count > 0 ? s[s.Count - 1].name : null;
 
         [Fact]
-        public void LayoutsRestoreSwitchWithFadeWrapShowHoverNamesResetAndTakeChatAndAudioAlong()
+        public void LayoutsRestoreSwitchWithFadeWrapShowHoverNamesResetAndTakeTheChatAlong()
         {
             using AppRun run = Boot("{\"LastSelectedLayout\":2}");
             Assert.True(Current == 2 && Active("Studio") && !Active("Classic"));
             Do(run, "call Canvas/ChatSession OpenChat", 0f);
             Assert.True(Active("Studio/Chat"));
-            AudioSource late = new GameObject("Late").AddComponent<AudioSource>();
-            late.volume = 0.3f;
 
             Do(run, "hover " + Button);
             Assert.Equal("Classic", Text("Studio/HoverLabel"));
@@ -49,7 +47,6 @@ namespace Tests
             Assert.True(Current == 0 && Alpha("Classic") == 1f && !Active("Studio"));
             Assert.Equal("Classic", Text("Classic/CurrentLayout"));
             Assert.True(Active("Classic/Chat") && !Active("Studio/Chat"));
-            Assert.Equal(1f, late.volume);
 
             Do(run, "click " + L + "Classic/Previous");
             Assert.Equal(2, Current);
@@ -155,6 +152,18 @@ namespace Tests
             Host.Run(0.5f);
             Assert.True(Text("Classic/Popup/Normal/Message") == "Quiet" && PlayerPrefs.GetInt("POPUP_SOUND_ENABLED") == 0);
             Assert.Equal(played, Get<AudioSource>("Canvas/Popups").PlayedOneShots.Count);
+
+            // An event left showing in a layout does not stay beside a later achievement there.
+            popups.Close();
+            Host.Run(0.5f);
+            popups.ShowEvent("Quiz", "Studio", "21:00", "");
+            Host.Run(0.5f);
+            Do(run, "click " + L + "Classic/Next", 1f);
+            popups.Close();
+            Do(run, "click " + L + "Neon/Previous", 1f);
+            popups.ShowAchievement(null, "Won", "A prize");
+            Host.Run(1f);
+            Assert.True(Active("Classic/Popup/Achievement") && !Active("Classic/Popup/Event"), run.Do("show " + L + "Classic/Popup"));
         }
 
         [Fact]
@@ -263,7 +272,7 @@ namespace Tests
         }
 
         [Fact]
-        public void AudioControllerSendsVolumePitchPanMuteAndLoopToEverySourceWithLabelsAndSavedValues()
+        public void AudioControllerSendsVolumePitchPanMuteAndLoopToItsSourceAndTheMasterWithLabelsAndSavedValues()
         {
             using AppRun run = Boot();
             const string A = "Canvas/Audio/";

@@ -173,18 +173,20 @@ namespace Tests
         }
 
         [Fact]
-        public void LiveInfoMirrorsItsSourcesEveryFrame()
+        public void LiveInfoMirrorsTheProgrammeAndTheProfileEveryFrame()
         {
             using AppRun run = Boot();
             const string L = "Canvas/LiveInfo/";
+            Host.Run(0.5f);
+            run.Run("type Canvas/Profile/Login/Name Alice", "type Canvas/Profile/Login/Age 30", "click Canvas/Profile/Login/Create");
             Get<TMP_Text>(P + "Panel/Title").text = "Titel";
-            Get<TMP_Text>(L + "ProfileText2Source").text = "Profil";
             Image source = Get<Image>(P + "Panel/Image");
             source.color = Color.red;
-            source.enabled = false;
+            source.gameObject.SetActive(false);
             Host.Step(1f / 30f);
             Image display = Get<Image>(L + "ImageDisplay");
-            Assert.True(Text(L + "TitleDisplay") == "Titel" && Text(L + "ProfileText2Display") == "Profil");
+            Assert.Equal("Titel|Alice|30", Text(L + "TitleDisplay") + "|" + Text(L + "ProfileText1Display") + "|" + Text(L + "ProfileText2Display"));
+            Assert.Equal("Avatar1", Get<Image>(L + "ProfileImageDisplay").sprite?.name);
             Assert.True(display.sprite == source.sprite && display.color.Equals(Color.red) && !display.enabled);
         }
     }

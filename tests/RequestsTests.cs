@@ -98,6 +98,7 @@ namespace Tests
             Assert.Equal("1 Anna DJ Max my sister Song One Happy birthday loud DJ Max Pending",
                 string.Join(" ", new[] { "id", "requester", "targetDJ", "recipient", "song", "greeting", "comment", "djName", "status" }.Select(k => r[k].ToString())));
             Assert.NotEqual("", (string)r["createdAt"]);
+            Assert.Equal(1, PlayerPrefs.GetInt("STAT_SongRequests"));
         }
 
         [Fact]
@@ -131,7 +132,7 @@ namespace Tests
         [Fact]
         public void DJQueue_ListsTheOpenRequests_AndAcceptPlayingPlayedRejectDeleteReachTheServer()
         {
-            using AppRun run = Boot("DJ Max", "max456", "Anna|DJ Max|Pending|One", "Ben|DJ Max|Pending|Two", "Cleo|DJ Max|Pending|Three",
+            using AppRun run = Boot("dj max", "max456", "Anna|DJ Max|Pending|One", "Ben|DJ Max|Pending|Two", "Cleo|DJ Max|Pending|Three",
                 "Ben|DJ Max|Played|Old", "Ben|DJ Max|Rejected|Bad", "Ben|DJ Nova|Pending|Other");
             Ready();
             Until(() => Songs(Dj) == "One:Pending,Two:Pending,Three:Pending", "queue: " + Songs(Dj));

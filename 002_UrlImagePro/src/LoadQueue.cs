@@ -177,29 +177,32 @@ namespace UrlImagePro
                     var unityWebRequest = UnityWebRequest.Get(path);
                     unityWebRequest.SendWebRequest().completed += p =>
                     {
-                        Log("result:" + unityWebRequest.result);
-                        if (unityWebRequest.result == UnityWebRequest.Result.Success)
+                        try
                         {
-                            data = unityWebRequest.downloadHandler.data;
-                            if (Check())
+                            Log("result:" + unityWebRequest.result);
+                            if (unityWebRequest.result == UnityWebRequest.Result.Success)
                             {
-                                return;
+                                data = unityWebRequest.downloadHandler.data;
+                                if (Check())
+                                {
+                                    return;
+                                }
+                                Log("writing cache " + path);
+
+                                if (!Directory.Exists(CacheFolder))
+                                {
+                                    Directory.CreateDirectory(CacheFolder);
+                                }
+
+                                File.WriteAllBytes(cachedFilePath, data);
+                                Log("From network " + path);
+
+                                SetData(data, urlImage, path);
                             }
-                            Log("writing cache " + path);
-
-                            if (!Directory.Exists(CacheFolder))
-                            {
-                                Directory.CreateDirectory(CacheFolder);
-                            }
-
-                            File.WriteAllBytes(cachedFilePath, data);
-                            Log("From network " + path);
-
-                            SetData(data, urlImage, path);
-                            _isBusy = false;
                         }
-                        else
+                        finally
                         {
+                            // Cleared whatever the callback does (a cache file that can't be written throws).
                             _isBusy = false;
                         }
                     };

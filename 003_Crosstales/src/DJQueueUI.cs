@@ -83,7 +83,7 @@ public class DJQueueUI : MonoBehaviour
 
         spawnedItems.Clear();
 
-        string playerName = ProfileManager.Instance.GetPlayerName();
+        string playerName = DJAuthorizationManager.Instance.CurrentDJName;
 
         List<SongRequest> requests =
             RequestManager.Instance.GetDJRequests(playerName);
@@ -114,7 +114,7 @@ public class DJQueueUI : MonoBehaviour
             return;
         }
 
-        string currentDJ = ProfileManager.Instance.GetPlayerName();
+        string currentDJ = DJAuthorizationManager.Instance.CurrentDJName;
 
         if (request.targetDJ != currentDJ)
             return;

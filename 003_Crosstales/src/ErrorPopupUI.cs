@@ -279,6 +279,7 @@ public class ErrorPopupUI : MonoBehaviour
         GameObject normal = GetNormalPopup();
         GameObject dj = GetDJPopup();
         GameObject achievement = GetAchievementPopup();
+        GameObject events = GetEventPopup();
 
         if (normal != null)
             normal.SetActive(false);
@@ -288,6 +289,9 @@ public class ErrorPopupUI : MonoBehaviour
 
         if (achievement != null)
             achievement.SetActive(false);
+
+        if (events != null)
+            events.SetActive(false);
     }
 
     void ShowAchievementUI()
@@ -295,6 +299,7 @@ public class ErrorPopupUI : MonoBehaviour
         GameObject normal = GetNormalPopup();
         GameObject dj = GetDJPopup();
         GameObject achievement = GetAchievementPopup();
+        GameObject events = GetEventPopup();
 
         if (normal != null)
             normal.SetActive(false);
@@ -304,6 +309,9 @@ public class ErrorPopupUI : MonoBehaviour
 
         if (achievement != null)
             achievement.SetActive(true);
+
+        if (events != null)
+            events.SetActive(false);
     }
 
     void ShowEventUI()

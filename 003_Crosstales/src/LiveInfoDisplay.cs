@@ -38,9 +38,9 @@ public class LiveInfoDisplay : MonoBehaviour
 
         imageDisplay.sprite = imageSource.sprite;
         imageDisplay.color = imageSource.color;
-        // enabled is mirrored too, so hiding a source image hides its copy and not only changes
-        // the sprite.
-        imageDisplay.enabled = imageSource.enabled;
+        // enabled and the object's own active state are mirrored too, so hiding a source image hides
+        // its copy and not only changes the sprite.
+        imageDisplay.enabled = imageSource.enabled && imageSource.gameObject.activeSelf;
 
         profileText1Display.text = profileText1Source.text;
         profileText2Display.text = profileText2Source.text;

@@ -29,7 +29,7 @@ namespace UnityEngine
         }
 
         private const string CommandList = "show [path], click path, type path text, submit path, pick path index, slide path value, "
-            + "toggle path, hover path, leave path, drag path dy [seconds], key KeyCode, call path Method [arg], wait seconds, quit";
+            + "toggle path, hover path, leave path, drag path dy [seconds], axis name value [seconds], key KeyCode, call path Method [arg], wait seconds, quit";
 
         private static GameObject hovered;
 
@@ -70,6 +70,8 @@ namespace UnityEngine
                         return WithPath(line, args, 0, (go, path, rest) => Leave(go));
                     case "drag":
                         return WithPath(line, args, 1, (go, path, rest) => Drag(go, path, rest));
+                    case "axis":
+                        return args.Count < 2 ? "Usage: " + CommandList : HoldAxis(args[0].Text, Rest(line, args, 1));
                     case "key":
                         if (args.Count != 1 || !Enum.TryParse(args[0].Text, true, out KeyCode key))
                         {

@@ -1,6 +1,6 @@
 // The host's part of the engine stand-in (Unity is not available here): a mouse drag over an object,
-// as the app's scripts read it through Input (the left button held, the "Mouse Y" axis moving), and
-// the audio source line of `show`.
+// as the app's scripts read it through Input (the left button held, the "Mouse Y" axis moving), an
+// input axis held as keys would hold it, and the audio source line of `show`.
 using System;
 using System.Globalization;
 using UnityEngine.EventSystems;
@@ -34,6 +34,17 @@ namespace UnityEngine
             Input.SetMouseButton(0, false);
             SendUp<IPointerUpHandler>(go, h => h.OnPointerUp(data));
             Run(FrameSeconds, FrameSeconds); // the release reaches Input's readers before a next press
+            return "";
+        }
+
+        /// <summary>`axis name value [seconds]`: the input axis holds value for the seconds (one frame when not given), then returns to 0.</summary>
+        private static string HoldAxis(string name, string rest)
+        {
+            string[] args = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            float value = float.Parse(args[0], CultureInfo.InvariantCulture);
+            Input.SetAxis(name, value);
+            Run(args.Length > 1 ? float.Parse(args[1], CultureInfo.InvariantCulture) : FrameSeconds, FrameSeconds);
+            Input.SetAxis(name, 0f);
             return "";
         }
 

@@ -1,6 +1,6 @@
 // The host's part of the engine stand-in (there is no screen here): `show` tells what a screen would
 // show of an object beyond its texts and values: a graphic's colour when it is not white, and its
-// place and scale when they are not the defaults.
+// place, rotation and scale when they are not the defaults.
 using System.Text;
 using UnityEngine.UI;
 
@@ -18,6 +18,11 @@ namespace UnityEngine
             if (c is RectTransform rt && !rt.anchoredPosition.Equals(Vector2.zero))
             {
                 sb.Append(" pos=").Append(F(rt.anchoredPosition.x)).Append(',').Append(F(rt.anchoredPosition.y));
+            }
+            if (c is Transform r && !r.localRotation.Equals(Quaternion.identity))
+            {
+                Vector3 e = r.localEulerAngles;
+                sb.Append(" rot=").Append(F(e.x)).Append(',').Append(F(e.y)).Append(',').Append(F(e.z));
             }
             if (c is Transform t && !t.localScale.Equals(Vector3.one))
             {
