@@ -16,9 +16,7 @@ namespace UnityEngine
         /// </summary>
         private static string Drag(GameObject go, string path, string rest)
         {
-            string[] args = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-            float dy = float.Parse(args[0], CultureInfo.InvariantCulture);
-            float seconds = args.Length > 1 ? float.Parse(args[1], CultureInfo.InvariantCulture) : FrameSeconds;
+            (float dy, float seconds) = ValueAndSeconds(rest);
             string unreachable = Reach(go, path);
             if (unreachable != null)
             {
@@ -28,9 +26,7 @@ namespace UnityEngine
             PointerEventData data = Pointer();
             SendUp<IPointerDownHandler>(go, h => h.OnPointerDown(data));
             Input.SetMouseButton(0, true);
-            Input.SetAxis("Mouse Y", dy);
-            Run(seconds, FrameSeconds);
-            Input.SetAxis("Mouse Y", 0f);
+            HoldAxis("Mouse Y", dy, seconds);
             Input.SetMouseButton(0, false);
             SendUp<IPointerUpHandler>(go, h => h.OnPointerUp(data));
             Run(FrameSeconds, FrameSeconds); // the release reaches Input's readers before a next press
@@ -40,12 +36,24 @@ namespace UnityEngine
         /// <summary>`axis name value [seconds]`: the input axis holds value for the seconds (one frame when not given), then returns to 0.</summary>
         private static string HoldAxis(string name, string rest)
         {
-            string[] args = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-            float value = float.Parse(args[0], CultureInfo.InvariantCulture);
-            Input.SetAxis(name, value);
-            Run(args.Length > 1 ? float.Parse(args[1], CultureInfo.InvariantCulture) : FrameSeconds, FrameSeconds);
-            Input.SetAxis(name, 0f);
+            (float value, float seconds) = ValueAndSeconds(rest);
+            HoldAxis(name, value, seconds);
             return "";
+        }
+
+        private static void HoldAxis(string name, float value, float seconds)
+        {
+            Input.SetAxis(name, value);
+            Run(seconds, FrameSeconds);
+            Input.SetAxis(name, 0f);
+        }
+
+        /// <summary>"value [seconds]": the seconds are one frame when not given.</summary>
+        private static (float, float) ValueAndSeconds(string rest)
+        {
+            string[] args = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            float seconds = args.Length > 1 ? float.Parse(args[1], CultureInfo.InvariantCulture) : FrameSeconds;
+            return (float.Parse(args[0], CultureInfo.InvariantCulture), seconds);
         }
 
         private static string AudioState(AudioSource a)

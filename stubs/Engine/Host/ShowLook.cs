@@ -19,15 +19,20 @@ namespace UnityEngine
             {
                 sb.Append(" pos=").Append(F(rt.anchoredPosition.x)).Append(',').Append(F(rt.anchoredPosition.y));
             }
-            if (c is Transform r && !r.localRotation.Equals(Quaternion.identity))
+            if (c is Transform t)
             {
-                Vector3 e = r.localEulerAngles;
-                sb.Append(" rot=").Append(F(e.x)).Append(',').Append(F(e.y)).Append(',').Append(F(e.z));
-            }
-            if (c is Transform t && !t.localScale.Equals(Vector3.one))
-            {
-                sb.Append(" scale=").Append(F(t.localScale.x)).Append(',').Append(F(t.localScale.y)).Append(',').Append(F(t.localScale.z));
+                if (!t.localRotation.Equals(Quaternion.identity))
+                {
+                    AppendVector(sb, " rot=", t.localEulerAngles);
+                }
+                if (!t.localScale.Equals(Vector3.one))
+                {
+                    AppendVector(sb, " scale=", t.localScale);
+                }
             }
         }
+
+        private static void AppendVector(StringBuilder sb, string label, Vector3 v)
+            => sb.Append(label).Append(F(v.x)).Append(',').Append(F(v.y)).Append(',').Append(F(v.z));
     }
 }
