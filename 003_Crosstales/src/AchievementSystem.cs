@@ -110,7 +110,7 @@ public class AchievementSystem : MonoBehaviour
             if (!a.useStatistic)
                 continue;
 
-            if (StatsManager.Instance.GetStat(a.stat) >= a.targetValue)
+            if (StatsManager.Instance != null && StatsManager.Instance.GetStat(a.stat) >= a.targetValue)
             {
                 UnlockAchievement(a);
             }

@@ -109,6 +109,8 @@ public class StatsManager : MonoBehaviour
             PlayerPrefs.DeleteKey(
                 GetKey(stat)
             );
+
+            OnStatChanged?.Invoke(stat, 0);
         }
 
         PlayerPrefs.Save();
