@@ -90,6 +90,9 @@ namespace Tests
             Assert.Equal(0.3f, source.volume);
             run.Run("type " + M + "Search B");
             Assert.Equal("b", string.Join("|", Rows.Where(r => r.gameObject.activeSelf).Select(r => r.TrackName)));
+            run.Run("key Space", "key RightArrow");
+            Host.Run(0.5f);
+            Assert.True(!source.isPlaying && Title == "c");
         }
 
         [Fact]
@@ -284,10 +287,16 @@ namespace Tests
             Assert.True(music.All(b => b.localScale.y == 0.1f) && eq.bars3D.All(b => b.localScale.y == 0.1f));
             Assert.True(Vector3.Distance(new Vector3(0f, 0f, 5f), eq.bars3D[2].localPosition) < 0.001f);
             Color background = Camera.main.backgroundColor;
+            MusicEqualizer bars = Get<MusicEqualizer>("Canvas/Music");
+            bars.bars = bars.bars.Append(new GameObject("Bar9").transform).ToArray();
+            eq.spectrumSize = 1000;
+            AdvancedMusicEqualizer odd = UnityEngine.Object.Instantiate(eq);
+            odd.uiBars = null;
 
             BrowseMusic(run);
             Click(run, "Playlist/Track(Clone)#3", "c");
             Host.Run(1f);
+            Assert.True(odd.bars3D[1].localScale.y > 1f && !Logged("IndexOutOfRange"));
             Assert.True(music[1].localScale.y > 1f && music[5].localScale.y == 0.1f);
             Assert.True(eq.bars3D[1].localScale.y > 1f && eq.uiBars[1].rectTransform.sizeDelta.y == eq.bars3D[1].localScale.y);
             Assert.True(eq.peakIndicators[1].localPosition.y > 1f && eq.GetBassLevel() > 0f);

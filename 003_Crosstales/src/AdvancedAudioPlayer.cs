@@ -68,6 +68,8 @@ public class AdvancedAudioPlayer : MonoBehaviour
 
     private Coroutine loadRoutine;
 
+    private UnityWebRequest loadRequest;
+
     private void Start()
     {
         InitializeVolume();
@@ -284,6 +286,7 @@ public class AdvancedAudioPlayer : MonoBehaviour
         if (loadRoutine != null)
         {
             StopCoroutine(loadRoutine);
+            loadRequest?.Dispose();
         }
 
         loadRoutine =
@@ -387,7 +390,10 @@ public class AdvancedAudioPlayer : MonoBehaviour
 
         string uri =
             "file:///" +
-            filePath.Replace("\\", "/");
+            filePath.Replace("\\", "/")
+            .Replace("%", "%25")
+            .Replace("#", "%23")
+            .Replace("?", "%3F");
 
         using UnityWebRequest request =
             UnityWebRequestMultimedia
@@ -395,6 +401,8 @@ public class AdvancedAudioPlayer : MonoBehaviour
                 uri,
                 GetAudioType(filePath)
             );
+
+        loadRequest = request;
 
         yield return
             request.SendWebRequest();
@@ -716,6 +724,12 @@ public class AdvancedAudioPlayer : MonoBehaviour
 
     private void HandleKeyboardShortcuts()
     {
+        if (
+            searchInput != null &&
+            searchInput.isFocused
+        )
+            return;
+
         if (
             Input.GetKeyDown(
                 KeyCode.Space

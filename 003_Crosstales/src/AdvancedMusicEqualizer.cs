@@ -106,7 +106,7 @@ public class AdvancedMusicEqualizer : MonoBehaviour
 
     void Start()
     {
-        spectrumData = new float[spectrumSize];
+        spectrumData = new float[Mathf.ClosestPowerOfTwo(spectrumSize)];
         frequencyBands = new float[numberOfBands];
         smoothedBands = new float[numberOfBands];
         peakHeights = new float[numberOfBands];
@@ -303,7 +303,7 @@ public class AdvancedMusicEqualizer : MonoBehaviour
         if (peakIndicators == null)
             return;
 
-        for (int i = 0; i < peakIndicators.Length; i++)
+        for (int i = 0; i < peakIndicators.Length && i < numberOfBands; i++)
         {
             if (peakIndicators[i] == null)
                 continue;

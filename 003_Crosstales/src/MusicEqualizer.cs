@@ -30,7 +30,7 @@ public class MusicEqualizer : MonoBehaviour
         audioSource = GetComponent<AudioSource>();
 
         spectrumData =
-            new float[spectrumSize];
+            new float[Mathf.ClosestPowerOfTwo(spectrumSize)];
 
         frequencyBands =
             new float[numberOfBands];
@@ -126,7 +126,7 @@ public class MusicEqualizer : MonoBehaviour
 
     void UpdateVisualizer()
     {
-        for (int i = 0; i < bars.Length; i++)
+        for (int i = 0; i < bars.Length && i < numberOfBands; i++)
         {
             if (bars[i] == null)
                 continue;

@@ -204,6 +204,7 @@ public class UIVideoPlaylistPlayer : MonoBehaviour
         if (renderTexture != null)
         {
             renderTexture.Release();
+            Destroy(renderTexture);
         }
     }
 }

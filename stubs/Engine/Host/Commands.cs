@@ -33,6 +33,8 @@ namespace UnityEngine
 
         private static GameObject hovered;
 
+        private static TMP_InputField focused;
+
         /// <summary>Seconds of one frame for `wait` (RunConsole sets it).</summary>
         public static float FrameSeconds { get; set; } = 1f / 30f;
 
@@ -449,6 +451,7 @@ namespace UnityEngine
             }
             PointerEventData data = Pointer();
             string disabled = Disabled(go.GetComponentInParent<Selectable>(), path);
+            Focus(go.GetComponent<TMP_InputField>());
             SendUp<IPointerDownHandler>(go, h => h.OnPointerDown(data));
             SendUp<IPointerUpHandler>(go, h => h.OnPointerUp(data));
             GameObject clicked = SendUp<IPointerClickHandler>(go, h => h.OnPointerClick(data));
@@ -457,6 +460,20 @@ namespace UnityEngine
                 return "Nothing at " + path + " takes a click";
             }
             return disabled ?? "";
+        }
+
+        /// <summary>Moves the edit to the field (none when null), as a click or typing does.</summary>
+        private static void Focus(TMP_InputField field)
+        {
+            if (focused != null)
+            {
+                focused.isFocused = false;
+            }
+            focused = field;
+            if (field != null)
+            {
+                field.isFocused = true;
+            }
         }
 
         private static string Disabled(Selectable s, string path) => s != null && !s.IsInteractable() ? path + " is disabled" : null;
@@ -474,6 +491,7 @@ namespace UnityEngine
             {
                 return refused;
             }
+            Focus(tmpField);
             if (field != null)
             {
                 field.text = text;
@@ -504,6 +522,7 @@ namespace UnityEngine
             }
             else
             {
+                tmpField.isFocused = false;
                 tmpField.onSubmit.Invoke(tmpField.text);
                 tmpField.onEndEdit.Invoke(tmpField.text);
             }

@@ -73,6 +73,9 @@ namespace TMPro
                 m_OnValueChanged.Invoke(m_Text);
             }
         }
+
+        /// <summary>True while the field is edited: the host sets it from typing or a click in it until the edit is submitted or another object is clicked.</summary>
+        public bool isFocused { get; internal set; }
     }
 
     public class TMP_Dropdown : Selectable

@@ -64,6 +64,17 @@ namespace UnityEngine
             return (int)Math.Floor(f);
         }
 
+        // A value halfway between two powers of two gives the larger, as Unity does.
+        public static int ClosestPowerOfTwo(int value)
+        {
+            int lower = 1;
+            while (lower * 2 <= value)
+            {
+                lower *= 2;
+            }
+            return value - lower < lower * 2 - value ? lower : lower * 2;
+        }
+
         public static float Clamp(float value, float min, float max)
         {
             if (value < min)

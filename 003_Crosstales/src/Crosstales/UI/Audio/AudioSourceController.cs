@@ -61,7 +61,8 @@ namespace Crosstales.UI.Audio
 			StereoPan = PlayerPrefs.GetFloat(PanKey, 0f);
 			// Controls get the saved values before Update starts reading them back.
 			SyncUI();
-			ResetAllAudioSources();
+			if (ResetAudioSourcesOnStart)
+				ResetAllAudioSources();
 			initialized = true;
 		}
 
