@@ -80,7 +80,11 @@ namespace Tests
             using AppRun run = Boot(server: Media);
             Until(() => Logged("Database reloaded"));
             Click(run, P + "Days/Monday");
+            Click(run, P + "Entries/EntryButton(Clone)#2");
             Until(() => Count("Cached:") == 2);
+            Host.Run(0.5f);
+            Assert.True(!Get<VideoPlayer>(P + "Panel/Video").isPlaying && !Find(P + "Panel/VideoOutput").activeSelf && !Find(P + "Panel/Image").activeSelf);
+            Click(run, P + "Entries/EntryButton(Clone)");
             Until(() => Count("Cached:") == 3, null, 6f);
             Host.Run(6f);
             Click(run, P + "Days/Monday");
@@ -104,9 +108,11 @@ namespace Tests
             Assert.True(Find(P + "Panel/VideoOutput").activeSelf);
 
             Sprite first = image.sprite;
+            Texture2D texture = first.texture;
             Host.Run(4f);
             Assert.Same(first, image.sprite);
             Until(() => image.sprite != first && image.sprite.texture.width == 96, null, 2f);
+            Assert.True(first == null && texture == null);
 
             Click(run, P + "Panel/Websites/WebsiteButton(Clone)");
             Assert.Contains("https://example.org/karte", Host.OpenedUrls);
@@ -120,6 +126,8 @@ namespace Tests
             Host.Run(0.15f);
             Assert.InRange(Get<CanvasGroup>(P + "Panel").alpha, 0.1f, 0.9f);
             Host.Run(0.5f);
+            Assert.False(Find(P + "Panel").activeSelf);
+            run.Run("call Canvas/Programme ReloadDatabase", 0.5f);
             Assert.False(Find(P + "Panel").activeSelf);
         }
 
@@ -170,6 +178,12 @@ namespace Tests
             Assert.StartsWith("🎵 Jetzt läuft", Text(N + "NowPlayingText"));
             Host.Run(2.5f);
             Assert.Equal("🎵 Aktuell keine Show||⏭ Keine weitere Show", $"{Text(N + "NowPlayingText")}|{Text(N + "CurrentTimeText")}|{Text(N + "NextShowText")}");
+
+            DateTime utc = DateTime.UtcNow;
+            File.WriteAllText(Path.Combine(run.Settings.StreamingAssets, "weekdays.txt"),
+                $"[{utc.AddDays(-1).DayOfWeek}]\n<Entry>\nTitle=Nacht\nStartUTC=23:59\nEndUTC={utc.AddMinutes(1):HH:mm}\n</Entry>\n");
+            run.Run("call Canvas/NowPlaying LoadShows", "call Canvas/NowPlaying UpdateNowPlaying");
+            Assert.Equal("🎵 Jetzt läuft\n\nNacht", Text(N + "NowPlayingText"));
         }
 
         [Fact]

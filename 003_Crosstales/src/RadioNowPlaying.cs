@@ -163,6 +163,9 @@ public class RadioNowPlaying : MonoBehaviour
 
         foreach (ShowData show in shows)
         {
+            DateTime showDate =
+                nowUtc.Date;
+
             if (
                 !show.dayName.Equals(
                     utcDay,
@@ -170,7 +173,19 @@ public class RadioNowPlaying : MonoBehaviour
                 )
             )
             {
-                continue;
+                // Eine Show von gestern kann noch über Mitternacht laufen
+                if (
+                    !show.dayName.Equals(
+                        nowUtc.AddDays(-1).DayOfWeek.ToString(),
+                        StringComparison.OrdinalIgnoreCase
+                    )
+                )
+                {
+                    continue;
+                }
+
+                showDate =
+                    showDate.AddDays(-1);
             }
 
             if (
@@ -194,10 +209,10 @@ public class RadioNowPlaying : MonoBehaviour
             }
 
             DateTime showStart =
-                nowUtc.Date + start;
+                showDate + start;
 
             DateTime showEnd =
-                nowUtc.Date + end;
+                showDate + end;
 
             // Über Mitternacht
             if (showEnd < showStart)

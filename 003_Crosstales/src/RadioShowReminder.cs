@@ -229,6 +229,7 @@ public class RadioShowReminder : MonoBehaviour
                 ).TotalMinutes;
 
             string reminderId =
+                $"{now:yyyy-MM-dd}_" +
                 $"{show.dayName}_" +
                 $"{show.title}_" +
                 $"{show.startTime}";

@@ -119,6 +119,9 @@ public class WeekdayManager : MonoBehaviour
 
     private int currentImageIndex = 0;
 
+    // The last picture that was loaded, released when the next one replaces it.
+    private Sprite loadedSprite;
+
     private Coroutine slideshowCoroutine;
     private Coroutine animationCoroutine;
 
@@ -789,6 +792,7 @@ public class WeekdayManager : MonoBehaviour
         }
 
         string localPath = null;
+        DayEntry entry = currentEntry;
 
         // The downloader reports the local path through the callback. A null or empty path means
         // there is no file, and the current sprite stays.
@@ -796,6 +800,12 @@ public class WeekdayManager : MonoBehaviour
         {
             localPath = path;
         });
+
+        // Another entry was opened, or the panel closed, while the download ran.
+        if (entry != currentEntry)
+        {
+            yield break;
+        }
 
         if (string.IsNullOrEmpty(localPath))
         {
@@ -832,6 +842,14 @@ public class WeekdayManager : MonoBehaviour
                     0.5f
                 )
             );
+
+        if (loadedSprite != null)
+        {
+            Destroy(loadedSprite.texture);
+            Destroy(loadedSprite);
+        }
+
+        loadedSprite = sprite;
 
         dayImage.sprite = sprite;
 
@@ -940,6 +958,7 @@ public class WeekdayManager : MonoBehaviour
         }
 
         string localPath = null;
+        DayEntry entry = currentEntry;
 
         yield return mediaDownloader.EnsureVideo(
             videoFile,
@@ -948,6 +967,12 @@ public class WeekdayManager : MonoBehaviour
                 localPath = path;
             }
         );
+
+        // Another entry was opened, or the panel closed, while the download ran.
+        if (entry != currentEntry)
+        {
+            yield break;
+        }
 
         if (string.IsNullOrEmpty(localPath))
         {
@@ -1047,6 +1072,11 @@ public class WeekdayManager : MonoBehaviour
         {
             videoPlayer.Stop();
         }
+
+        // Nothing is on show any more: a database reload does not open the panel again, and a late
+        // download is dropped.
+        currentDay = null;
+        currentEntry = null;
 
         if (animationCoroutine != null)
         {
