@@ -2,7 +2,8 @@
 // DownloadHandler with text/data, DownloadHandlerBuffer, DownloadHandlerTexture (decoded through the
 // engine stand-in's ImageConversion) and DownloadHandlerAudioClip (decoded through AudioClip.Decode),
 // with UnityWebRequestTexture and UnityWebRequestMultimedia that make such requests. Decoding runs in
-// the frame loop when the body is in. Only the members that the app calls.
+// the frame loop when the body is in (a streamed audio clip's also while it comes). Only the members
+// that the app calls.
 using System;
 using System.IO;
 using System.Text;
@@ -75,28 +76,48 @@ namespace UnityEngine.Networking
 
     public sealed class DownloadHandlerAudioClip : DownloadHandler
     {
+        private AudioClip clip;
+
+        internal UnityWebRequest request;
+
         public bool streamAudio { get; set; }
 
-        public AudioClip audioClip { get; private set; }
+        /// <summary>The clip; with streamAudio also while the download runs, made from what has come so far
+        /// (null until that can be decoded) and filled with the whole body when the download ends.</summary>
+        public AudioClip audioClip
+        {
+            get
+            {
+                if (clip == null && streamAudio && !request.isDone)
+                {
+                    clip = AudioClip.Decode(request.ReceivedSoFar(), FileName(request.url));
+                }
+                return clip;
+            }
+        }
 
         public static AudioClip GetContent(UnityWebRequest www) => GetCheckedDownloader<DownloadHandlerAudioClip>(www).audioClip;
 
         internal override string Process(string url)
         {
-            AudioClip clip;
+            AudioClip decoded;
             try
             {
-                clip = AudioClip.Decode(data, FileName(url));
+                decoded = AudioClip.Decode(data, FileName(url));
             }
             catch (Exception)
             {
-                clip = null;
+                decoded = null;
             }
-            if (clip == null)
+            if (decoded == null)
             {
                 return "Failed to decode audio clip";
             }
-            audioClip = clip;
+            if (clip != null)
+            {
+                clip.data = decoded.data;
+            }
+            clip ??= decoded;
             return null;
         }
 
@@ -117,6 +138,9 @@ namespace UnityEngine.Networking
     {
         /// <summary>The clip's format is found from its bytes; the type is not needed for that.</summary>
         public static UnityWebRequest GetAudioClip(string uri, AudioType audioType)
-            => UnityWebRequest.Create(uri, new DownloadHandlerAudioClip());
+        {
+            var handler = new DownloadHandlerAudioClip();
+            return handler.request = UnityWebRequest.Create(uri, handler);
+        }
     }
 }

@@ -41,6 +41,7 @@ namespace UnityEngine.Networking
         private UnityWebRequestAsyncOperation operation;
         private long received;
         private long total = -1;
+        private readonly MemoryStream body = new MemoryStream();
         private volatile bool aborted;
         private bool sent;
 
@@ -214,18 +215,29 @@ namespace UnityEngine.Networking
 
         private async Task<byte[]> ReadBodyAsync(Stream stream, bool keep, CancellationToken token)
         {
-            var body = new MemoryStream();
             var buffer = new byte[16 * 1024];
             int n;
             while ((n = await stream.ReadAsync(buffer, token)) > 0)
             {
                 if (keep)
                 {
-                    body.Write(buffer, 0, n);
+                    lock (body)
+                    {
+                        body.Write(buffer, 0, n);
+                    }
                 }
                 Interlocked.Add(ref received, n);
             }
-            return body.ToArray();
+            return ReceivedSoFar();
+        }
+
+        /// <summary>The body received so far, while the request runs (a streamed audio clip is made from it).</summary>
+        internal byte[] ReceivedSoFar()
+        {
+            lock (body)
+            {
+                return body.ToArray();
+            }
         }
 
         /// <summary>Runs in the frame loop: makes the outcome visible and raises completed.</summary>
