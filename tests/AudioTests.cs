@@ -157,6 +157,8 @@ namespace Tests
             Until(() => Text(R + "Status") == "Playing" && Text(R + "Info").StartsWith("Station: Night Lounge"), "saved station plays");
             run.Run("type " + R + "Url " + server + "/streams/none", "click " + R + "Play");
             Until(() => Text(R + "Status") == "Failed", "a missing stream fails");
+            run.Run("type " + R + "Url " + server + "/streams/nonstop", "click " + R + "Play");
+            Until(() => Text(R + "Status") == "Playing" && Source("Canvas/Radio").clip.name == "nonstop", "a live stream plays");
             run.Run("click " + R + "Stop");
             Assert.True(Text(R + "Status") == "Stopped" && !Source("Canvas/Radio").isPlaying);
 
@@ -189,6 +191,8 @@ namespace Tests
             }
             run.Run("type " + G + "Name Sun", "click " + G + "Favorite", "click " + G + "Play");
             Until(() => source.isPlaying && source.clip.name == "sunrise", "a station plays by name");
+            run.Run("call " + G + " Play " + server + "/streams/nonstop");
+            Until(() => source.isPlaying && source.clip.name == "nonstop", "a live station plays");
             run.Run("type " + G + "Name Chill", "click " + G + "Favorite", "click " + G + "Unfavorite");
             run.Run("type " + G + "Name Broken", "click " + G + "Favorite", "click " + G + "Play");
             int Errors() => Host.Log.Count(l => l.Contains("Radio error"));

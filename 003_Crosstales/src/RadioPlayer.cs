@@ -26,15 +26,15 @@ public class RadioPlayer : MonoBehaviour
         {
             return string.Join(";", new object[]
             {
-                Alias,
+                Clean(Alias),
                 Url,
                 "MP3",
                 "MP3",
-                StationName,
-                Genre,
+                Clean(StationName),
+                Clean(Genre),
                 Bitrate,
                 "0",
-                Description,
+                Clean(Description),
                 "",
                 "0",
                 "0",
@@ -58,6 +58,12 @@ public class RadioPlayer : MonoBehaviour
                 Bitrate = ParseInt(Get(parts, 6)),
                 Description = Get(parts, 8)
             };
+        }
+
+        // A ';' or a line break inside a value would split the saved line on reload.
+        static string Clean(string value)
+        {
+            return value?.Replace(';', ',').Replace('\r', ' ').Replace('\n', ' ');
         }
 
         static string Get(string[] arr, int index)
@@ -93,6 +99,7 @@ public class RadioPlayer : MonoBehaviour
 
     private string filePath;
     private string backupFilePath;
+    private UnityWebRequest streamRequest;
 
     private readonly List<RadioStation> stations =
         new List<RadioStation>();
@@ -161,16 +168,22 @@ public class RadioPlayer : MonoBehaviour
     {
         statusText.text = "Connecting...";
 
-        UnityWebRequest request =
+        streamRequest?.Dispose();
+
+        UnityWebRequest request = streamRequest =
             UnityWebRequestMultimedia.GetAudioClip(
                 url, AudioType.MPEG);
 
         ((DownloadHandlerAudioClip)
             request.downloadHandler).streamAudio = true;
 
-        yield return request.SendWebRequest();
+        request.SendWebRequest();
 
-        if (request.result != UnityWebRequest.Result.Success)
+        // An internet radio stream never ends: its clip is taken once the first data has come.
+        while (!request.isDone && request.downloadedBytes < 1024)
+            yield return null;
+
+        if (request.isDone && request.result != UnityWebRequest.Result.Success)
         {
             statusText.text = "Failed";
             Debug.LogError(request.error);
@@ -178,7 +191,7 @@ public class RadioPlayer : MonoBehaviour
         }
 
         AudioClip clip =
-            DownloadHandlerAudioClip.GetContent(request);
+            ((DownloadHandlerAudioClip)request.downloadHandler).audioClip;
 
         audioSource.Stop();
         audioSource.clip = clip;
@@ -191,6 +204,7 @@ public class RadioPlayer : MonoBehaviour
     {
         StopAllCoroutines();
 
+        streamRequest?.Dispose();
         audioSource.Stop();
         statusText.text = "Stopped";
     }
@@ -275,7 +289,7 @@ public class RadioPlayer : MonoBehaviour
         string url,
         Action<string, string, int, string> callback)
     {
-        UnityWebRequest request =
+        using UnityWebRequest request =
             UnityWebRequest.Head(url);
 
         request.SetRequestHeader("Icy-MetaData", "1");

@@ -31,6 +31,7 @@ public class UnityRadioManager : MonoBehaviour
 
     private AudioSource audioSource;
     private Coroutine streamRoutine;
+    private UnityWebRequest request;
     private RadioDB db = new RadioDB();
     private string savePath;
 
@@ -69,7 +70,7 @@ public class UnityRadioManager : MonoBehaviour
     {
         while (true)
         {
-            using (UnityWebRequest request =
+            using (request =
                    UnityWebRequestMultimedia.GetAudioClip(url, AudioType.MPEG))
             {
                 request.timeout = 10;
@@ -79,16 +80,20 @@ public class UnityRadioManager : MonoBehaviour
 
                 handler.streamAudio = true;
 
-                yield return request.SendWebRequest();
+                request.SendWebRequest();
 
-                if (request.result != UnityWebRequest.Result.Success)
+                // A live stream never ends: its clip is taken once the first data has come.
+                while (!request.isDone && request.downloadedBytes < 1024)
+                    yield return null;
+
+                if (request.isDone && request.result != UnityWebRequest.Result.Success)
                 {
                     Debug.LogWarning("Radio error: " + request.error);
                     yield return new WaitForSeconds(reconnectDelay);
                     continue;
                 }
 
-                AudioClip clip = DownloadHandlerAudioClip.GetContent(request);
+                AudioClip clip = handler.audioClip;
 
                 audioSource.clip = clip;
                 audioSource.volume = volume;
@@ -107,6 +112,7 @@ public class UnityRadioManager : MonoBehaviour
         if (streamRoutine != null)
             StopCoroutine(streamRoutine);
 
+        request?.Dispose();
         audioSource.Stop();
         audioSource.clip = null;
     }
