@@ -20,6 +20,13 @@ namespace Tests
             File.WriteAllText(path, File.ReadAllText(path).Replace("\"1.0.0\"", "\"1.1.0\"").Replace("false", mandatory ? "true" : "false"));
         }
 
+        /// <summary>Replaces a part of the server's manifest.</summary>
+        private static void Manifest(Settings s, string from, string to)
+        {
+            string path = Path.Combine(s.ServerDataDir, "update", "version.json");
+            File.WriteAllText(path, File.ReadAllText(path).Replace(from, to));
+        }
+
         private static AppRun ToStartupPanel(Action<Settings> configure = null, Action booted = null)
         {
             var run = new AppRun(configure ?? (s => Offer(s)), withServer: true);
@@ -56,6 +63,12 @@ namespace Tests
             AssertFacts(Startup, "Update Available");
             Assert.True(Active(Startup + "SkipButton"));
             Assert.Equal("Boot", SceneManager.GetActiveScene().name);
+
+            // A check by hand that finds the installed version current opens no update panel.
+            Manifest(run.Settings, "\"1.1.0\"", "\"1.0.0\"");
+            run.Do("click Canvas/UpdateCheck/CheckButton");
+            Settle();
+            Assert.False(Active(Panel));
         }
 
         [Fact]
@@ -83,6 +96,8 @@ namespace Tests
         [InlineData("equal", "latestVersion = 1.0.0")]
         [InlineData("failed", "Cannot connect to destination host")]
         [InlineData("bad manifest", "JSON Parse Error")]
+        [InlineData("installed 1", "latestVersion = 1.0.0")]
+        [InlineData("1.0.0-beta", "latestVersion = 1.0.0-beta")]
         public void Launch_WithoutANewerVersion_OpensTheMainMenu(string branch, string logged)
         {
             using var run = new AppRun(s =>
@@ -94,6 +109,14 @@ namespace Tests
                 else if (branch == "bad manifest")
                 {
                     File.WriteAllText(Path.Combine(s.ServerDataDir, "update", "version.json"), "<html>Maintenance</html>");
+                }
+                else if (branch == "installed 1")
+                {
+                    s.AppVersion = "1";
+                }
+                else if (branch != "equal")
+                {
+                    Manifest(s, "\"1.0.0\"", "\"" + branch + "\"");
                 }
             }, withServer: branch != "failed");
             run.RunToScene("MainMenu");
@@ -108,7 +131,7 @@ namespace Tests
             Settle();
             run.Do("click " + Panel + "SkipButton");
             Assert.Equal("1.1.0", PlayerPrefs.GetString(Skipped));
-            Assert.False(Active(Panel));
+            Assert.False(Active(Panel) || Active("Canvas/StartupUpdatePanel"));
 
             run.Do("click Canvas/UpdateCheck/CheckButton");
             Settle();
@@ -118,16 +141,17 @@ namespace Tests
         }
 
         [Fact]
-        public void Update_DownloadsTheInstallerBesideTheDataFolderWithProgress_ThenStartsIt()
+        public void Update_DownloadsThePlatformsInstallerBesideTheDataFolderWithProgress_ThenStartsIt()
         {
             byte[] installer = new byte[8 * 1024 * 1024];
             new System.Random(3).NextBytes(installer);
             using AppRun run = ToStartupPanel(s =>
             {
                 Offer(s);
-                File.WriteAllBytes(Path.Combine(s.ServerDataDir, "update", "files", "AppSetup-1.1.0.exe"), installer);
+                Manifest(s, "\"linuxUrl\": \"files/AppSetup-1.1.0.exe\"", "\"linuxUrl\": \"files/app-1.1.0.tar.gz\"");
+                File.WriteAllBytes(Path.Combine(s.ServerDataDir, "update", "files", "app-1.1.0.tar.gz"), installer);
             });
-            string target = Path.Combine(run.Settings.AppDir, "AppSetup-1.1.0.exe");
+            string target = Path.Combine(run.Settings.AppDir, "app-1.1.0.tar.gz");
             var progress = new List<string>();
             run.Do("click " + Startup + "UpdateButton");
             Until(() =>

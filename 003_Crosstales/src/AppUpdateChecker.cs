@@ -562,7 +562,13 @@ public class AppUpdateChecker : MonoBehaviour
                 manifest.mandatory;
 
             downloadUrl =
-                manifest.windowsUrl;
+                Application.platform ==
+                RuntimePlatform.LinuxPlayer
+                    ? manifest.linuxUrl
+                    : Application.platform ==
+                      RuntimePlatform.OSXPlayer
+                        ? manifest.macUrl
+                        : manifest.windowsUrl;
 
             Debug.Log(
                 "Selected download URL = " +
@@ -609,7 +615,7 @@ public class AppUpdateChecker : MonoBehaviour
             {
                 if (panel != null)
                 {
-                    panel.SetActive(true);
+                    panel.SetActive(false);
                 }
             }
 
@@ -644,12 +650,12 @@ public class AppUpdateChecker : MonoBehaviour
             }
 
             Version currentVersion =
-                new Version(
+                ParseVersion(
                     Application.version
                 );
 
             Version serverVersion =
-                new Version(
+                ParseVersion(
                     latestVersion
                 );
 
@@ -821,7 +827,9 @@ public class AppUpdateChecker : MonoBehaviour
         isDownloading = true;
 
         string fileName =
-            Path.GetFileName(downloadUrl);
+            Path.GetFileName(
+                downloadUrl.Split('?', '#')[0]
+            );
 
         string applicationDirectory =
             Path.GetDirectoryName(
@@ -968,7 +976,7 @@ public class AppUpdateChecker : MonoBehaviour
 
         if (startupUpdatePanel != null)
         {
-            startupUpdatePanel.SetActive(true);
+            startupUpdatePanel.SetActive(false);
         }
 
         foreach (GameObject panel
@@ -1079,6 +1087,35 @@ public class AppUpdateChecker : MonoBehaviour
         SetAllTexts(
             progressTexts,
             progressString
+        );
+    }
+
+    static Version ParseVersion(
+        string value
+    )
+    {
+        System.Text.RegularExpressions.Match match =
+            System.Text.RegularExpressions.Regex.Match(
+                value ?? "",
+                @"(\d+)(?:\.(\d+))?(?:\.(\d+))?(?:\.(\d+))?"
+            );
+
+        int[] parts = new int[4];
+
+        for (int i = 0; i < parts.Length; i++)
+        {
+            if (match.Groups[i + 1].Success)
+            {
+                parts[i] =
+                    int.Parse(match.Groups[i + 1].Value);
+            }
+        }
+
+        return new Version(
+            parts[0],
+            parts[1],
+            parts[2],
+            parts[3]
         );
     }
 
