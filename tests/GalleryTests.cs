@@ -72,6 +72,14 @@ namespace Tests
             run.Run("click " + G + "Pick");
         }
 
+        /// <summary>A URL that answers every request with HTTP OK and a body whose success flag is false.</summary>
+        private static string Refusing(AppRun run, string message)
+        {
+            string path = Path.Combine(run.Settings.AppDir, "refused.json");
+            File.WriteAllText(path, "{\"success\":false,\"message\":\"" + message + "\"}");
+            return "file://" + path;
+        }
+
         [Fact]
         public void Stations_AreLoaded_AndEachPanelShowsItsNameAndPointsItsGalleryAtIt()
         {
@@ -192,6 +200,11 @@ namespace Tests
             Pick(run, Path.Combine(run.Settings.AppDir, "fake.png"));
             run.Do("click " + D + "Upload");
             Until(() => Logged("400 Bad Request"), "refused by the server");
+            Ui.Set(ServerConfig.Instance, "uploadUrl", Refusing(run, "Uploads are closed"));
+            Pick(run, Picture(run, "sky.png", 40, 30));
+            run.Do("click " + D + "Upload");
+            Until(() => Logged("Uploads are closed"), "refused in the answer");
+            Host.Run(0.5f);
             Assert.True(Find(D.TrimEnd('/')).activeSelf);
             Assert.Single(Stored(run.Settings)["images"].AsArray());
         }
@@ -221,6 +234,12 @@ namespace Tests
             File.WriteAllText(config, File.ReadAllText(config).Replace("nova123", "changed"));
             run.Do("click " + V + "Delete");
             Until(() => Logged("403 Forbidden"), "refused");
+            Host.Run(1f);
+            Assert.True(Open);
+            Ui.Set(ServerConfig.Instance, "deleteImageUrl", Refusing(run, "Deleting is closed"));
+            run.Do("click " + Thumb);
+            run.Do("click " + V + "Delete");
+            Until(() => Logged("Deleting is closed"), "refused in the answer");
             Host.Run(1f);
             Assert.True(Open);
             Assert.Single(Thumbs(1));

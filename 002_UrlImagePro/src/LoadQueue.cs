@@ -199,11 +199,16 @@ namespace UrlImagePro
 
                                 SetData(data, urlImage, path);
                             }
+                            else if (!Check())
+                            {
+                                urlImage.Cancel();
+                            }
                         }
                         finally
                         {
                             // Cleared whatever the callback does (a cache file that can't be written throws).
                             _isBusy = false;
+                            unityWebRequest.Dispose();
                         }
                     };
 

@@ -341,7 +341,17 @@ public class SRFullscreenViewer : MonoBehaviour
 
         SRImageCache.Instance.LoadTexture(
             data.image_url,
-            OnImageLoaded
+            texture =>
+            {
+                // A late answer for an image no longer shown is dropped.
+                if (
+                    currentIndex < images.Count &&
+                    images[currentIndex] == data
+                )
+                {
+                    OnImageLoaded(texture);
+                }
+            }
         );
     }
 
@@ -678,6 +688,23 @@ public class SRFullscreenViewer : MonoBehaviour
                     request.downloadHandler.text
                 );
             }
+
+            SRImageResponse response =
+                JsonUtility.FromJson<SRImageResponse>(
+                    request.downloadHandler.text
+                );
+
+            if (
+                response == null ||
+                !response.success
+            )
+            {
+                Debug.LogError(
+                    response?.message
+                );
+
+                yield break;
+            }
         }
 
         // =====================================================
@@ -808,9 +835,10 @@ public class SRFullscreenViewer : MonoBehaviour
             windowRoutine = null;
         }
 
-        StartCoroutine(
-            CloseRoutine()
-        );
+        windowRoutine =
+            StartCoroutine(
+                CloseRoutine()
+            );
     }
 
     private IEnumerator

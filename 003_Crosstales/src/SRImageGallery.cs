@@ -183,7 +183,8 @@ public class SRImageGallery : MonoBehaviour
                 yield break;
             }
 
-            images.Clear();
+            // A load started meanwhile may have added its thumbnails since this one cleared them.
+            ClearGallery();
             images.AddRange(response.images);
 
             for (int i = 0; i < images.Count; i++)

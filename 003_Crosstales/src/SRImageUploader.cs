@@ -174,8 +174,8 @@ public class SRImageUploader : MonoBehaviour
         {
             yield return request.SendWebRequest();
 
-            // Success here means the request completed. The response body is only logged, never
-            // checked.
+            // Success here means the request completed. The body's success flag tells whether the
+            // server took the image.
             if (request.result !=
                 UnityWebRequest.Result.Success)
             {
@@ -200,6 +200,21 @@ public class SRImageUploader : MonoBehaviour
                 Debug.Log(
                     "=============================================="
                 );
+            }
+
+            SRImageResponse response =
+                JsonUtility.FromJson<SRImageResponse>(
+                    request.downloadHandler.text
+                );
+
+            if (response == null || !response.success)
+            {
+                Debug.LogError(
+                    response?.message
+                );
+
+                OnUploadFinished?.Invoke(false);
+                yield break;
             }
 
             OnUploadFinished?.Invoke(true);
