@@ -110,7 +110,7 @@ namespace Tests
             Assert.Equal(5f * (16f / 9f) / (4f / 3f), cam.orthographicSize, 3);
             Assert.Equal(0.75f, cam.rect.height, 3);
             Assert.Equal(0.125f, cam.rect.y, 3);
-            Assert.NotNull(Find("World/Main Camera/BlackBar Camera"));
+            Assert.Equal(0, Get<Camera>("World/Main Camera/BlackBar Camera").cullingMask);
             Screen.width = 1920;
             Screen.height = 1080;
             Host.Step(1f / 30f);

@@ -115,6 +115,11 @@ namespace Tests
             Host.Run(0.5f);
             Assert.True(!Active("Hover/HoverButton/Hoverover") && Active("Hover/Label") && Alpha("Hover/Label") == 1f);
             run.Do("hover " + P + "Hover/HoverButton");
+            Host.Run(0.6f);
+            run.Do("leave " + P + "Hover/HoverButton");
+            Host.Run(0.5f);
+            Assert.True(!Active("Hover/HoverButton/Hoverover") && Active("Hover/Label") && Alpha("Hover/Label") == 1f);
+            run.Do("hover " + P + "Hover/HoverButton");
             Host.Run(1f);
             Clicks(run, "Hover/HoverButton");
             Assert.True(!Active("Hover/HoverButton/Hoverover") && Active("Hover/Icon"));

@@ -29,6 +29,7 @@ public class HoverPanel : MonoBehaviour, IPointerEnterHandler, IPointerExitHandl
     private CanvasGroup canvasGroup;
     private CanvasGroup[] fadeTargets;
     private Coroutine currentRoutine;
+    private Coroutine objectsRoutine;
     private bool isHovered;
     private Button button;
 
@@ -111,8 +112,7 @@ public class HoverPanel : MonoBehaviour, IPointerEnterHandler, IPointerExitHandl
             currentRoutine = null;
         }
 
-        // Also ends the fade coroutines started without being tracked, which stopping
-        // currentRoutine does not cover.
+        // Also ends the objects' fade coroutine, which stopping currentRoutine does not cover.
         StopAllCoroutines();
 
         canvasGroup.alpha = 0f;
@@ -161,7 +161,10 @@ public class HoverPanel : MonoBehaviour, IPointerEnterHandler, IPointerExitHandl
             hoverImage.gameObject.SetActive(true);
         }
 
-        StartCoroutine(FadeObjectsOut());
+        if (objectsRoutine != null)
+            StopCoroutine(objectsRoutine);
+
+        objectsRoutine = StartCoroutine(FadeObjectsOut());
 
         float time = 0f;
 
@@ -184,7 +187,10 @@ public class HoverPanel : MonoBehaviour, IPointerEnterHandler, IPointerExitHandl
 
     private IEnumerator HideTooltip()
     {
-        StartCoroutine(FadeObjectsIn());
+        if (objectsRoutine != null)
+            StopCoroutine(objectsRoutine);
+
+        objectsRoutine = StartCoroutine(FadeObjectsIn());
 
         // Starts from the current alpha, so leaving mid fade-in fades down from there instead of
         // jumping.

@@ -54,6 +54,7 @@ namespace EasyAspectRatio {
 
             blackBarCamera.clearFlags = CameraClearFlags.SolidColor;
             blackBarCamera.backgroundColor = Color.black;
+            blackBarCamera.cullingMask = 0;
 
             // Sits one depth below the main camera, so its black clear shows only outside the
             // shrunk viewport.

@@ -15,6 +15,7 @@ namespace UnityEngine
         [SerializeField] private CameraClearFlags m_ClearFlags = CameraClearFlags.Skybox;
         [SerializeField] private Color m_BackgroundColor = new Color(0.19215687f, 0.3019608f, 0.4745098f, 0f);
         [SerializeField] private RenderTexture m_TargetTexture;
+        [SerializeField] private int m_CullingMask = -1;
         [SerializeField] private float m_NearClipPlane = 0.3f;
         [SerializeField] private float m_FarClipPlane = 1000f;
 
@@ -69,6 +70,13 @@ namespace UnityEngine
         {
             get => m_TargetTexture;
             set => m_TargetTexture = value;
+        }
+
+        /// <summary>The layers the camera draws, one bit a layer; all by default.</summary>
+        public int cullingMask
+        {
+            get => m_CullingMask;
+            set => m_CullingMask = value;
         }
 
         public float nearClipPlane
