@@ -71,6 +71,11 @@ public class AdvancedWorldClockUI : MonoBehaviour
            .ToList();
 
         dropdown.AddOptions(options);
+
+        // The rebuild resets the index; it is set back to the chosen zone where it is listed.
+        int shown = selectedZone == null ? -1 : dropdownZones.FindIndex(z => z != null && z.Id == selectedZone.Id);
+        if (shown >= 0)
+            dropdown.value = shown;
     }
 
     // Suche

@@ -45,6 +45,7 @@ public class LayoutManager : MonoBehaviour
     public GameObject buttonPrefab;
 
     private int currentIndex = -1;
+    private int switchingIndex = -1;
     private bool isSwitching;
     private Coroutine hoverTextCoroutine;
     private Coroutine effectCoroutine;
@@ -306,6 +307,12 @@ public class LayoutManager : MonoBehaviour
         hoverTextCoroutine = null;
     }
 
+    void OnEnable()
+    {
+        // Ein beim Deaktivieren abgebrochener Wechsel startet neu
+        SwitchLayout(switchingIndex);
+    }
+
     void OnDisable()
     {
         StopAllCoroutines();
@@ -340,6 +347,7 @@ public class LayoutManager : MonoBehaviour
             return;
         }
 
+        switchingIndex = index;
         StartCoroutine(SwitchRoutine(index));
     }
 

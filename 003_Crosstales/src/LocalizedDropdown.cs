@@ -121,7 +121,7 @@ public class LocalizedDropdown
 
             "  option1=" +
 
-            dropdown.options[1].text
+            (dropdown.options.Count > 1 ? dropdown.options[1].text : "")
 
         );
     }

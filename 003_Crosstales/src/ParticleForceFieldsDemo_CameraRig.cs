@@ -14,6 +14,9 @@ public class ParticleForceFieldsDemo_CameraRig : MonoBehaviour {
     /// </summary>
     void Start () {
         startRotation = pivot.localEulerAngles;
+        // localEulerAngles are 0..360; the limits are signed, so -10 must not read as 350.
+        if (startRotation.x > 180) startRotation.x -= 360;
+        if (startRotation.y > 180) startRotation.y -= 360;
         targetRotation = startRotation;
     }
 

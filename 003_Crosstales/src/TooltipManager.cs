@@ -58,6 +58,8 @@ public class TooltipManager : MonoBehaviour
 
     public void HideTooltip()
     {
+        if (!gameObject.activeInHierarchy) return;
+
         StartFade(0f);
     }
 

@@ -72,4 +72,16 @@ public class UI3DModelViewer : MonoBehaviour
         viewerCamera.nearClipPlane = 0.01f;
         viewerCamera.farClipPlane = 100f;
     }
+
+    void OnDestroy()
+    {
+        if (renderTexture != null)
+            renderTexture.Release();
+
+        if (viewerCamera != null)
+            Destroy(viewerCamera.gameObject);
+
+        if (currentModel != null)
+            Destroy(currentModel);
+    }
 }

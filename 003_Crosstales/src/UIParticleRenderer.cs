@@ -62,4 +62,13 @@ public class UIParticleRenderer : MonoBehaviour
             }
         }
     }
+
+    void OnDestroy()
+    {
+        foreach (var img in images)
+        {
+            if (img != null)
+                Destroy(img.gameObject);
+        }
+    }
 }

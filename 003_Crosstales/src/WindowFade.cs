@@ -51,6 +51,11 @@ public class WindowFade : MonoBehaviour
     // Hide this window.
     public void Hide()
     {
+        if (!gameObject.activeInHierarchy)
+        {
+            return;
+        }
+
         if (fadeCoroutine != null)
         {
             StopCoroutine(fadeCoroutine);
