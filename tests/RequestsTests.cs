@@ -36,8 +36,10 @@ namespace Tests
         private static void Ready()
             => AppRun.Until(() => RequestManager.Instance.GetChatConfig() != null && DJAuthorizationManager.Instance.IsLoaded && Logged("STATUS CHECK"));
 
+        private static string Store(AppRun run) => Path.Combine(run.Settings.ServerDataDir, "requests", "requests.json");
+
         private static JsonArray Stored(AppRun run)
-            => JsonNode.Parse(File.ReadAllText(Path.Combine(run.Settings.ServerDataDir, "requests", "requests.json")))["requests"].AsArray();
+            => JsonNode.Parse(File.ReadAllText(Store(run)))["requests"].AsArray();
 
         /// <summary>What another client does: a form post to the request server.</summary>
         private static void Post(AppRun run, string path, string form)
@@ -99,6 +101,12 @@ namespace Tests
                 string.Join(" ", new[] { "id", "requester", "targetDJ", "recipient", "song", "greeting", "comment", "djName", "status" }.Select(k => r[k].ToString())));
             Assert.NotEqual("", (string)r["createdAt"]);
             Assert.Equal(1, PlayerPrefs.GetInt("STAT_SongRequests"));
+
+            // The server fails to store the next one: the loss is reported.
+            File.WriteAllText(Store(run), File.ReadAllText(Store(run)).Replace("\"nextId\"", "\"next\""));
+            run.Do("type " + Window + "Song Song Two");
+            run.Do("click " + Window + "Submit");
+            Until(() => Logged("Error: HTTP/1.1 500"), "the failed add was not reported");
         }
 
         [Fact]
@@ -213,6 +221,11 @@ namespace Tests
             using AppRun run = Boot("DJ Max", "max456");
             Ready();
             Until(() => Find(Dj).activeSelf, "panel");
+            // An error page in place of the version for a while: polling goes on.
+            string store = File.ReadAllText(Store(run));
+            File.WriteAllText(Store(run), "<html>Server error</html>");
+            Host.Run(5f);
+            File.WriteAllText(Store(run), store);
             Post(run, "/requests/add", "requester=Ben&targetDJ=DJ Max&recipient=all&song=New&greeting=&comment=&djName=DJ Max");
             Until(() => Songs(Dj) == "New:Pending", "polling");
             Assert.True(Logged("REQUEST POLLING -> REFRESH"));

@@ -73,7 +73,7 @@ public class DJAuthorizationManager : MonoBehaviour
 
     IEnumerator LoadAndAuthorize()
     {
-        UnityWebRequest request =
+        using UnityWebRequest request =
             UnityWebRequest.Get(configUrl);
 
         yield return request.SendWebRequest();

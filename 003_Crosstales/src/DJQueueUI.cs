@@ -71,7 +71,10 @@ public class DJQueueUI : MonoBehaviour
     private void Start()
     {
         ClearDetails();
-        RefreshQueue();
+
+        if (RequestManager.Instance != null &&
+            DJAuthorizationManager.Instance != null)
+            RefreshQueue();
     }
 
     public void RefreshQueue()

@@ -56,7 +56,7 @@ requestStatusCache = new Dictionary<int, string>();
 
     IEnumerator LoadChatConfig()
     {
-        UnityWebRequest req = UnityWebRequest.Get(chatConfigURL);
+        using UnityWebRequest req = UnityWebRequest.Get(chatConfigURL);
         yield return req.SendWebRequest();
 
         if (req.result == UnityWebRequest.Result.Success)
@@ -82,7 +82,7 @@ requestStatusCache = new Dictionary<int, string>();
     IEnumerator LoadRequests()
     {
         Debug.Log("LOAD REQUESTS");
-        UnityWebRequest req =
+        using UnityWebRequest req =
             UnityWebRequest.Get(getRequestsURL);
 
         yield return req.SendWebRequest();
@@ -145,10 +145,15 @@ requestStatusCache = new Dictionary<int, string>();
 
         f.AddField("djName", r.djName);
 
-        UnityWebRequest req =
+        using UnityWebRequest req =
             UnityWebRequest.Post(addRequestURL, f);
 
         yield return req.SendWebRequest();
+
+        if (req.result != UnityWebRequest.Result.Success)
+        {
+            Debug.LogError(req.error);
+        }
 
         if (showDebug)
         {
@@ -197,13 +202,18 @@ requestStatusCache = new Dictionary<int, string>();
         f.AddField("status", status);
         f.AddField("rejectReason", rejectReason);
 
-        UnityWebRequest req =
+        using UnityWebRequest req =
             UnityWebRequest.Post(
                 updateRequestURL,
                 f
             );
 
         yield return req.SendWebRequest();
+
+        if (req.result != UnityWebRequest.Result.Success)
+        {
+            Debug.LogError(req.error);
+        }
 
         if (showDebug)
         {
@@ -237,10 +247,15 @@ requestStatusCache = new Dictionary<int, string>();
 
         f.AddField("id", id);
 
-        UnityWebRequest req =
+        using UnityWebRequest req =
             UnityWebRequest.Post(deleteRequestURL, f);
 
         yield return req.SendWebRequest();
+
+        if (req.result != UnityWebRequest.Result.Success)
+        {
+            Debug.LogError(req.error);
+        }
 
         if (showDebug)
         {

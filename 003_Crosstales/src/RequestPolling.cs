@@ -37,17 +37,29 @@ public class RequestPolling : MonoBehaviour
 
         isChecking = true;
 
-        UnityWebRequest req =
+        using UnityWebRequest req =
             UnityWebRequest.Get(getVersionURL);
 
         yield return req.SendWebRequest();
 
         if (req.result == UnityWebRequest.Result.Success)
         {
-            VersionResponse response =
-                JsonUtility.FromJson<VersionResponse>(
-                    req.downloadHandler.text
-                );
+            VersionResponse response = null;
+
+            try
+            {
+                response =
+                    JsonUtility.FromJson<VersionResponse>(
+                        req.downloadHandler.text
+                    );
+            }
+            catch (System.Exception e)
+            {
+                if (showDebug)
+                {
+                    Debug.LogWarning(e.Message);
+                }
+            }
 
             if (response != null && response.success)
             {
