@@ -16,8 +16,8 @@ namespace Tests
         /// <summary>Sets the server's manifest: 1.1.0 (newer than the installed 1.0.0), mandatory or not.</summary>
         private static void Offer(Settings s, bool mandatory = false)
         {
-            string path = Path.Combine(s.ServerDataDir, "update", "version.json");
-            File.WriteAllText(path, File.ReadAllText(path).Replace("\"1.0.0\"", "\"1.1.0\"").Replace("false", mandatory ? "true" : "false"));
+            Manifest(s, "\"1.0.0\"", "\"1.1.0\"");
+            Manifest(s, "false", mandatory ? "true" : "false");
         }
 
         /// <summary>Replaces a part of the server's manifest.</summary>
