@@ -13,7 +13,7 @@ namespace UnityEngine
     {
     }
 
-    // Base of the inspector attributes (also those of 001_DanielLochnerAssets).
+    // Base of the inspector attributes (also those of src/DanielLochner/Assets).
     [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
     public abstract class PropertyAttribute : Attribute
     {
