@@ -172,7 +172,6 @@ namespace UrlImagePro
                         return;
                     }
 
-                    byte[] data = null;
                     Log("requesting " + path);
                     var unityWebRequest = UnityWebRequest.Get(path);
                     unityWebRequest.SendWebRequest().completed += p =>
@@ -182,7 +181,7 @@ namespace UrlImagePro
                             Log("result:" + unityWebRequest.result);
                             if (unityWebRequest.result == UnityWebRequest.Result.Success)
                             {
-                                data = unityWebRequest.downloadHandler.data;
+                                var data = unityWebRequest.downloadHandler.data;
                                 if (Check())
                                 {
                                     return;
