@@ -11,7 +11,7 @@ namespace Start
         public string ServerUrl = "http://127.0.0.1:5080";
         public bool StartServer = true;
         public string AppDir = Path.GetFullPath("run");
-        public string StreamingAssets = Path.Combine(RepoRoot(), "003_Crosstales", "StreamingAssets");
+        public string StreamingAssets = Path.Combine(RepoRoot(), "StreamingAssets");
         public string ServerDataDir;
         public string FileDialogAnswers;
         public int ScreenWidth = 1920;
@@ -49,12 +49,12 @@ namespace Start
             return s;
         }
 
-        /// <summary>The repository root: the first folder upwards that holds 003_Crosstales.</summary>
+        /// <summary>The repository root: the first folder upwards that holds App.csproj.</summary>
         public static string RepoRoot()
         {
             for (string dir = AppContext.BaseDirectory; dir != null; dir = Path.GetDirectoryName(dir))
             {
-                if (Directory.Exists(Path.Combine(dir, "003_Crosstales")))
+                if (File.Exists(Path.Combine(dir, "App.csproj")))
                 {
                     return dir;
                 }

@@ -26,7 +26,7 @@ namespace I2.Loc
 
         /// <summary>
         /// The data file of terms (set by the host). When not set, "Localization/terms.csv" next to the
-        /// streaming assets folder, i.e. 003_Crosstales/Localization/terms.csv in this repository.
+        /// streaming assets folder, i.e. Localization/terms.csv in this repository.
         /// </summary>
         public static string DataFile { get; set; }
 
