@@ -851,11 +851,8 @@ public class AppUpdateChecker : MonoBehaviour
 
             while (!request.isDone)
             {
-                float progress =
-                    request.downloadProgress;
-
                 UpdateProgressUI(
-                    progress,
+                    request.downloadProgress,
                     request.downloadedBytes,
                     request.GetResponseHeader(
                         "Content-Length"
