@@ -29,19 +29,19 @@ public class RequestWindowGuard : MonoBehaviour
         if (layoutManager == null || layouts == null)
             return;
 
-        int currentLayout =
+        int layoutIndex =
             layoutManager.CurrentLayoutIndex;
 
         if (
-            currentLayout < 0 ||
-            currentLayout >= layouts.Length
+            layoutIndex < 0 ||
+            layoutIndex >= layouts.Length
         )
         {
             return;
         }
 
         activeLayout =
-            layouts[currentLayout];
+            layouts[layoutIndex];
     }
 
     public void TryOpenRequestWindow()
