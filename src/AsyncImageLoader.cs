@@ -91,13 +91,11 @@ public class AsyncImageLoader : MonoBehaviour
         {
             // Each call creates a new sprite covering the whole texture, with its pivot at the
             // centre.
-            Sprite sprite = Sprite.Create(
+            imageTarget.sprite = Sprite.Create(
                 texture,
                 new Rect(0f, 0f, texture.width, texture.height),
                 new Vector2(0.5f, 0.5f)
             );
-
-            imageTarget.sprite = sprite;
         }
     }
 
