@@ -14,13 +14,13 @@ public class ShowCase : MonoBehaviour {
     void Update () {
 		
         // Shows exactly one child by elapsed time. With speed 2, each child shows for half a
-        // second. Once toact reaches childc, every child stays hidden.
-        int toact = Mathf.FloorToInt(Time.time * speed);
+        // second. Once shownIndex reaches childc, every child stays hidden.
+        int shownIndex = Mathf.FloorToInt(Time.time * speed);
 
 
         for( int i = 0; i < childc; i++)
         {
-            if(i == toact)
+            if(i == shownIndex)
             {
                 transform.GetChild(i).gameObject.SetActive(true);
             }
