@@ -97,7 +97,7 @@ public class WeekdayManager : MonoBehaviour
     private readonly Dictionary<string, DayData> dayDatabase =
         new Dictionary<string, DayData>();
 
-    private readonly List<Button> generatedButtons =
+    private readonly List<Button> generatedWebsiteButtons =
         new List<Button>();
 
     private readonly List<Button> generatedEntryButtons =
@@ -860,7 +860,7 @@ public class WeekdayManager : MonoBehaviour
     {
         // The previous entry's link buttons are removed before the guards run, so stale links
         // never remain.
-        foreach (Button button in generatedButtons)
+        foreach (Button button in generatedWebsiteButtons)
         {
             if (button != null)
             {
@@ -868,7 +868,7 @@ public class WeekdayManager : MonoBehaviour
             }
         }
 
-        generatedButtons.Clear();
+        generatedWebsiteButtons.Clear();
 
         if (websiteButtonContainer == null)
         {
@@ -913,7 +913,7 @@ public class WeekdayManager : MonoBehaviour
                 Application.OpenURL(url);
             });
 
-            generatedButtons.Add(button);
+            generatedWebsiteButtons.Add(button);
         }
     }
 
