@@ -69,14 +69,12 @@ public class MusicReactiveParticles : MonoBehaviour
 
     void UpdateEmission()
     {
-        float emissionValue =
+        emission.rateOverTime =
             Mathf.Clamp(
                 currentValue * emissionMultiplier,
                 minEmission,
                 maxEmission
             );
-
-        emission.rateOverTime = emissionValue;
     }
 
     void UpdateSize()
@@ -104,10 +102,7 @@ public class MusicReactiveParticles : MonoBehaviour
         if (!reactToColor)
             return;
 
-        float value =
-            Mathf.Clamp01(currentValue * 10f);
-
         main.startColor =
-            musicGradient.Evaluate(value);
+            musicGradient.Evaluate(Mathf.Clamp01(currentValue * 10f));
     }
 }
