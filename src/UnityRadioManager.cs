@@ -93,9 +93,7 @@ public class UnityRadioManager : MonoBehaviour
                     continue;
                 }
 
-                AudioClip clip = handler.audioClip;
-
-                audioSource.clip = clip;
+                audioSource.clip = handler.audioClip;
                 audioSource.volume = volume;
                 audioSource.Play();
 
