@@ -430,11 +430,9 @@ public class AdvancedAudioPlayer : MonoBehaviour
             yield break;
         }
 
-        AudioClip clip =
+        audioSource.clip =
             DownloadHandlerAudioClip
             .GetContent(request);
-
-        audioSource.clip = clip;
 
         audioSource.Play();
 
