@@ -113,9 +113,7 @@ public class RequestForm : MonoBehaviour
         request.comment = commentInput.text;
         request.targetDJ = djList[djDropdown.value];
 
-        string requesterName = ProfileManager.Instance.GetPlayerName();
-
-        request.requester = requesterName;
+        request.requester = ProfileManager.Instance.GetPlayerName();
         request.djName = request.targetDJ;
 
         RequestManager.Instance.AddRequest(request);
