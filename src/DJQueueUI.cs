@@ -86,10 +86,10 @@ public class DJQueueUI : MonoBehaviour
 
         spawnedItems.Clear();
 
-        string playerName = DJAuthorizationManager.Instance.CurrentDJName;
+        string djName = DJAuthorizationManager.Instance.CurrentDJName;
 
         List<SongRequest> requests =
-            RequestManager.Instance.GetDJRequests(playerName);
+            RequestManager.Instance.GetDJRequests(djName);
 
         foreach (SongRequest request in requests)
         {
