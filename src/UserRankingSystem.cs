@@ -187,19 +187,19 @@ public class UserRankingSystem : MonoBehaviour
             return 1f;
         }
 
-        int currentPoints =
+        int currentRankPoints =
             rankData[rank]
             .requiredPoints;
 
-        int nextPoints =
+        int nextRankPoints =
             rankData[rank + 1]
             .requiredPoints;
 
         return Mathf.Clamp01(
             (float)
-            (currentScore - currentPoints)
+            (currentScore - currentRankPoints)
             /
-            (nextPoints - currentPoints)
+            (nextRankPoints - currentRankPoints)
         );
     }
 
