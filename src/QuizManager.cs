@@ -216,16 +216,16 @@ public class QuizManager : MonoBehaviour
             if (string.IsNullOrWhiteSpace(line) || line.StartsWith("#"))
                 continue;
 
-            string[] p = line.Split('|');
-            if (p.Length < 8) continue;
+            string[] parts = line.Split('|');
+            if (parts.Length < 8) continue;
 
             allQuestions.Add(new Question
             {
-                category = p[0],
-                questionText = p[1],
-                answers = new string[] { p[2], p[3], p[4], p[5] },
-                correctAnswerIndex = int.Parse(p[6]),
-                timeLimit = float.Parse(p[7], CultureInfo.InvariantCulture)
+                category = parts[0],
+                questionText = parts[1],
+                answers = new string[] { parts[2], parts[3], parts[4], parts[5] },
+                correctAnswerIndex = int.Parse(parts[6]),
+                timeLimit = float.Parse(parts[7], CultureInfo.InvariantCulture)
             });
         }
     }
