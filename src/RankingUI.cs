@@ -61,12 +61,10 @@ public class RankingUI : MonoBehaviour
         // Aktueller Rang
         if (rankText != null)
         {
-            string translatedRank =
+            rankText.text =
                 LocalizationManager.GetTranslation(
                     rank.rankName
                 );
-
-            rankText.text = translatedRank;
         }
         
         // Sprite
