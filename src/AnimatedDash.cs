@@ -5,7 +5,7 @@ public class AnimatedDash : MonoBehaviour
 {
     public float Speed;
     LineRenderer LR;
-    private float iteration;
+    private float textureOffset;
 
     Coroutine Move;
 
@@ -23,10 +23,10 @@ public class AnimatedDash : MonoBehaviour
         {
             // Speed is in texture widths per second. A negative value scrolls the other way, and
             // the offset grows without bound.
-            iteration += Speed * Time.deltaTime;
+            textureOffset += Speed * Time.deltaTime;
             // Reading LR.material gives this renderer its own instance, so other lines using the
             // material don't scroll.
-            LR.material.SetTextureOffset("_MainTex", new Vector2(iteration, 0));
+            LR.material.SetTextureOffset("_MainTex", new Vector2(textureOffset, 0));
             yield return null;
         }
     }
