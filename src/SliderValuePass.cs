@@ -13,8 +13,8 @@ public class SliderValuePass : MonoBehaviour
     /// <summary>
     /// Takes a 0 to 1 value and rounds it, so 0.456 shows as 46%.
     /// </summary>
-    public void UpdateProgress(float content)
+    public void UpdateProgress(float value)
     {
-        progress.text = Mathf.Round(content * 100).ToString() + "%";
+        progress.text = Mathf.Round(value * 100).ToString() + "%";
     }
 }
