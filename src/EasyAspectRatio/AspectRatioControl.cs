@@ -11,7 +11,7 @@ namespace EasyAspectRatio {
         void Start()
         {
             float target       = targetAspectRatio.x / targetAspectRatio.y;
-            float device       = (float)Screen.width / (float)Screen.height;
+            float device       = (float)Screen.width / Screen.height;
             // Below 1 the screen is narrower than the target. A 4:3 screen against 16:9 gives
             // 1.333 / 1.778 = 0.75.
             float aspectFactor = device / target;
