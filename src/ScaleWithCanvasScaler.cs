@@ -14,10 +14,7 @@ public class ScaleWithCanvasScaler : MonoBehaviour
             return;
         }
 
-        float scale =
-            canvasScaler.scaleFactor;
-
         transform.localScale =
-            baseScale * scale;
+            baseScale * canvasScaler.scaleFactor;
     }
 }

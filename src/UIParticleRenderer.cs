@@ -53,8 +53,7 @@ public class UIParticleRenderer : MonoBehaviour
                 rt.anchoredPosition = p.position;
                 rt.localScale = Vector3.one * p.GetCurrentSize(particleSystemRef);
 
-                Color c = p.GetCurrentColor(particleSystemRef);
-                img.color = c;
+                img.color = p.GetCurrentColor(particleSystemRef);
             }
             else
             {
