@@ -108,7 +108,7 @@ public class TooltipManager : MonoBehaviour
         tooltipRoot.position = position;
     }
 
-    // OPTIONAL: direct manual text set
+    // Direct manual text set
     public void SetText(string title, string description)
     {
         titleText.text = title;
