@@ -108,7 +108,7 @@ public class TooltipManager : MonoBehaviour
         tooltipRoot.position = position;
     }
 
-    // Direct manual text set
+    // OPTIONAL: direct manual text set
     public void SetText(string title, string description)
     {
         titleText.text = title;
