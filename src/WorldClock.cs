@@ -240,8 +240,6 @@ public class WorldClock : MonoBehaviour
 
         if (index >= 0)
         {
-            // If the local zone is missing from the list, it is still shown, but the dropdown
-            // stays on its first entry.
             timezoneDropdown.value =
                 index;
 
@@ -250,6 +248,8 @@ public class WorldClock : MonoBehaviour
         }
         else
         {
+            // If the local zone is missing from the list, it is still shown, but the dropdown
+            // stays on its first entry.
             selectedZone =
                 localZone;
         }
